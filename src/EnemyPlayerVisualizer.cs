@@ -1,0 +1,14 @@
+using Nest.Core.Domain;
+using Nest.Components.Controls;
+using Nest.Game.Visualizer;
+using Nest.Core;
+
+/// <summary>
+/// Adds no behaviour of its own; everything comes from PlayerVisualizer.
+/// </summary>
+public class EnemyPlayerVisualizer: PlayerVisualizer
+{
+    public EnemyPlayerVisualizer()
+    {
+    }
+}

@@ -1,0 +1,19 @@
+using Nest.Core.Domain.Messages;
+using Nest.Core.Domain.Services.Validation;
+using Nest.Components.Grid;
+using Nest.Networking.IO.Packets;
+
+/// <summary>
+/// Has no behaviour of its own; enabling or disabling it does nothing.
+/// </summary>
+public class SelectTile : ActionVisualizer
+{
+
+    protected override void OnEnableAction(System.Action<object[]> callback)
+    {
+    }
+
+    public override void OnDisableAction()
+    {
+    }
+}
