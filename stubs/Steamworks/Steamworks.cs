@@ -1,0 +1,94 @@
+// Stand-in for Steamworks.NET (the Steam storefront API): no Steam client runs on this machine, so SteamAPI.Init
+// fails and no DLC is installed unless a test's own call says otherwise; achievements and stats are kept in memory.
+using System;
+using System.Collections.Generic;
+
+namespace Steamworks
+{
+    /// <summary>A Steam application or DLC id.</summary>
+    public struct AppId_t : IEquatable<AppId_t>
+    {
+        public uint m_AppId;
+
+        public AppId_t(uint value) => m_AppId = value;
+
+        public bool Equals(AppId_t other) => m_AppId == other.m_AppId;
+        public override bool Equals(object obj) => obj is AppId_t other && Equals(other);
+        public override int GetHashCode() => m_AppId.GetHashCode();
+        public override string ToString() => m_AppId.ToString();
+    }
+
+    public static class SteamAPI
+    {
+        static bool clientRunning;
+
+        /// <summary>False: no Steam client runs here (unless a test called SetClientRunning(true)).</summary>
+        public static bool Init() => clientRunning;
+
+        /// <summary>Stand-in only, for tests: pretend a Steam client runs, so that Init succeeds.</summary>
+        public static void SetClientRunning(bool running) => clientRunning = running;
+    }
+
+    public static class SteamApps
+    {
+        static readonly HashSet<AppId_t> installedDlc = new HashSet<AppId_t>();
+        static string language = "english";
+
+        /// <summary>False unless a test installed the DLC with SetDlcInstalled.</summary>
+        public static bool BIsDlcInstalled(AppId_t appID) => installedDlc.Contains(appID);
+
+        /// <summary>The Steam language code of the game ("english" unless a test set another).</summary>
+        public static string GetCurrentGameLanguage() => language;
+
+        /// <summary>Stand-in only, for tests: marks a DLC as installed or not.</summary>
+        public static void SetDlcInstalled(AppId_t appID, bool installed)
+        {
+            if (installed) installedDlc.Add(appID);
+            else installedDlc.Remove(appID);
+        }
+
+        /// <summary>Stand-in only, for tests: the language code GetCurrentGameLanguage returns.</summary>
+        public static void SetCurrentGameLanguage(string languageCode) => language = languageCode;
+    }
+
+    /// <summary>Achievements and integer stats, kept in memory for the run (StoreStats has nothing to upload).</summary>
+    public static class SteamUserStats
+    {
+        static readonly HashSet<string> achieved = new HashSet<string>();
+        static readonly Dictionary<string, int> stats = new Dictionary<string, int>();
+
+        public static bool SetAchievement(string pchName)
+        {
+            achieved.Add(pchName);
+            return true;
+        }
+
+        public static bool GetAchievement(string pchName, out bool pbAchieved)
+        {
+            pbAchieved = achieved.Contains(pchName);
+            return true;
+        }
+
+        public static bool SetStat(string pchName, int nData)
+        {
+            stats[pchName] = nData;
+            return true;
+        }
+
+        public static bool GetStat(string pchName, out int pData)
+        {
+            stats.TryGetValue(pchName, out pData);
+            return true;
+        }
+
+        public static bool StoreStats() => true;
+
+        /// <summary>Clears every stat, and the achievements too when asked.</summary>
+        public static bool ResetAllStats(bool bAchievementsToo)
+        {
+            stats.Clear();
+            if (bAchievementsToo) achieved.Clear();
+            return true;
+        }
+    }
+}
