@@ -4,7 +4,6 @@ using System.Linq;
 using Nest.Core.Domain.Data;
 using Nest.Core.Util;
 using UnityEngine;
-using UntamedTactics.Domain;
 using UntamedTactics.Domain.Ability;
 using UntamedTactics.Domain.StatusEffect;
 using UntamedTactics.Domain.Tile;

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Nest.Core.Domain;
 using Nest.Core.Domain.Messages;
-using Nest.Core.Mediator;
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
@@ -10,6 +9,7 @@ using Nest.Components.Grid;
 using UnityEngine.InputSystem;
 using UntamedTactics.Domain;
 using UntamedTactics.Domain.Ability;
+using Ability = UntamedTactics.Domain.Ability;
 
 public class AbilityHandler : MonoBehaviour
 {

@@ -16,6 +16,7 @@ using UntamedTactics.Domain.Ability;
 using TMPro;
 using Coffee.UIEffects;
 using UnityEngine.SceneManagement;
+using Ability = UntamedTactics.Domain.Ability;
 
 /// <summary>
 /// Button for one ability in the combat bar. It covers regular abilities, tools (shown as Item) and

@@ -1,4 +1,3 @@
-using Nest.Core.Utils;
 using UnityEngine;
 using UnityEngine.UI;
 

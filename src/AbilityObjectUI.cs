@@ -3,9 +3,9 @@ using UnityEngine;
 using UnityEngine.UI;
 using Coffee.UIEffects;
 using UntamedTactics.Overworld.Domain.GameDesign.Battle;
-using UntamedTactics.Domain;
 using General.Colors;
 using UnityEngine.EventSystems;
+using Ability = UntamedTactics.Domain.Ability;
 
 /// <summary>
 /// Ability card shown in menus and battle; hover or controller selection opens the tooltip, and a

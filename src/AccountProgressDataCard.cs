@@ -4,6 +4,7 @@ using UnityEngine;
 using UntamedTactics.Overworld.Domain.GameDesign;
 using UntamedTactics.Overworld.Domain.SaveState;
 using RunState = UntamedTactics.Overworld.Domain.GameDesign.RunState;
+using Campaign = UntamedTactics.Overworld.Domain.GameDesign.Campaign.Campaign;
 
 /// <summary>
 /// Starting account state: run not started and tutorial not completed.

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using System.Linq;
-using UntamedTactics.Overworld.Domain.GameDesign.General.Record;
 using UntamedTactics.Overworld.Domain.Other;
 
 [CreateAssetMenu(menuName = "Design/Achievements")]

@@ -1,11 +1,9 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Nest.Core.Utils;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using UntamedTactics.Overworld.Domain.Enum;
 
 /// <summary>
 /// Displays an achievement UI.

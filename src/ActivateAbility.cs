@@ -1,9 +1,7 @@
 using UnityEngine;
 using UntamedTactics.Domain;
-using UntamedTactics.Math;
 using System.Collections.Generic;
 using System.Linq;
-using UntamedTactics.Client.NestVisualizer.Visualizer;
 using Nest.Core.Domain.Messages;
 
 public class ActivateAbility : ActionVisualizer

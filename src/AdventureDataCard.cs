@@ -11,4 +11,6 @@ public class AdventureDataCard : DataCard
     public List<RegionDataCard> Regions = new List<RegionDataCard>();
     public List<PathDataCard> Paths = new List<PathDataCard>();
     public int RequiredRegions = 3;
+
+    protected override DataObject Instance => null;
 }

@@ -1,7 +1,6 @@
 using Nest.Core.Util;
 using UnityEngine;
 using UntamedTactics.Overworld.Domain.GameDesign;
-using UntamedTactics.Overworld.Domain.GameDesign.Interactable;
 using UntamedTactics.Overworld.Domain.GameDesign.Loot;
 
 /// <summary>

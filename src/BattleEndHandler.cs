@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using Nest.Core.Domain.Messages;
-using Nest.Core.Utils;
 using UnityEngine;
 
 /// <summary>

@@ -4,8 +4,6 @@ using TMPro;
 using UntamedTactics.Overworld.Domain.GameDesign;
 using UntamedTactics.Overworld.Domain.GameDesign.Camp;
 using UntamedTactics.Overworld.Domain.GameDesign.Loot;
-using UntamedTactics.Overworld.Domain.GameDesign.Stats;
-using UntamedCore;
 using UnityEngine.EventSystems;
 
 /// <summary>

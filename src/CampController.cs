@@ -4,7 +4,6 @@ using System.Linq;
 using Dorrador.DialogueSystem.DataContainers;
 using UnityEngine;
 using UntamedTactics.Overworld.Domain.GameDesign.Camp;
-using UntamedTactics.Utils;
 
 public class CampController : MonoBehaviour
 {

@@ -2,9 +2,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using UntamedCore;
 using UntamedTactics.Overworld.Domain.GameDesign;
-using UntamedTactics.Overworld.Domain.GameDesign.Map;
 
 /// <summary>
 /// Camp marker. Hover and selection show the region info only while Interactable is true, and a

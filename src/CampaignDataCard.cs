@@ -3,6 +3,7 @@ using System.Linq;
 using UnityEngine;
 using UntamedTactics.Overworld.Domain.GameDesign;
 using UntamedTactics.Overworld.Domain.GameDesign.Quests;
+using Campaign = UntamedTactics.Overworld.Domain.GameDesign.Campaign.Campaign;
 
 [CreateAssetMenu(menuName = "Design/Campaign/Campaign")]
 public class CampaignDataCard : DataCard

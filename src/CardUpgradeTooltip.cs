@@ -4,7 +4,6 @@ using UnityEngine;
 
 using UnityEngine.InputSystem;
 
-using Nest.Core.Domain.GameObjects;
 
 using UntamedTactics.Overworld.Domain.GameDesign.Battle;
 

@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using General.Controller;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UntamedTactics.Overworld.Domain.GameDesign.Loot;

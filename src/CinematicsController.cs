@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using UntamedTactics.Overworld.Domain.GameDesign;
-using Nest.Core.Domain.Systems;
 using UnityEngine.InputSystem;
 using UnityEngine.InputSystem.Controls;
 

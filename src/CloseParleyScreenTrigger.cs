@@ -1,5 +1,4 @@
 using System.Collections;
-using General.Controller;
 using UnityEngine;
 using UnityEngine.InputSystem;
 

@@ -4,8 +4,6 @@ using Nest.Components.Grid;
 using UnityEngine.Serialization;
 using System;
 using System.Collections;
-using Overworld.Items;
-using EnumerableExtensions;
 using System.Linq;
 using UnityEngine.InputSystem;
 

@@ -7,7 +7,7 @@ using Nest.Core.Util;
 using UnityEngine;
 using UntamedTactics;
 using UntamedTactics.Domain.Ability;
-using UntamedTactics.General.Colors;
+using General.Colors;
 using UntamedTactics.Overworld.Domain.GameDesign;
 using UntamedTactics.Overworld.Domain.GameDesign.Battle;
 

@@ -11,7 +11,6 @@ using UntamedTactics.Overworld.Domain.GameDesign;
 using UntamedTactics.Overworld.Domain.GameDesign.Region;
 using UntamedTactics.Overworld.Domain.GameDesign.WorldSetup;
 using static UntamedTactics.Overworld.Domain.GameDesign.WorldSetup.Encounter;
-using Nest.Core.Runtime.Audio;
 
 public class EncounterMapVisual : MonoBehaviour, IPointerClickHandler, ISelectHandler, IDeselectHandler, IPointerEnterHandler,IPointerExitHandler
 {
@@ -358,7 +357,7 @@ public class EncounterMapVisual : MonoBehaviour, IPointerClickHandler, ISelectHa
 	/// Marks this encounter as selectable and stores the callback that reports the player's choice
 	/// back to the map.
 	/// </summary>
-	public void EnableForSelection(Action<EncounterMapVisual> callback)
+	public void EnableForSelection(Action<EncounterMapVisual> callback = null)
 	{
         Debug.Log(LocalizationHandler.Localize("[Map]") + " " + LocalizationHandler.Localize("Available encounter") + " " + RegionEncounter.DisplayName + "#" + RegionEncounter.Name + " (" +  RegionEncounter.Encounter?.DisplayName + ") " + LocalizationHandler.Localize("enabled for selection."));
         enabled = true;

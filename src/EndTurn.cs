@@ -5,13 +5,9 @@ using System.Collections.Generic;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using System;
-using UntamedTactics.Client.NestVisualizer.Visualizer;
-using UntamedTactics.Domain.Creature;
 using Nest.Core.Domain.Messages;
-using UntamedTactics.Overworld.Domain.GameDesign.Creatures;
 using UnityEngine.InputSystem;
 using UntamedTactics.Overworld.Domain.GameDesign;
-using UntamedTactics.Overworld.Domain.GameDesign.General;
 
 public class EndTurn : ActionVisualizer
 {

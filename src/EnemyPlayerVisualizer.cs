@@ -1,6 +1,4 @@
 using Nest.Core.Domain;
-using Nest.Components.Controls;
-using Nest.Game.Visualizer;
 using Nest.Core;
 
 /// <summary>

@@ -1,21 +1,12 @@
 using Nest.Core.Domain.Messages;
-using Nest.Core.Domain.Services.Validation;
 using UnityEngine;
 using UntamedTactics.Overworld.Domain.GameDesign;
-using Nest.Core.Domain.GameDesign.Test.BasicHero;
 using System.Linq;
 using UntamedTactics.Overworld.Domain.GameDesign.WorldSetup;
-using Nest.Core.Domain.Services.Conditions;
 using Nest.Core.Domain.Data;
-using Nest.Core.Domain.Services;
-using Nest.Networking.Adapters;
-using Nest.Networking.IO.Packets;
 using UntamedTactics.Domain;
-using Nest.Core.Domain.Services.Conditions.QueryData;
 using NEST;
 using UntamedTactics.Overworld.Domain;
-using UntamedTactics.Overworld.Domain.GameDesign.Keywords;
-using UntamedTactics.Overworld.Client;
 
 /// <summary>
 /// Picks the battle's atmosphere, lighting, background, music and ambience, preferring encounter

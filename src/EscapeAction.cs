@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using System.Linq;
 using System;
-using UntamedTactics.Client.NestVisualizer.Visualizer;
 
 public class EscapeAction : ActionVisualizer
 {

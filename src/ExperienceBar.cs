@@ -1,6 +1,4 @@
 using System.Collections;
-using General.Controller;
-using Nest.Core.Domain.Services;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -2,13 +2,9 @@ using System.Collections.Generic;
 using System.Linq;
 using Nest.Core.Util;
 using UnityEngine;
-using UntamedTactics.General.Colors;
 using UntamedTactics.Overworld.Domain.GameDesign;
 using UntamedTactics.Overworld.Domain.GameDesign.Battle;
 using UntamedTactics.Overworld.Domain.GameDesign.Loot;
-using UntamedTactics.Overworld.Domain.GameDesign.Quest;
-using UntamedTactics.Overworld.Domain.GameDesign.Quest.Narrative;
-using UntamedTactics.Overworld.Domain.GameDesign.Quest.Objectives;
 using UntamedTactics.Overworld.Domain.GameDesign.WorldSetup;
 
 /// <summary>

@@ -4,20 +4,15 @@ using System.Threading;
 using Nest.Core;
 using Nest.Core.Domain;
 using Nest.Core.Logging;
-using Nest.Core.Networking;
 using Nest.Core.Util;
-using Nest.Game.Actors;
-using Nest.Game.Networking;
 using UnityEngine;
 using UntamedTactics;
 using UntamedTactics.DevTools;
 using UntamedTactics.Domain;
 using UntamedTactics.Overworld;
+using UntamedTactics.Overworld.Domain.GameDesign;
 using UntamedTactics.Overworld.Domain.GameDesign.WorldSetup;
-using UntamedTactics.Overworld.Domain.GameDesign.WorldSetup.BattleMap;
 using UntamedTactics.Overworld.Domain.SessionReport;
-using UntamedTactics.UnityCore;
-using UntamedTactics.Visualizer;
 
 public class GameHost : MonoBehaviour
 {

@@ -4,14 +4,12 @@ using System.Collections.Generic;
 using System.Linq;
 using General.Colors;
 using Nest.Core.Domain.Data;
-using Nest.Core.Domain.Player;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
 using UntamedTactics.Domain.Ability;
-using UntamedTactics.Overworld.Domain.Data;
 using UntamedTactics.Overworld.Domain.GameDesign;
 using UntamedTactics.Overworld.Domain.GameDesign.Battle;
 using UntamedTactics.Overworld.Domain.GameDesign.Loot;
@@ -190,7 +188,7 @@ public class GemLootingUI : MonoBehaviour
         
         // Subscribes the confirm key to open the salvage prompt. CloseScreen unsubscribes it only
         // when SessionController.UsesController is set.
-        PersistentInputManager.AddToActionMap(actionMap: null, BindControllerKeys());
+        PersistentInputManager.AddToActionMap(null, BindControllerKeys());
     }
 
     public IEnumerator BindControllerKeys()
@@ -627,7 +625,7 @@ public class GemLootingUI : MonoBehaviour
         CharacterUI.Instance.AMenuIsOpen = false;
         if (SessionController.UsesController)
         {
-            PersistentInputManager.RemoveFromActionMap(actionMap: null, RemoveControllerKeys());
+            PersistentInputManager.RemoveFromActionMap(null, RemoveControllerKeys());
         }
         
         if (worldmapNavigation != null)

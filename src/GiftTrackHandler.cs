@@ -1,8 +1,5 @@
 using System.Collections.Generic;
-using newCharacterToCharacter;
 using Nest.Core.Domain.Data;
-using Nest.Core.Domain.Progression;
-using Nest.Core.Domain.Systems;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

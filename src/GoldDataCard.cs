@@ -2,9 +2,7 @@ using System;
 using Nest.Core.Util;
 using UnityEngine;
 using UntamedTactics;
-using UntamedTactics.General.Colors;
 using UntamedTactics.Overworld.Domain.GameDesign.Loot;
-using UntamedTactics.Overworld.Domain.GameDesign.Quest;
 using UntamedTactics.Domain.Ability;
 using UntamedTactics.Overworld.Domain.GameDesign;
 

@@ -5,7 +5,6 @@ using UntamedTactics.Domain.Unit;
 using UntamedTactics.Overworld.Domain.GameDesign;
 using UntamedTactics.Overworld.Domain.GameDesign.Battle;
 using UntamedTactics.Overworld.Domain.GameDesign.Loot;
-using UntamedTactics.Overworld.Domain.GameDesign.ParleyCard;
 
 [CreateAssetMenu(menuName = "Design/Hero")]
 public class HeroDataCard : UnitDataCard

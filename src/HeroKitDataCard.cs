@@ -4,7 +4,6 @@ using UnityEngine;
 using UntamedTactics.Overworld.Domain.GameDesign;
 using UntamedTactics.Overworld.Domain.GameDesign.Battle;
 using UntamedTactics.Overworld.Domain.GameDesign.Loot;
-using UntamedTactics.Overworld.Domain.GameDesign.ParleyCard;
 
 [CreateAssetMenu(menuName = "Design/Hero Kit")]
 public class HeroKitDataCard : DataCard

@@ -1,6 +1,5 @@
 using Nest.Components.Grid;
 using Nest.Core.Domain.Data;
-using Nest.Core.Domain.Services.Validation;
 using System;
 using System.Collections;
 using UnityEngine;
@@ -8,7 +7,6 @@ using UntamedTactics.Domain;
 using UntamedTactics.Domain.Unit;
 using static NestVisualizer;
 using System.Collections.Generic;
-using static ExtensionMethodFromJaltetec;
 using Nest.Core.Domain.Messages;
 
 /// <summary>

@@ -651,7 +651,7 @@ public class InformationVisualizer : MonoBehaviour
         if (unit.StatusEffects != null && unit.StatusEffects.Any())
         {
             StatusEffectBox.SetActive(value: true);
-            StatusEffectHandler.DrawStatusEffects(unit.StatusEffects, onlyIcon: true);
+            StatusEffectHandler.DrawStatusEffects(unit.StatusEffects);
         }
         if (unit is MinionVisualizer && (unit as MinionVisualizer).IsSleeping == 1)
         {
@@ -1094,7 +1094,7 @@ public class InformationVisualizer : MonoBehaviour
         CharacterImagePC.sprite = unit.PortraitCircle;
         // The left portrait is only drawn for a unit with a data card. Otherwise the previous
         // CurrentCharacter stays.
-        StatusEffectHandlerSmallIconsLeft.DrawStatusEffectIcons(unit.StatusEffects, onlyIcon: true);
+        StatusEffectHandlerSmallIconsLeft.DrawStatusEffectIcons(unit.StatusEffects);
 
         StatusScreenVisualPC.SetActive(value: true);
     }
@@ -1125,7 +1125,7 @@ public class InformationVisualizer : MonoBehaviour
         UpdateHealthBar(unit.healthCurrent, unit.healthMax);
         PortraitImage.sprite = unit.PortraitCircle;
         HoverVisualObject.SetActive(value: true);
-        StatusEffectHandlerSmallIconsRight.DrawStatusEffectIcons(unit.StatusEffects, onlyIcon: true);
+        StatusEffectHandlerSmallIconsRight.DrawStatusEffectIcons(unit.StatusEffects);
         SetupAttributesRightHover(unit);
     }
 

@@ -3,7 +3,6 @@ using Nest.Core.Domain.Messages;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UntamedTactics.Client.NestVisualizer.Visualizer;
     
 public class InteractAction : ActionVisualizer
 {

@@ -15,6 +15,7 @@ using UntamedTactics.Overworld.Domain.GameDesign;
 using UntamedTactics.Overworld.Domain.GameDesign.Loot;
 using Attr = UntamedTactics.Domain.Ability.Attr;
 using Nest.Components.Grid;
+using static NestVisualizer;
 
 /// <summary>
 /// Visual side of a tile interactable (chest, shrine and the like). It resolves its data card from

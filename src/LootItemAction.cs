@@ -1,9 +1,6 @@
 using UnityEngine;
 using UntamedTactics.Overworld.Domain.GameDesign.Loot;
 using Nest.Core.Domain.Messages;
-using UntamedTactics.Overworld.Domain.GameDesign.Keywords;
-using Nest.Core.Domain.Services.Validation;
-using Nest.Networking.IO.Packets;
 
 /// <summary>
 /// Shows a looted item once the queued task list reaches it, and forwards the player's choice

@@ -65,7 +65,7 @@ public class LootItemDebugButton : MonoBehaviour
             return;
 
         // If we're not in a gameplay level, we add the item straight to the player using the gameAPI
-        if (SceneLoader.Instance.CurrentLevel == SceneLoader.LevelEnum.None && gameHost != null)
+        if (SceneLoader.Instance.CurrentLevel == Level.None && gameHost != null)
         {
             gameHost?.GameAPI.AddLootToPlayer(Loot);
             return;

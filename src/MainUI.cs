@@ -5,10 +5,8 @@ using System.Collections;
 using System;
 using System.Linq;
 using TMPro;
-using Assets._Game.Scripts.UserInterface;
 using I2.Loc;
 using UnityEngine.InputSystem;
-using Nest.Core.Domain.Serialization;
 
 /// <summary>
 /// Battle-screen HUD controller. Input and localization handlers registered in Start are removed

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Audio;
 using Nest.Core.Util;
 using TMPro;
 using UnityEngine;
@@ -13,7 +12,6 @@ using UnityEngine.UI;
 using Random = UnityEngine.Random;
 using Range = Nest.Core.Util.RNG;
 using Dorrador.DialogueSystem.DataContainers;
-using Dorrador.DialogueSystem.Runtime;
 using UnityEngine.InputSystem;
 using UntamedTactics.Overworld.Domain.GameDesign.WorldSetup;
 

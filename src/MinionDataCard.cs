@@ -4,7 +4,6 @@ using UnityEngine;
 using UntamedTactics.Domain.Unit;
 using UntamedTactics.Overworld.Domain.GameDesign;
 using UntamedTactics.Overworld.Domain.GameDesign.Battle;
-using UntamedTactics.Overworld.Domain.GameDesign.ParleyCard;
 using UntamedTactics.Overworld.Domain.GameDesign.Loot;
 
 [CreateAssetMenu(menuName = "Design/Minion")]

@@ -11,6 +11,7 @@ using UntamedTactics.Domain.Ability;
 using UntamedTactics.Domain.Unit;
 using UntamedTactics.Generation;
 using Attr = UntamedTactics.Domain.Ability.Attr;
+using static NestVisualizer;
 
 /// <summary>
 /// Enemy minion visual. It adds resistances, sleep state, elite and boss display, summon hiding and

@@ -1,6 +1,4 @@
 using Nest.Core.Domain.Data;
-using Nest.Core.Domain.Services.Conditions;
-using Nest.Core.Domain.Services.Conditions.QueryData;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,8 +6,6 @@ using UnityEngine;
 using UntamedTactics.Domain;
 using UnityEngine.UI;
 using UntamedTactics.Overworld.Domain.GameDesign;
-using UntamedTactics.Domain.Maps;
-using static ExtensionMethodFromJaltetec;
 
 //HAVING 2 MOVE ACTION VISUALIZER is covered in this class directly
 public class MoveAction : MonoBehaviour

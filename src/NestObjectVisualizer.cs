@@ -32,7 +32,7 @@ public abstract class NestObjectVisualizer : Visualizer
         {
             Id = data.Id,
             Name = data.Name,
-            Attributes = new List<Attribute>()
+            Attributes = new List<global::Nest.Core.Domain.Data.Attribute>()
         };
 
         // Null attributes are dropped; only the inner value of each attribute is stored.

@@ -13,6 +13,9 @@ using UntamedTactics;
 using UntamedTactics.Domain;
 using UntamedTactics.Generation;
 using Tile = Nest.Components.Grid.Tile;
+using Ability = UntamedTactics.Domain.Ability;
+using Unit = UntamedTactics.Domain.Unit;
+using static NestVisualizer;
 
 /// <summary>
 /// Visualizer for one grid obstacle: keeps it on its tile, plays movement, damage, immunity and
@@ -262,7 +265,7 @@ public class ObstacleVisualizer : NestObjectVisualizer
         // Wall obstacles raise their tile. The match ignores case and only looks for "wall" inside
         // the id.
         if (id.ToLower().Contains("wall")) {
-            currentTile.SetHeight();
+            currentTile.SetHeight(currentTile.Height + 1);
         }
     }
 
@@ -697,7 +700,7 @@ public class ObstacleVisualizer : NestObjectVisualizer
             UTVisualizer.TileHandler.CurrentAbility = null;
         }
 
-        UTVisualizer.TileHandler.UntargetAllTiles(doUntarget: true);
+        UTVisualizer.TileHandler.UntargetAllTiles(true);
 
         InformationVisualizer.CloseCharacterInformation();
         Spotlight.range = 0;

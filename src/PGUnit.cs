@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Nest.Core.Util;
 using UnityEngine;
 using UntamedTactics.Overworld.Domain.GameDesign;
-using UntamedTactics.Overworld.Domain.GameDesign.Unit;
 
 [CreateAssetMenu(menuName = "Design/PG/Unit (Pool)")]
 public class PGUnit : UnitDataCard

@@ -1,6 +1,4 @@
 using Nest.Core.Domain.Messages;
-using Nest.Core.Domain.Services.Validation;
-using Nest.Networking.IO.Packets;
 using System.Linq;
 using TMPro;
 using UnityEngine;

@@ -14,6 +14,8 @@ public class ParleyCardDataCard : DataCard
     public bool CannotTargetBoss;
     public Sprite HumblewoodSprite;
 
+    protected override DataObject Instance => new ParleyCard();
+
     /// <summary>
     /// The question text comes through the localization handler, keyed by this card.
     /// </summary>

@@ -273,7 +273,7 @@ public class PersistentInputManager : MonoBehaviour
  /// </summary>
  /// <param name="AddKeyboardBindings"> IEnumerator that carries task for Keyboard&Mouse bindings</param>
  /// <param name="AddControllerBindings">IEnumerator that carries task for controller bindings</param>
-    public static void AddToActionMap(IEnumerator AddKeyboardBindings, IEnumerator AddControllerBindings)
+    public static void AddToActionMap(IEnumerator AddKeyboardBindings, IEnumerator AddControllerBindings = null)
     {
         switch (m_instance.sessionController.ControllerSupport)
         {

@@ -1,8 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using General.SoundSystem;
-using General.Steamworks;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
@@ -197,7 +195,7 @@ public class QuestRewardUI : MonoBehaviour
     /// </summary>
     public void LootItem(LootItem item, VendorWorldMap vendor)
     {
-        LootItem(item, null);
+        LootItem(item, (Action<object[]>)null);
         Vendor = vendor;
     }
     /// <summary>

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Nest.Core.Domain.Data;
-using Nest.Core.Original.Utils;
 using Nest.Core.Util.Math;
 using UnityEngine;
 using UnityEngine.EventSystems;

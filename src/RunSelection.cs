@@ -2,10 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Nightmare;
-using Assets.Scripts.Nightmare.Data;
 using I2.Loc;
-using Nightmare;
-using Nightmare.Audio;
 using TMPro;
 using UntamedTactics.Overworld.Domain.GameDesign;
 using UntamedTactics.Overworld.Domain.SaveState;
@@ -588,10 +585,10 @@ public class RunSelection : MonoBehaviour
     {
         Debug.Log("Showing reward");
         Session previousSession = SessionController.CurrentSession;
-        SessionControllerAPI api = SessionController.API;
+        UntamedTactics.Overworld.Domain.OverworldAPI api = SessionController.API;
         // The total score is the sum of the second item of every breakdown entry.
         yield return RewardUI.ShowSync(previousSession.ScoreBreakdown, previousSession.ScoreBreakdown.Sum(t => t.Item2),
-            onShow: () =>
+            acceptRewardCallback: () =>
             {
                 playerHasReceivedReward = true;
             });

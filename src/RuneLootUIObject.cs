@@ -5,7 +5,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using UntamedTactics.Overworld.Domain.GameDesign;
-using UntamedTactics.Overworld.Domain.GameDesign.Attributes;
 using UntamedTactics.Overworld.Domain.GameDesign.Battle;
 using UntamedTactics.Overworld.Domain.GameDesign.Loot;
 using UnityEngine.InputSystem;

@@ -10,13 +10,10 @@ using UnityEngine;
 using UnityEngine.UI;
 using UntamedTactics.Overworld;
 using UntamedTactics.Overworld.Domain.GameDesign;
-using UntamedTactics.Overworld.Domain.GameDesign.Attributes;
 using UntamedTactics.Overworld.Domain.GameDesign.Battle;
 using UntamedTactics.Overworld.Domain.GameDesign.Loot;
 using UntamedTactics.Overworld.Domain.SaveState;
 using UnityEngine.InputSystem;
-using UntamedTactics.Overworld.Domain.GameDesign.Requirements;
-using UntamedTactics.Overworld.Domain.GameDesign.Targeting;
 
 /// <summary>
 /// Screen for a newly found or bought rune. It equips the rune into a hero's slot, swaps it with a

@@ -4,18 +4,11 @@ using TMPro;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 
-using UntamedTactics.Overworld.Domain.ECS;
 using UntamedTactics.Overworld.Domain.GameDesign.Battle;
-using UntamedTactics.Overworld.Domain.GameDesign.Combat;
 using UntamedTactics.Overworld.Domain.GameDesign.Loot;
 
 using Nest.Core;
-using Nest.Core.Domain.Util;
 using Nest.Core.Domain.Data;
-using Nest.Core.Domain.Lifecycle;
-using Nest.Core.Domain.Events.Global;
-using Nest.Core.Application.CommandDispatching;
-using Nest.Methods.Annotations;
 
 /// <summary>
 /// Card for one rune offered on level-up; hover and selection both scale the visual to 1.1 and show

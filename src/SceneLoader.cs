@@ -283,7 +283,7 @@ public class SceneLoader : MonoBehaviour
         {
             onSceneLoading();
         }
-        if(SessionController.ControllerSupport!=SessionController.InputMethod.MouseKeyboard)
+        if(SessionController.ControllerSupport!=ControllerSupport.MouseKeyboard)
             PersistentInputManager.ChangeToIdleState();
         LoadingScreenAnimator.SetBool("Closed", true);
         SoundController.Instance.StopAllSounds();

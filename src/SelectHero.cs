@@ -1,8 +1,6 @@
 using Nest.Core.Domain.Messages;
-using Nest.Core.Domain.Services.Validation;
 using System.Linq;
 using Nest.Components.Grid;
-using Nest.Networking.IO.Packets;
 using TMPro;
 using UnityEngine;
 

@@ -1,7 +1,5 @@
 using Nest.Core.Domain.Messages;
-using Nest.Core.Domain.Services.Validation;
 using Nest.Components.Grid;
-using Nest.Networking.IO.Packets;
 
 /// <summary>
 /// Has no behaviour of its own; enabling or disabling it does nothing.

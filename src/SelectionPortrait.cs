@@ -1,4 +1,3 @@
-using Nest.Data;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

@@ -1,9 +1,6 @@
 using UnityEngine;
 using UntamedTactics.Overworld.Domain.GameDesign.Loot;
 using Nest.Core.Domain.Messages;
-using UntamedTactics.Overworld.Domain.GameDesign.Keywords;
-using Nest.Core.Domain.Services.Validation;
-using Nest.Networking.IO.Packets;
 
 /// <summary>
 /// While enabled, a sale on any of the four looting panels reports an empty payload through the

@@ -11,7 +11,6 @@ using UntamedTactics.Overworld.Domain.GameDesign.Loot;
 using UntamedTactics.Overworld.Domain.GameDesign.Quests;
 using UntamedTactics.Overworld.Domain.GameDesign.Region;
 using UntamedTactics.Overworld.Domain.GameDesign.WorldSetup;
-using UntamedTactics.Overworld.Domain.Pregeneration.WorldPath;
 using UntamedTactics.Overworld.Domain.SaveState;
 using Account = UntamedTactics.Overworld.Domain.SaveState.Account;
 using Session = UntamedTactics.Overworld.Domain.SaveState.Session;

@@ -6,7 +6,6 @@ using TMPro;
 using UnityEngine.EventSystems;
 using UntamedTactics.Overworld.Domain.GameDesign.Camp;
 using UnityEngine.InputSystem.UI;
-using Nest.Core.Domain.Systems;
 using UnityEngine.SceneManagement;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using System.Collections;
-using Packages.Untamed.Untamed_Tactics.Overworld.Records;
 using UnityEngine;
 
 /// <summary>

@@ -6,11 +6,9 @@ using TMPro;
 using UnityEngine;
 using UntamedTactics;
 using UntamedTactics.Domain;
-using UntamedTactics.Domain.API;
-using UntamedTactics.Domain.Character;
 using UntamedTactics.Overworld.Domain.GameDesign;
-using UntamedTactics.Overworld.Domain.Session;
 using General.Colors;
+using Ability = UntamedTactics.Domain.Ability;
 
 /// <summary>
 /// Builds ability text from templates with {key} placeholders and keeps the full text of each

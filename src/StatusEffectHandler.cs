@@ -7,7 +7,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using UntamedTactics.Domain.StatusEffect;
-using UntamedTactics.Helpers;
 
 /// <summary>
 /// Renders a unit's status effects either as a detailed list of instantiated entries under Content

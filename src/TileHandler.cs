@@ -4,14 +4,10 @@ using UnityEngine;
 using System.Linq;
 using UnityEngine.EventSystems;
 using Nest.Core;
-using Nest.Core.Bootstrapper;
 using Nest.Core.Domain;
-using Nest.Core.Interfaces.Wallet;
 using Nest.Core.Util;
-using Nest.Core.Util.Logging;
 using UntamedTactics.Domain;
-using UntamedTactics.Domain.Attribute;
-using UntamedTactics.Overworld.Domain.GameDesign.WorldSetup.BattleMap;
+using TileData = UntamedTactics.Overworld.Domain.GameDesign.BattleMap.TileData;
 using PatternType = UntamedTactics.Domain.Ability.PatternType;
 
 public class TileHandler : MonoBehaviour
@@ -614,7 +610,7 @@ public class TileHandler : MonoBehaviour
         if (onInteractingUnit)
         {
                     
-            var unitTile = this.UTVisualizer.AbilityHandler.CurrentCharacter;
+            UnitVisualizer unitTile = this.UTVisualizer.AbilityHandler.CurrentCharacter;
                     
             if (unitTile == null)
             {

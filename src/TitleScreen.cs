@@ -237,7 +237,7 @@ public class TitleScreen : MonoBehaviour
         {
             Debug.LogWarning("[Debug] Version different, deleting account data.");
             LocalDataController.ResetAccount();
-            this.SessionController.Initialize(fromTitle:true);
+            this.SessionController.Initialize(true);
             ContinueButton.SetActive(false);
         }
     }

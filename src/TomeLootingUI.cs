@@ -349,7 +349,7 @@ public class TomeLootingUI : MonoBehaviour
         if (inBattle)
         {
             // The array order { heroId, tomeId } is what the battle caller receives.
-            callback.Invoke(new[]
+            callback.Invoke(new object[]
             {
                 party.Heroes[selectedHeroNr].Id,
                 NewItem.Id

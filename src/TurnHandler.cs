@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UntamedTactics.Components.GridSystem;
-using UntamedTactics.GameFlow;
-using Nest.Common.Grid;
 
 
 /// <summary>

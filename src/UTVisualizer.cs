@@ -1,20 +1,11 @@
 using UnityEngine;
-using UntamedTactics.Overworld.Domain.GameDesign.Creatures;
 using UntamedTactics.Overworld.Domain.GameDesign.WorldSetup;
-using UntamedTactics.Client.NestVisualizer.Visualizer;
 using UntamedTactics.Overworld.Domain.GameDesign;
-using UntamedTactics.Domain.DataObjects;
 using System.Linq;
-using UntamedTactics.Domain.Creature;
-using UntamedTactics.Math;
-using static GeneralUI;
-using UntamedTactics.Overworld.Domain.GameDesign.Items;
 
 using System.Collections;
 using System.Collections.Generic;
 using static NestVisualizer;
-using UntamedTactics.Overworld.Domain.GameDesign.General.Record;
-using UntamedTactics.Client.NestVisualizer.Handlers;
 using System;
 using UntamedTactics.Domain;
 
@@ -25,7 +16,6 @@ using Nest.Core.Domain.Data;
 using UnityEngine.InputSystem;
 using UnityEngine.InputSystem.Users;
 using UnityEngine.UI;
-using UntamedTactics.Domain.Ability.Interfaces;
 using UntamedTactics.Overworld.Domain.GameDesign.Loot;
 using UntamedTactics.Domain.Ability;
 using UnityEngine.Audio;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UntamedTactics.Overworld.Domain.GameDesign;
 using Dorrador.DialogueSystem.DataContainers;
-using UntamedTactics.Overworld.Domain.GameDesign.Unit;
 
 /// <summary>
 /// Base class for unit cards; subclasses decide which DataObject gets built.

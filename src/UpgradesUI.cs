@@ -1,5 +1,4 @@
 using Nest.Core;
-using Nest.Data;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using UntamedCore;
 using UntamedTactics.Overworld.Domain.GameDesign.Camp;
 using UntamedTactics.Overworld.Domain.GameDesign.Loot;
 using System.Linq;

@@ -3,7 +3,6 @@ using System.Linq;
 using UnityEngine;
 using UntamedTactics.Overworld.Domain.GameDesign;
 using UntamedTactics.Overworld.Domain.Sound;
-using UntamedTactics.Domain.Sound;
 
 [CreateAssetMenu(menuName = "Sound/VoiceOver")]
 public class VoiceOverDataCard : DataCard

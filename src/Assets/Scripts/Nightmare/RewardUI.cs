@@ -5,10 +5,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
-using Assets.Scripts.Game.Account.Domain;
 using General.Colors;
-using Assets.Scripts.Game.Account;
-using Assets.Scripts.Content;
 using UnityEngine.Events;
 
 namespace Assets.Scripts.Nightmare

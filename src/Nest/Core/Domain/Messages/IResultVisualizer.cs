@@ -1,0 +1,7 @@
+namespace Nest.Core.Domain.Messages
+{
+    public interface IResultVisualizer
+    {
+        void Visualize(Result result);
+    }
+}

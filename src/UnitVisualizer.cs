@@ -1,0 +1,740 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using Nest.Core.Domain.Messages;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using static NestVisualizer;
+
+/// <summary>
+/// Battle view of a unit (the base of HeroVisualizer and MinionVisualizer): places the unit on its
+/// tile and walks it when its TileId changes, spawns its visual prefab from its data card, keeps
+/// its health, activation and selection state, and shows the popups and animator states of the
+/// game events aimed at it (parameter 0 is the unit's id). Subclasses read their own values and
+/// subscribe the turn, damage and ability handlers; this base also listens for the move, health,
+/// resist and teleport events through one dispatcher.
+/// </summary>
+public class UnitVisualizer : NestObjectVisualizer
+{
+    [Header("Setup")]
+    public GameDesignDataCard GameDesign;
+    public InformationVisualizer InformationVisualizer;
+    public CameraMover Camera;
+
+    [Header("Unit")]
+    public string UnitId;
+    public UnitDataCard UnitDataCard;
+    public string characterName;
+    public Sprite PortraitSquare;
+
+    /// <summary>
+    /// The round portrait of the unit's data card.
+    /// </summary>
+    public Sprite PortraitCircle => UnitDataCard != null ? UnitDataCard.PortraitCircle : null;
+
+    /// <summary>
+    /// The turn order rank; heroes have none (0).
+    /// </summary>
+    public int Initiative => Value<int>("Initiative");
+
+    /// <summary>
+    /// False for units that pushes and pulls cannot move.
+    /// </summary>
+    public bool movable => Value<bool>("movable");
+
+    /// <summary>
+    /// The status effects on the unit, as the game sends them.
+    /// </summary>
+    public List<DataBucketData> StatusEffects => Value<List<DataBucketData>>("StatusEffects");
+
+    /// <summary>
+    /// The card of the unit's reaction ability (REACTION_ID), or null.
+    /// </summary>
+    public AbilityDataCard ReactionDataCard
+    {
+        get
+        {
+            string reactionId = Value<string>("REACTION_ID");
+            if (string.IsNullOrEmpty(reactionId) || GameDesign == null || !GameDesign.HasDataCard(reactionId))
+            {
+                return null;
+            }
+
+            return GameDesign.GetDataCard(reactionId) as AbilityDataCard;
+        }
+    }
+
+    [Header("Attributes")]
+    public int healthCurrent;
+    public int healthMax;
+    public int move;
+    public int Reactions;
+    public int ReactionsMax;
+
+    [Header("State")]
+    public bool isAlive = true;
+    public bool isActivated;
+    public bool isElite;
+    public bool isMoving;
+    public bool IsVisualized;
+    public bool HasSpawnedVisually;
+    public bool characterUIEnabled;
+    public bool PermanentHealthbar;
+    public TileVisualizer currentTile;
+    public PortraitVisualizer CharacterPortrait;
+
+    [Header("Visual")]
+    public Transform CharacterVisual;
+    public GameObject CharacterShadow;
+    public ObjectVisualHandler VisualHandler;
+    public Animator CharacterAnimator;
+    public GameObject HighlightArrow;
+    public GameObject EliteIndicator;
+    public GameObject DamagePopupPrefab;
+
+    [Header("Character UI")]
+    public Canvas Canvas;
+    public Canvas CanvasHealthbar;
+    public GameObject HealthBarUI;
+    public Image Healthbar;
+    public TextMeshProUGUI Healthtext;
+    public GameObject AbilityTargetingUI;
+    public TextMeshProUGUI AbilityBoxtext;
+    public GameObject HealthPreviewPanel;
+    /// <summary>
+    /// The icons of the unit's status effects, shown above it.
+    /// </summary>
+    public StatusEffectHandler StatusEffectHandler;
+
+    protected float animationSpeed = 1f;
+    private float movementDuration = 0.2f;
+    private bool initialTilePlaced;
+    private bool isTeleporting;
+    private bool subscribed;
+
+    public override void OnVisualize()
+    {
+        if (!subscribed)
+        {
+            Events.Instance.Subscribe<OnGameEvent>(OnUnitGameEvent);
+            subscribed = true;
+        }
+
+        AddValueListener<int>("TileId", OnTileIdUpdate);
+        if (HasAttribute("TileId"))
+        {
+            OnTileIdUpdate(GetValue<int>("TileId"));
+        }
+    }
+
+    protected override void OnRemove()
+    {
+        UnsubscribeBase();
+
+        UTVisualizer.TurnHandler.RemoveHero(this);
+        UTVisualizer.TurnHandler.RemoveEnemy(this);
+
+        if (currentTile != null && currentTile.Character == this)
+        {
+            currentTile.ExitPlaceable();
+        }
+
+        base.OnRemove();
+    }
+
+    protected virtual void OnDestroy()
+    {
+        UnsubscribeBase();
+    }
+
+    private void UnsubscribeBase()
+    {
+        if (!subscribed)
+        {
+            return;
+        }
+
+        Events.Instance.Unsubscribe<OnGameEvent>(OnUnitGameEvent);
+        subscribed = false;
+    }
+
+    private bool IsForThisUnit(TriggerData data, string triggerType)
+    {
+        return data.TriggerType == triggerType && data.Parameters != null && data.Parameters.Length > 0
+            && data.Parameters[0]?.ToString() == Id.ToString();
+    }
+
+    /// <summary>
+    /// The events this base handles for every unit.
+    /// </summary>
+    private void OnUnitGameEvent(TriggerData data)
+    {
+        if (data.Parameters == null || data.Parameters.Length == 0 || data.Parameters[0]?.ToString() != Id.ToString())
+        {
+            return;
+        }
+
+        switch (data.TriggerType)
+        {
+            case "OnUnitStartMove":
+                OnUnitStartMove(data);
+                break;
+            case "OnUnitEndMove":
+                OnUnitEndMove(data);
+                break;
+            case "OnUnitHealthUpdate":
+                OnUnitHealthUpdate(data);
+                break;
+            case "OnUnitResisted":
+                OnUnitResisted(data);
+                break;
+            case "OnUnitTeleport":
+                isTeleporting = true;
+                break;
+            case "OnUnitStatusEffectsUpdate":
+                TaskList.EnqueueTask(() =>
+                {
+                    if (StatusEffectHandler)
+                    {
+                        StatusEffectHandler.DrawStatusEffects(StatusEffects ?? new List<DataBucketData>());
+                    }
+                });
+                break;
+        }
+    }
+
+    #region Data card and visual
+
+    /// <summary>
+    /// Looks the unit's data card up by its id and spawns its visual.
+    /// </summary>
+    public virtual void OnUnitIdUpdate(string id)
+    {
+        UnitDataCard = GameDesign != null ? GameDesign.GetDataCard(id) as UnitDataCard : null;
+        if (UnitDataCard == null)
+        {
+            Debug.LogWarning($"Unit {id} not found in game design database.");
+            return;
+        }
+
+        characterName = UnitDataCard.LocalizedDisplayName;
+        PortraitSquare = UnitDataCard.Sprite;
+
+        if (!HasSpawnedVisually && UnitDataCard.VisualPrefab != null)
+        {
+            SetupCharacterBody(UnitDataCard.VisualPrefab);
+        }
+    }
+
+    /// <summary>
+    /// Spawns the visual prefab under CharacterVisual and takes its handler and animator.
+    /// </summary>
+    public virtual void SetupCharacterBody(GameObject character)
+    {
+        if (HealthBarUI)
+        {
+            HealthBarUI.SetActive(PermanentHealthbar);
+        }
+
+        if (CharacterShadow)
+        {
+            CharacterShadow.SetActive(true);
+        }
+
+        GameObject characterChild = Instantiate(character);
+        if (CharacterVisual)
+        {
+            characterChild.transform.SetParent(CharacterVisual);
+            characterChild.transform.position = CharacterVisual.position;
+        }
+
+        characterChild.transform.localEulerAngles = Vector3.zero;
+
+        VisualHandler = characterChild.GetComponent<ObjectVisualHandler>();
+        CharacterAnimator = VisualHandler != null && VisualHandler.CharacterAnimator
+            ? VisualHandler.CharacterAnimator
+            : characterChild.GetComponent<Animator>();
+
+        SetAnimationSpeed(animationSpeed);
+
+        HasSpawnedVisually = true;
+    }
+
+    /// <summary>
+    /// Animations and walks play this many times faster.
+    /// </summary>
+    public void SetAnimationSpeed(float speed)
+    {
+        animationSpeed = speed > 0f ? speed : 1f;
+        if (CharacterAnimator)
+        {
+            CharacterAnimator.speed = animationSpeed;
+        }
+    }
+
+    #endregion
+
+    #region Values
+
+    public virtual void OnMaxHealthUpdate(int health)
+    {
+        // Applied in the task queue so the bar changes in order with the damage shown before it.
+        TaskList.EnqueueTask(() => { healthMax = health; });
+    }
+
+    public virtual void OnPlayedStateChange(bool played)
+    {
+        TaskList.EnqueueTask(() =>
+        {
+            if (CharacterPortrait)
+            {
+                CharacterPortrait.OnPlayedStateChange(played);
+            }
+        });
+    }
+
+    public virtual void UpdateHealthBar(int health)
+    {
+        if (Healthbar && healthMax > 0)
+        {
+            Healthbar.fillAmount = (float)health / healthMax;
+        }
+
+        if (Healthtext)
+        {
+            Healthtext.text = $"{health}/{healthMax}";
+        }
+    }
+
+    #endregion
+
+    #region Tiles and movement
+
+    /// <summary>
+    /// The first tile places the unit at once; later tiles walk it there in the task queue (a
+    /// teleport moves it instantly).
+    /// </summary>
+    public void OnTileIdUpdate(int id)
+    {
+        var tile = Registry.GetNestObjectVisualizer(id) as TileVisualizer;
+        if (tile == null)
+        {
+            return;
+        }
+
+        if (!initialTilePlaced)
+        {
+            initialTilePlaced = true;
+            currentTile = tile;
+            transform.position = tile.CharacterSlot.position;
+            tile.EnterPlaceable(this);
+            return;
+        }
+
+        bool instantly = isTeleporting;
+        isTeleporting = false;
+        TaskList.EnqueueTask(MoveUnit(tile, instantly));
+    }
+
+    public virtual void OnUnitStartMove(TriggerData data)
+    {
+        TaskList.EnqueueTask(() =>
+        {
+            isMoving = true;
+            if (CharacterAnimator)
+            {
+                CharacterAnimator.SetBool("IsWalking", true);
+            }
+        });
+    }
+
+    public virtual void OnUnitEndMove(TriggerData data)
+    {
+        TaskList.EnqueueTask(() =>
+        {
+            isMoving = false;
+            if (CharacterAnimator)
+            {
+                CharacterAnimator.SetBool("IsWalking", false);
+            }
+        });
+    }
+
+    protected IEnumerator MoveUnit(TileVisualizer tile, bool moveInstantly = false)
+    {
+        if (currentTile != null && currentTile.Character == this)
+        {
+            currentTile.ExitPlaceable();
+        }
+
+        if (moveInstantly)
+        {
+            transform.SetParent(tile.CharacterSlot);
+            transform.localPosition = Vector3.zero;
+            transform.rotation = tile.CharacterSlot.rotation;
+        }
+        else
+        {
+            yield return StartCoroutine(MoveToTarget(tile.CharacterSlot));
+        }
+
+        tile.EnterPlaceable(this);
+        currentTile = tile;
+    }
+
+    public virtual IEnumerator MoveToTarget(Transform target)
+    {
+        transform.SetParent(target);
+
+        float duration = movementDuration / animationSpeed;
+        float totalTime = Time.deltaTime;
+        Vector3 originalPos = transform.localPosition;
+        Quaternion originalRot = transform.rotation;
+
+        while (totalTime < duration)
+        {
+            float u = Mathf.Min(totalTime / duration, 1f);
+            transform.localPosition = Vector3.Lerp(originalPos, Vector3.zero, u);
+            transform.rotation = Quaternion.Lerp(originalRot, target.rotation, u);
+            totalTime += Time.deltaTime;
+            yield return null;
+        }
+
+        transform.localPosition = Vector3.zero;
+        transform.rotation = target.rotation;
+    }
+
+    #endregion
+
+    #region Turns
+
+    public virtual void OnUnitTurnStart(TriggerData data)
+    {
+        if (!IsForThisUnit(data, "OnUnitTurn"))
+        {
+            return;
+        }
+
+        TaskList.EnqueueTask(() => DoUnitTurnStart(data));
+    }
+
+    public virtual void DoUnitTurnStart(TriggerData data)
+    {
+        UTVisualizer.TurnHandler.ResetUnitActivation();
+        isActivated = true;
+        HighlightUnitIsActive();
+    }
+
+    public virtual void OnUnitTurnEnd(TriggerData data)
+    {
+        if (!IsForThisUnit(data, "OnUnitTurnEnd"))
+        {
+            return;
+        }
+
+        TaskList.EnqueueTask(DoUnitEndTurn());
+    }
+
+    public virtual IEnumerator DoUnitEndTurn()
+    {
+        isActivated = false;
+        HighlightUnitIsInactive();
+        yield break;
+    }
+
+    public virtual void OnRoundEnd()
+    {
+        isActivated = false;
+    }
+
+    #endregion
+
+    #region Highlight and selection
+
+    public virtual void HighlightUnitIsActive()
+    {
+    }
+
+    public virtual void HighlightUnitIsSelectable()
+    {
+    }
+
+    public virtual void HighlightUnitIsInactive()
+    {
+    }
+
+    public virtual void OnMouseEnter()
+    {
+    }
+
+    public virtual void OnMouseExit()
+    {
+    }
+
+    /// <summary>
+    /// A click on the unit (or its tile or portrait) chooses it when it is offered for selection.
+    /// </summary>
+    public virtual void OnMouseDown()
+    {
+        if (EnabledForSelection)
+        {
+            Callback();
+        }
+    }
+
+    protected override void OnEnableSelection()
+    {
+        DoEnableSelection();
+    }
+
+    public override void OnDisableSelection()
+    {
+        HighlightUnitIsInactive();
+    }
+
+    public virtual void DoEnableSelection()
+    {
+        HighlightUnitIsSelectable();
+    }
+
+    /// <summary>
+    /// Hovering the unit's portrait shows its health bar and draws it above the others.
+    /// </summary>
+    public virtual void HighlightCharacterPortrait()
+    {
+        if (HealthBarUI)
+        {
+            HealthBarUI.SetActive(true);
+        }
+
+        if (VisualHandler)
+        {
+            VisualHandler.SetHighlightLayer();
+        }
+    }
+
+    public virtual void UnhighlightCharacterPortrait()
+    {
+        if (HealthBarUI && !isActivated && !PermanentHealthbar && !characterUIEnabled)
+        {
+            HealthBarUI.SetActive(false);
+        }
+
+        if (VisualHandler)
+        {
+            VisualHandler.ResetLayer();
+        }
+    }
+
+    /// <summary>
+    /// Turns the unit's visual to face the tile (on the ground plane).
+    /// </summary>
+    public void TurnCharacterToTile(TileVisualizer tile)
+    {
+        if (tile == null)
+        {
+            return;
+        }
+
+        Vector3 direction = tile.transform.position - transform.position;
+        direction.y = 0f;
+        if (direction == Vector3.zero)
+        {
+            return;
+        }
+
+        Transform visual = CharacterVisual ? CharacterVisual : transform;
+        visual.rotation = Quaternion.LookRotation(direction, Vector3.up);
+    }
+
+    #endregion
+
+    #region Ability previews
+
+    /// <summary>
+    /// Shows, above the unit, what the selected ability would do to it (damage and healing ranges,
+    /// health preview, push and pull).
+    /// </summary>
+    public void RefreshAbilityTargetingUI(bool ignoreSelf, bool show)
+    {
+        throw new NotImplementedException();
+    }
+
+    /// <summary>
+    /// Whether the selected ability would affect this unit.
+    /// </summary>
+    public bool IsAffectedByCurrentAbility(bool ignoreSelf)
+    {
+        throw new NotImplementedException();
+    }
+
+    /// <summary>
+    /// Shows the collision damage this unit would take when the source pushes something into it.
+    /// </summary>
+    public void SetCollidedDamageTargetUI(UnitVisualizer source)
+    {
+        throw new NotImplementedException();
+    }
+
+    public void DisableHealthPreview()
+    {
+        if (HealthPreviewPanel)
+        {
+            HealthPreviewPanel.SetActive(false);
+        }
+    }
+
+    #endregion
+
+    #region Damage, popups and death
+
+    private void OnUnitHealthUpdate(TriggerData data)
+    {
+        object[] p = data.Parameters;
+        int newHealth = Convert.ToInt32(p[1]);
+        int previousHealth = Convert.ToInt32(p[2]);
+        bool isCrit = p.Length > 6 && p[6] is bool crit && crit;
+
+        TaskList.EnqueueTask(DoHealthUpdate(newHealth, previousHealth, isCrit));
+        TaskList.EnqueueDelay(0.1f);
+    }
+
+    /// <summary>
+    /// Stores the new health and shows the change: a heal or damage popup with the amount.
+    /// </summary>
+    public IEnumerator DoHealthUpdate(int newHealth, int previousHealth, bool isCrit = false)
+    {
+        int change = newHealth - previousHealth;
+        healthCurrent = newHealth;
+        UpdateHealthBar(healthCurrent);
+
+        if (change > 0)
+        {
+            SpawnTextPopup($"+{change}", Color.green);
+        }
+        else if (change < 0)
+        {
+            string crit = isCrit && UTVisualizer.InformationVisualizer != null
+                ? $"{UTVisualizer.InformationVisualizer.localizedCriticalText}\n"
+                : "";
+            SpawnTextPopup($"{crit}{change}", Color.red);
+            if (CharacterAnimator)
+            {
+                CharacterAnimator.SetTrigger("TakeDamage");
+            }
+        }
+
+        yield break;
+    }
+
+    public virtual void OnUnitDodged(TriggerData data)
+    {
+        if (!IsForThisUnit(data, "OnUnitDodged"))
+        {
+            return;
+        }
+
+        TaskList.EnqueueTask(() =>
+        {
+            if (CharacterAnimator)
+            {
+                CharacterAnimator.SetTrigger("Dodge");
+            }
+
+            SpawnTextPopup(UTVisualizer.InformationVisualizer.localizedMissText ?? "", Color.white);
+        });
+        TaskList.EnqueueDelay(0.1f);
+    }
+
+    public virtual void OnUnitImmune(TriggerData data)
+    {
+        if (!IsForThisUnit(data, "OnUnitImmune"))
+        {
+            return;
+        }
+
+        TaskList.EnqueueTask(() => SpawnTextPopup(UTVisualizer.InformationVisualizer.localizedImmuneText ?? "", Color.white));
+        TaskList.EnqueueDelay(0.1f);
+    }
+
+    public virtual void OnUnitResisted(TriggerData data)
+    {
+        TaskList.EnqueueTask(() => SpawnTextPopup(UTVisualizer.InformationVisualizer.localizedResistText ?? "", Color.green));
+        TaskList.EnqueueDelay(0.1f);
+    }
+
+    public virtual void OnUnitNoDamage(TriggerData data)
+    {
+        if (!IsForThisUnit(data, "OnUnitNoDamage"))
+        {
+            return;
+        }
+
+        TaskList.EnqueueTask(() => SpawnTextPopup(UTVisualizer.InformationVisualizer.localizedNoDamageText ?? "", Color.white));
+        TaskList.EnqueueDelay(0.1f);
+    }
+
+    public virtual void OnUnitTakeZeroDamage(TriggerData data)
+    {
+        if (!IsForThisUnit(data, "OnUnitTakeZeroDamage"))
+        {
+            return;
+        }
+
+        TaskList.EnqueueTask(() => SpawnTextPopup("0", Color.white));
+        TaskList.EnqueueDelay(0.1f);
+    }
+
+    /// <summary>
+    /// Plays the use of an ability by this unit (the cast animation, an enemy's area preview, a
+    /// hero's card marked as played).
+    /// </summary>
+    public virtual void OnUnitUseAbility(TriggerData data)
+    {
+        if (!IsForThisUnit(data, "OnUnitUseAbility"))
+        {
+            return;
+        }
+
+        TaskList.EnqueueTask(DoUnitUseAbility(data));
+    }
+
+    public virtual IEnumerator DoUnitUseAbility(TriggerData data)
+    {
+        throw new NotImplementedException();
+    }
+
+    public virtual void OnUnitDeath(TriggerData data)
+    {
+        if (!IsForThisUnit(data, "OnUnitDeath"))
+        {
+            return;
+        }
+
+        isAlive = false;
+        TaskList.EnqueueTask(DoUnitDeath());
+    }
+
+    /// <summary>
+    /// The death animation, then the unit leaves its tile, the turn order and the battle.
+    /// </summary>
+    public virtual IEnumerator DoUnitDeath()
+    {
+        throw new NotImplementedException();
+    }
+
+    protected void SpawnTextPopup(string text, Color color)
+    {
+        if (DamagePopupPrefab == null)
+        {
+            return;
+        }
+
+        GameObject popup = Instantiate(DamagePopupPrefab);
+        popup.SetActive(true);
+        popup.GetComponent<DamagePopup>().SpawnSimpleTextPopup(this, text, color);
+    }
+
+    #endregion
+}

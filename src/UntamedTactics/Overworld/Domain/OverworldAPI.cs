@@ -1,0 +1,728 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Nest.Core.SaveLoad;
+using UntamedTactics.Overworld.Domain.GameDesign;
+using UntamedTactics.Overworld.Domain.GameDesign.Battle;
+using UntamedTactics.Overworld.Domain.GameDesign.Camp;
+using UntamedTactics.Overworld.Domain.GameDesign.Loot;
+using UntamedTactics.Overworld.Domain.GameDesign.Quests;
+using UntamedTactics.Overworld.Domain.GameDesign.Region;
+using UntamedTactics.Overworld.Domain.GameDesign.WorldSetup;
+using UntamedTactics.Overworld.Domain.SaveState;
+using Camp = UntamedTactics.Overworld.Domain.GameDesign.Camp.Camp;
+using Campaign = UntamedTactics.Overworld.Domain.GameDesign.Campaign.Campaign;
+
+namespace UntamedTactics.Overworld.Domain
+{
+    /// <summary>
+    /// The rules of the overworld: the run's state, travel, encounters, currencies, heroes and
+    /// loot. It reads the account and the run through the session controller each time, so it
+    /// always works on the loaded ones; Initialize must be called after a new run is placed there.
+    /// All costs are paid in gold (the Depth currency).
+    /// </summary>
+    public class OverworldAPI
+    {
+        /// <summary>
+        /// The highest Order and Chaos values.
+        /// </summary>
+        public const int MaxAlignmentLevel = 100;
+
+        /// <summary>
+        /// Gift track experience per gift track level.
+        /// </summary>
+        public const int GiftTrackExperiencePerLevel = 100;
+
+        private readonly ISessionController sessionController;
+        private readonly IGameDataController gameDataController;
+        private readonly IWorldBuilder worldBuilder;
+        private readonly BaseAchievementsController achievementsController;
+
+        //! EVENTS
+
+        /// <summary>
+        /// Gold gained (negative when spent) and the new total.
+        /// </summary>
+        public Action<int, int> OnGainGold;
+
+        /// <summary>
+        /// Upgrades gained (negative when spent) and the new total.
+        /// </summary>
+        public Action<int, int> OnGainUpgrades;
+
+        /// <summary>
+        /// Artefacts gained (negative when spent) and the new total.
+        /// </summary>
+        public Action<int, int> OnGainArtefacts;
+
+        /// <summary>
+        /// Experience gained, the party's experience towards the next level, and the party level.
+        /// </summary>
+        public Action<int, int, int> OnChangeExperience;
+
+        /// <summary>
+        /// Order added (negative when lost) and the new value.
+        /// </summary>
+        public Action<int, int> OnChangeStealthLevel;
+
+        /// <summary>
+        /// Chaos added (negative when lost) and the new value.
+        /// </summary>
+        public Action<int, int> OnChangeThreatLevel;
+
+        public OverworldAPI(ISessionController sessionController, IGameDataController gameDataController,
+            IContentController contentController, IWorldBuilder worldBuilder,
+            BaseAchievementsController achievementsController)
+        {
+            this.sessionController = sessionController;
+            this.gameDataController = gameDataController;
+            this.contentController = contentController;
+            this.worldBuilder = worldBuilder;
+            this.achievementsController = achievementsController;
+
+            Initialize();
+        }
+
+        /// <summary>
+        /// Binds the API to the run now loaded: the loot controller starts afresh for it.
+        /// </summary>
+        public void Initialize()
+        {
+            LootController = new LootController(contentController);
+        }
+
+        #region STATE
+
+        /// <summary>
+        /// The unlocked content of the account.
+        /// </summary>
+        public IContentController contentController { get; }
+
+        public ILootController LootController { get; private set; }
+
+        private Account Account => sessionController.Account;
+
+        /// <summary>
+        /// The account's campaign.
+        /// </summary>
+        public Campaign Campaign => Account?.Campaign;
+
+        public Progression Progression => Account?.Progression;
+
+        public Session ActiveSession => sessionController.CurrentSession;
+
+        public Party ActiveParty => ActiveSession?.Party;
+
+        public Story ActiveStory => ActiveSession?.Story;
+
+        /// <summary>
+        /// The campaign's active quest in a campaign run, the story's generated quest otherwise;
+        /// null when there is none.
+        /// </summary>
+        public Quest ActiveQuest
+        {
+            get
+            {
+                var session = ActiveSession;
+                if (session == null)
+                {
+                    return null;
+                }
+
+                return session.IsCampaign ? Campaign?.ActiveQuest : session.Story?.PGQuest;
+            }
+        }
+
+        public List<Region> Regions => ActiveSession?.World?.Regions;
+
+        /// <summary>
+        /// The region whose Name or DisplayName is the given one, or null.
+        /// </summary>
+        public Region GetRegionByName(string name)
+        {
+            return Regions?.FirstOrDefault(r => r != null && (r.Name == name || r.DisplayName == name));
+        }
+
+        /// <summary>
+        /// The region being visited, or null on the map.
+        /// </summary>
+        public Region CurrentRegion
+        {
+            get
+            {
+                var regionName = ActiveParty?.RegionName;
+                if (string.IsNullOrEmpty(regionName))
+                {
+                    return null;
+                }
+
+                return Regions?.FirstOrDefault(r => r != null && r.Name == regionName);
+            }
+        }
+
+        /// <summary>
+        /// The node of the current region the party stands on, or null.
+        /// </summary>
+        public RegionEncounter CurrentRegionEncounter
+        {
+            get
+            {
+                var location = ActiveParty?.RegionLocation;
+                if (string.IsNullOrEmpty(location))
+                {
+                    return null;
+                }
+
+                return CurrentRegion?.RegionEncounters?.FirstOrDefault(e => e != null && e.Name == location);
+            }
+        }
+
+        public Encounter CurrentEncounter => ActiveSession?.CurrentEncounter;
+
+        public Camp Camp => ActiveSession?.Camp;
+
+        public List<Building> AllBuildings => Camp?.Buildings;
+
+        /// <summary>
+        /// The run's boss battle once generated, else null.
+        /// </summary>
+        public BattleEncounter BossEncounter => ActiveSession?.World?.LastBossEncounter as BattleEncounter;
+
+        #endregion
+
+        #region NAVIGATION
+
+        public void VisitMap()
+        {
+            RequireParty().Location = PartyLocation.Map;
+        }
+
+        public void VisitCamp()
+        {
+            RequireParty().Location = PartyLocation.Camp;
+        }
+
+        public void VisitBattle()
+        {
+            RequireParty().Location = PartyLocation.Battle;
+        }
+
+        /// <summary>
+        /// Enters the region with that Name (or DisplayName): its encounters are generated on the
+        /// first visit, and the party stands on its "Start" node.
+        /// </summary>
+        public void VisitRegion(string regionName)
+        {
+            var party = RequireParty();
+            var region = Regions?.FirstOrDefault(r => r != null && r.Name == regionName) ?? GetRegionByName(regionName);
+            if (region == null)
+            {
+                throw new ArgumentException($"No region named {regionName} in this run", nameof(regionName));
+            }
+
+            if (region.RegionEncounters == null || region.RegionEncounters.Count == 0)
+            {
+                worldBuilder.PopulateRegion(region);
+            }
+
+            party.RegionName = region.Name;
+            party.RegionLocation = "Start";
+            party.Location = PartyLocation.Region;
+        }
+
+        /// <summary>
+        /// Moves the party to the node of the current region with that name and makes its
+        /// encounter (generated on the first visit) the current one.
+        /// </summary>
+        public void VisitRegionPoint(string nodeName)
+        {
+            var party = RequireParty();
+            var region = CurrentRegion;
+            if (region == null)
+            {
+                throw new InvalidOperationException("The party is not in a region");
+            }
+
+            var regionEncounter = region.RegionEncounters?.FirstOrDefault(e => e != null && e.Name == nodeName);
+            if (regionEncounter == null)
+            {
+                throw new ArgumentException($"Region {region.Name} has no node named {nodeName}", nameof(nodeName));
+            }
+
+            worldBuilder.PopulateRegionEncounter(region, regionEncounter);
+
+            party.RegionLocation = regionEncounter.Name;
+            ActiveSession.CurrentEncounter = regionEncounter.Encounter;
+        }
+
+        /// <summary>
+        /// Whether the party may (or must) visit the camp now.
+        /// </summary>
+        public bool CanVisitCamp
+        {
+            get { throw new NotImplementedException(); }
+        }
+
+        public void ChangeStealthLevel(int amount)
+        {
+            var party = RequireParty();
+            var old = party.Stealth;
+            party.Stealth = Math.Max(0, Math.Min(MaxAlignmentLevel, old + amount));
+            OnChangeStealthLevel?.Invoke(party.Stealth - old, party.Stealth);
+        }
+
+        public void ChangeThreatLevel(int amount)
+        {
+            var party = RequireParty();
+            var old = party.Threat;
+            party.Threat = Math.Max(0, Math.Min(MaxAlignmentLevel, old + amount));
+            OnChangeThreatLevel?.Invoke(party.Threat - old, party.Threat);
+        }
+
+        public int GetStealthLevel()
+        {
+            return ActiveParty?.Stealth ?? 0;
+        }
+
+        public int GetThreatLevel()
+        {
+            return ActiveParty?.Threat ?? 0;
+        }
+
+        #endregion
+
+        #region ENCOUNTERS AND QUESTS
+
+        /// <summary>
+        /// Completes the current encounter: grants its experience and advances its quest.
+        /// </summary>
+        public void CompleteCurrentEncounter()
+        {
+            throw new NotImplementedException();
+        }
+
+        /// <summary>
+        /// Completes the node the party stands on; the "End" node completes the region.
+        /// </summary>
+        public void CompleteCurrentRegionEncounter(bool canFightBoss)
+        {
+            throw new NotImplementedException();
+        }
+
+        /// <summary>
+        /// Completes the camp building quest being played.
+        /// </summary>
+        public void CompleteCampEncounter()
+        {
+            throw new NotImplementedException();
+        }
+
+        /// <summary>
+        /// The open campaign quests in that region, in order.
+        /// </summary>
+        public List<Quest> GetQuestChainInRegion(string regionName)
+        {
+            throw new NotImplementedException();
+        }
+
+        /// <summary>
+        /// True when at least the run's required number of regions is complete.
+        /// </summary>
+        public bool AreAllRegionsComplete()
+        {
+            var regions = Regions ?? new List<Region>();
+            var required = ActiveSession?.Setup?.RegionsRequired ?? 0;
+            return regions.Count(r => r != null && r.IsComplete) >= required;
+        }
+
+        /// <summary>
+        /// Marks every region of the run complete.
+        /// </summary>
+        public void CompleteAllRegions()
+        {
+            foreach (var region in Regions ?? new List<Region>())
+            {
+                if (region != null)
+                {
+                    region.IsComplete = true;
+                }
+            }
+        }
+
+        public bool CanFightBoss()
+        {
+            throw new NotImplementedException();
+        }
+
+        /// <summary>
+        /// Generates the run's boss battle and keeps it as BossEncounter.
+        /// </summary>
+        public BattleEncounter GenerateBossEncounter()
+        {
+            throw new NotImplementedException();
+        }
+
+        /// <summary>
+        /// Binds the run to a campaign chapter; 999 keeps the current chapter.
+        /// </summary>
+        public void StartCampaignSession(int chapter)
+        {
+            throw new NotImplementedException();
+        }
+
+        /// <summary>
+        /// Resets the account's campaign to its start.
+        /// </summary>
+        public void ResetCampaign()
+        {
+            Campaign?.Reset();
+        }
+
+        public void ForceCompleteSession()
+        {
+            throw new NotImplementedException();
+        }
+
+        public void CheckForAllCampaignCompletionAchievements()
+        {
+            throw new NotImplementedException();
+        }
+
+        /// <summary>
+        /// Fills the generated placeholders of a dialogue line (heroes, region, words).
+        /// </summary>
+        public string ReplacePGText(string text)
+        {
+            throw new NotImplementedException();
+        }
+
+        #endregion
+
+        #region CURRENCIES AND EXPERIENCE
+
+        public int GetGold()
+        {
+            return ActiveParty?.Gold ?? 0;
+        }
+
+        /// <summary>
+        /// Adds gold (removes it when negative); with notify the gain is announced.
+        /// </summary>
+        public void AwardGold(int amount, bool notify)
+        {
+            var party = RequireParty();
+            party.Gold += amount;
+            if (notify)
+            {
+                OnGainGold?.Invoke(amount, party.Gold);
+            }
+        }
+
+        /// <summary>
+        /// Pays out a price as it is, without bonuses.
+        /// </summary>
+        public void AwardCurrencyNoModifiers(Cost cost)
+        {
+            AwardGold(cost.Amount, true);
+        }
+
+        /// <summary>
+        /// Whether the party can pay the price.
+        /// </summary>
+        public bool HasCurrency(Cost cost)
+        {
+            return GetGold() >= cost.Amount;
+        }
+
+        public int GetUpgrades()
+        {
+            return Progression?.Upgrades ?? 0;
+        }
+
+        public void AwardUpgrades(int amount)
+        {
+            var progression = RequireProgression();
+            progression.Upgrades += amount;
+            OnGainUpgrades?.Invoke(amount, progression.Upgrades);
+        }
+
+        public void SpendUpgrades(int amount)
+        {
+            var progression = RequireProgression();
+            progression.Upgrades -= amount;
+            OnGainUpgrades?.Invoke(-amount, progression.Upgrades);
+        }
+
+        public int GetArtefacts()
+        {
+            return ActiveParty?.Artefacts ?? 0;
+        }
+
+        public void AwardArtefacts(int amount)
+        {
+            var party = RequireParty();
+            party.Artefacts += amount;
+            OnGainArtefacts?.Invoke(amount, party.Artefacts);
+        }
+
+        public void SpendArtefacts(int amount)
+        {
+            var party = RequireParty();
+            party.Artefacts -= amount;
+            OnGainArtefacts?.Invoke(-amount, party.Artefacts);
+        }
+
+        /// <summary>
+        /// Adds party experience; each MaxExperience reached raises the party level by one and
+        /// carries the rest over.
+        /// </summary>
+        public void GainExperience(int amount)
+        {
+            var party = RequireParty();
+            party.Experience += amount;
+            while (party.MaxExperience > 0 && party.Experience >= party.MaxExperience)
+            {
+                party.Experience -= party.MaxExperience;
+                party.Level++;
+            }
+
+            OnChangeExperience?.Invoke(amount, party.Experience, party.Level);
+        }
+
+        /// <summary>
+        /// Adds gift track experience; every 100 points give a gift track level.
+        /// </summary>
+        public void GainGiftTrackExperience(int amount)
+        {
+            var progression = RequireProgression();
+            progression.GiftTrackXpProgress += amount;
+            while (progression.GiftTrackXpProgress >= GiftTrackExperiencePerLevel)
+            {
+                progression.GiftTrackXpProgress -= GiftTrackExperiencePerLevel;
+                progression.GiftTrackLevels++;
+            }
+        }
+
+        /// <summary>
+        /// Spends one reroll of an encounter reward.
+        /// </summary>
+        public void RewardReroll()
+        {
+            throw new NotImplementedException();
+        }
+
+        /// <summary>
+        /// Whether an encounter reward may be rerolled.
+        /// </summary>
+        public bool RewardRerollIsEnabled()
+        {
+            throw new NotImplementedException();
+        }
+
+        #endregion
+
+        #region HEROES
+
+        /// <summary>
+        /// Raises the hero's level and returns the attributes that increased, with their gains.
+        /// </summary>
+        public Dictionary<string, int> LevelUpHeroSequence(int heroId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public List<Rune> GetHeroRuneChoices(int heroId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public List<AbilityData> GetHeroReactionChoices(int heroId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public List<AbilityData> GetHeroAbilityChoices(int heroId, int count)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void AddAbilityOnHero(AbilityData ability, int heroId)
+        {
+            GetHero(heroId).Abilities.Add(ability);
+        }
+
+        public void ReplaceAbilityOnHero(AbilityData newAbility, AbilityData oldAbility, int heroId)
+        {
+            Replace(GetHero(heroId).Abilities, newAbility, oldAbility);
+        }
+
+        /// <summary>
+        /// Makes the reaction with that Id, among those offered to the hero, its reaction.
+        /// </summary>
+        public void MakeReactionSelectionOnHero(int heroId, int abilityId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void EquipRune(Rune rune, int heroId)
+        {
+            GetHero(heroId).Runes.Add(rune);
+        }
+
+        public void ReplaceRune(Rune newRune, Rune oldRune, int heroId)
+        {
+            Replace(GetHero(heroId).Runes, newRune, oldRune);
+        }
+
+        public void EquipItem(Item item, int heroId)
+        {
+            GetHero(heroId).Items.Add(item);
+        }
+
+        public void ReplaceItem(Item newItem, Item oldItem, int heroId)
+        {
+            Replace(GetHero(heroId).Items, newItem, oldItem);
+        }
+
+        /// <summary>
+        /// Sockets the gem (by its card name) into the hero's ability with that display name.
+        /// </summary>
+        public void EquipGem(Gem gem, int heroId, string abilityDisplayName)
+        {
+            var hero = GetHero(heroId);
+            var ability = hero.Abilities.FirstOrDefault(a => a != null && a.DisplayName == abilityDisplayName);
+            if (ability == null)
+            {
+                throw new ArgumentException($"Hero {hero.Name} has no ability {abilityDisplayName}", nameof(abilityDisplayName));
+            }
+
+            ability.Gem = gem?.Name;
+        }
+
+        /// <summary>
+        /// Applies the tome's attribute changes to the hero.
+        /// </summary>
+        public void LootTome(int heroId, Tome tome)
+        {
+            throw new NotImplementedException();
+        }
+
+        #endregion
+
+        #region LOOT AND META
+
+        /// <summary>
+        /// Makes the gem or rune craftable for the account. True when it was not craftable yet.
+        /// </summary>
+        public bool UnlockCraftingRecipe(LootItem lootItem)
+        {
+            if (lootItem == null)
+            {
+                return false;
+            }
+
+            var known = contentController.UnlockedCraftingRecipes?.Any(r => r != null && r.Name == lootItem.Name) ?? false;
+            if (known)
+            {
+                return false;
+            }
+
+            Account.Unlock(lootItem.Name);
+            contentController.LoadContent(lootItem.Name);
+            return true;
+        }
+
+        /// <summary>
+        /// Pays the item's price and takes it out of the vendor's stock; false when the party
+        /// cannot pay or the vendor does not sell it.
+        /// </summary>
+        public bool BuyItem(Vendor vendor, LootItem item)
+        {
+            if (vendor == null || item == null || !HasCurrency(item.BuyPrice))
+            {
+                return false;
+            }
+
+            var stock = vendor.Items ?? new List<string>();
+            var index = stock.IndexOf(item.Name);
+            if (index < 0)
+            {
+                index = stock.IndexOf(item.DisplayName);
+            }
+
+            if (index < 0)
+            {
+                return false;
+            }
+
+            stock.RemoveAt(index);
+            AwardGold(-item.BuyPrice.Amount, true);
+            return true;
+        }
+
+        /// <summary>
+        /// Unlocks the mirror upgrade for the account and applies its effect.
+        /// </summary>
+        public void UnlockUpgrade(Upgrade upgrade)
+        {
+            throw new NotImplementedException();
+        }
+
+        #endregion
+
+        private Party RequireParty()
+        {
+            var party = ActiveParty;
+            if (party == null)
+            {
+                throw new InvalidOperationException("No run is loaded");
+            }
+
+            return party;
+        }
+
+        private Progression RequireProgression()
+        {
+            var progression = Progression;
+            if (progression == null)
+            {
+                throw new InvalidOperationException("No account is loaded");
+            }
+
+            return progression;
+        }
+
+        private Hero GetHero(int heroId)
+        {
+            var hero = ActiveParty?.Heroes?.FirstOrDefault(h => h != null && h.Id == heroId);
+            if (hero == null)
+            {
+                throw new ArgumentException($"No hero with id {heroId} in the party", nameof(heroId));
+            }
+
+            return hero;
+        }
+
+        /// <summary>
+        /// Puts the new entry in the place of the old one (matched by Id), or adds it when the old
+        /// one is not in the list.
+        /// </summary>
+        private static void Replace<T>(List<T> list, T newEntry, T oldEntry) where T : DataObject
+        {
+            var index = oldEntry == null ? -1 : list.IndexOf(oldEntry);
+            if (index < 0 && oldEntry != null)
+            {
+                index = list.FindIndex(e => e != null && e.Id == oldEntry.Id);
+            }
+
+            if (index < 0)
+            {
+                list.Add(newEntry);
+            }
+            else
+            {
+                list[index] = newEntry;
+            }
+        }
+    }
+}
