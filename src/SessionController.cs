@@ -700,6 +700,7 @@ public class SessionController : ScriptableObject, ISessionController, IGameData
                 {
                     Debug.Log("[SessionController] Old version. Creating new player save.");
                     DataController.ClearSession();
+                    sessionData.CurrentSession = null;
                     DataController.SaveAccount(sessionData.Account);
                 }
             }

@@ -1,25 +1,65 @@
 using System;
+using System.Collections;
 using System.IO;
+using System.Linq;
+using System.Reflection;
+using Host;
 using UnityEngine;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-/// <summary>A fresh engine for each test, with its own save folder.</summary>
+/// <summary>A fresh engine and game for each test, as a new process would have, with its own save folder.</summary>
 public abstract class Fresh : IDisposable
 {
     protected readonly string DataDir = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+    protected readonly StringWriter Output = new StringWriter();
 
     protected Fresh()
     {
         Directory.CreateDirectory(DataDir);
         Environment.SetEnvironmentVariable("GAME_DATA_DIR", DataDir);
-        Engine.Reset();
+        Restart(false);
     }
+
+    /// <summary>Forgets what a process keeps in static state: the game's singletons, events and shared lists.</summary>
+    protected static void ClearGameStatics()
+    {
+        foreach (Type type in typeof(SessionController).Assembly.GetTypes().Where(t => !t.IsGenericTypeDefinition))
+            foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+            {
+                if (field.IsLiteral) continue;
+                object value = field.GetValue(null);
+                bool reference = typeof(Delegate).IsAssignableFrom(field.FieldType) || value is UnityEngine.Object || value is SessionData;
+                if (reference && !field.IsInitOnly) field.SetValue(null, null);
+                else if (value is IEnumerable && !(value is string) && !(value is Array))
+                    value.GetType().GetMethod("Clear", BindingFlags.Instance | BindingFlags.Public, null, Type.EmptyTypes, null)?.Invoke(value, null);
+            }
+    }
+
+    /// <summary>Starts the game from the title as the host does; the first start of a test runs no frame.</summary>
+    protected void Restart(bool start = true)
+    {
+        Engine.Reset();
+        ClearGameStatics();
+        if (start) Runner.Start();
+    }
+
+    protected string Send(params string[] commands)
+    {
+        Output.GetStringBuilder().Clear();
+        foreach (string command in commands) Runner.Execute(command, Output);
+        return Output.ToString();
+    }
+
+    protected static GameObject Find(string name) => Engine.SceneObjects.FirstOrDefault(g => g.name == name);
+
+    protected static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>();
 
     public void Dispose()
     {
         Engine.Reset();
+        ClearGameStatics();
         try { Directory.Delete(DataDir, true); } catch (IOException) { }
     }
 }

@@ -18,7 +18,14 @@ namespace Galaxy.Api
 
     public static class GalaxyInstance
     {
-        static readonly IApps apps = new IApps();
+        static IApps apps = new IApps();
+
+        /// <summary>A fresh process: not initialised, no DLC.</summary>
+        internal static void Reset()
+        {
+            apps = new IApps();
+            Initialized = false;
+        }
 
         /// <summary>Stand-in only: whether Init has been called.</summary>
         public static bool Initialized { get; private set; }

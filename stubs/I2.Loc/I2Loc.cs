@@ -39,6 +39,16 @@ namespace I2.Loc
         static readonly List<LanguageSourceAsset> addedSources = new List<LanguageSourceAsset>();
         static string currentLanguage;
 
+        /// <summary>A fresh process: no handlers, no added sources, the default language.</summary>
+        internal static void Reset()
+        {
+            OnLocalizeEvent = null;
+            OnUpdateLocalization = null;
+            localisationActivated = false;
+            addedSources.Clear();
+            currentLanguage = null;
+        }
+
         /// <summary>Stand-in only: adds a source besides the LanguageSourceAsset content assets.</summary>
         public static void AddSource(LanguageSourceAsset source)
         {

@@ -27,6 +27,14 @@ namespace Steamworks
 
         /// <summary>Stand-in only, for tests: pretend a Steam client runs, so that Init succeeds.</summary>
         public static void SetClientRunning(bool running) => clientRunning = running;
+
+        /// <summary>A fresh process: no client, no DLC, no achievements or stats.</summary>
+        internal static void Reset()
+        {
+            clientRunning = false;
+            SteamApps.Reset();
+            SteamUserStats.Reset();
+        }
     }
 
     public static class SteamApps
@@ -49,6 +57,12 @@ namespace Steamworks
 
         /// <summary>Stand-in only, for tests: the language code GetCurrentGameLanguage returns.</summary>
         public static void SetCurrentGameLanguage(string languageCode) => language = languageCode;
+
+        internal static void Reset()
+        {
+            installedDlc.Clear();
+            language = "english";
+        }
     }
 
     /// <summary>Achievements and integer stats, kept in memory for the run (StoreStats has nothing to upload).</summary>
@@ -56,6 +70,12 @@ namespace Steamworks
     {
         static readonly HashSet<string> achieved = new HashSet<string>();
         static readonly Dictionary<string, int> stats = new Dictionary<string, int>();
+
+        internal static void Reset()
+        {
+            achieved.Clear();
+            stats.Clear();
+        }
 
         public static bool SetAchievement(string pchName)
         {

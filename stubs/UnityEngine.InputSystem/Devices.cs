@@ -201,6 +201,16 @@ namespace UnityEngine.InputSystem
             RaiseDeviceChange(device, InputDeviceChange.Disconnected);
         }
 
+        /// <summary>A fresh process: only the keyboard and mouse, no enabled actions, no pending rebinding.</summary>
+        internal static void Reset()
+        {
+            attached.RemoveAll(d => !(d is Keyboard || d is Mouse));
+            Gamepad.current = null;
+            onDeviceChange = null;
+            enabledActions.Clear();
+            pendingRebinds.Clear();
+        }
+
         static void RaiseDeviceChange(InputDevice device, InputDeviceChange change)
         {
             Action<InputDevice, InputDeviceChange> handlers = onDeviceChange;

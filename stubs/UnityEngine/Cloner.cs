@@ -168,16 +168,23 @@ namespace UnityEngine
         internal static void Fill(Behaviour owner)
         {
             if (SerializedFields.IsEngineType(owner.GetType())) return;
-            foreach (FieldInfo f in SerializedFields.Fields(owner.GetType()))
+            Fill(owner, owner);
+        }
+
+        /// <summary>What the engine's deserializer leaves in unassigned serialized fields: empty strings, lists and
+        /// arrays, new [Serializable] objects; engine-typed references get blanks (under the owner, for scene objects).</summary>
+        internal static void Fill(object target, Behaviour owner)
+        {
+            foreach (FieldInfo f in SerializedFields.Fields(target.GetType()))
             {
                 Type t = f.FieldType;
-                object value = f.GetValue(owner);
+                object value = f.GetValue(target);
                 if (value != null) continue;
-                if (t == typeof(string)) f.SetValue(owner, "");
-                else if (t.IsArray) f.SetValue(owner, Array.CreateInstance(t.GetElementType(), 0));
-                else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(owner, Activator.CreateInstance(t));
-                else if (typeof(Object).IsAssignableFrom(t) && SerializedFields.IsEngineType(t)) f.SetValue(owner, Make(t, f.Name, owner));
-                else if (!typeof(Object).IsAssignableFrom(t) && t.IsClass) f.SetValue(owner, SerializedFields.New(t));
+                if (t == typeof(string)) f.SetValue(target, "");
+                else if (t.IsArray) f.SetValue(target, Array.CreateInstance(t.GetElementType(), 0));
+                else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(target, Activator.CreateInstance(t));
+                else if (typeof(Object).IsAssignableFrom(t) && SerializedFields.IsEngineType(t)) f.SetValue(target, Make(t, f.Name, owner));
+                else if (!typeof(Object).IsAssignableFrom(t) && t.IsClass) f.SetValue(target, SerializedFields.New(t));
             }
         }
 
@@ -187,6 +194,7 @@ namespace UnityEngine
             if (type == null) return null;
             if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
             {
+                if (owner == null) return null;
                 var go = new GameObject(name) { placeholder = true };
                 go.transform.SetParent(owner.transform, false);
                 if (type == typeof(GameObject)) return go;

@@ -82,6 +82,14 @@ namespace UnityEngine
             if (Building) building.Add(go);
         }
 
+        /// <summary>Whether the object is a blank made for a field that the scene left unassigned (or lies under one).</summary>
+        public static bool IsPlaceholder(GameObject go)
+        {
+            for (Transform t = go.transform; t != null; t = t.parentRef)
+                if (t.gameObject.placeholder) return true;
+            return false;
+        }
+
         internal static bool IsAsset(GameObject go) => go.transform.root.gameObject.asset;
 
         internal static int RootIndex(Transform t) => Objects.Where(g => g.transform.parentRef == null).ToList().IndexOf(t.gameObject);
@@ -146,6 +154,12 @@ namespace UnityEngine
         /// <summary>Forgets every object, scene, pending call and asset: a fresh engine, for the next start.</summary>
         public static void Reset()
         {
+            foreach (GameObject go in Objects)
+            {
+                go.destroyed = true;
+                foreach (Component c in go.components) c.destroyed = true;
+            }
+            foreach (Object asset in Content.All) asset.destroyed = true;
             Objects.Clear();
             sceneBuilders.Clear();
             pendingDestroys.Clear();
@@ -161,6 +175,10 @@ namespace UnityEngine
             PlayerPrefs.Reload();
             Application.ClearHandlers();
             EventSystems.EventSystem.ResetStatics();
+            InputSystem.InputSystem.Reset();
+            I2.Loc.LocalizationManager.Reset();
+            Steamworks.SteamAPI.Reset();
+            Galaxy.Api.GalaxyInstance.Reset();
         }
 
         internal static List<MonoBehaviour> Behaviours()

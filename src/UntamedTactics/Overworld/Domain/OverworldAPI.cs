@@ -322,7 +322,14 @@ namespace UntamedTactics.Overworld.Domain
         /// </summary>
         public List<Quest> GetQuestChainInRegion(string regionName)
         {
-            throw new NotImplementedException();
+            var session = ActiveSession;
+            var chapter = session != null && session.IsCampaign ? Campaign?.ActiveChapter : null;
+            if (chapter?.Quests == null)
+            {
+                return new List<Quest>();
+            }
+
+            return chapter.Quests.Where(q => q != null && !q.IsComplete && q.RegionName == regionName).ToList();
         }
 
         /// <summary>
@@ -363,11 +370,42 @@ namespace UntamedTactics.Overworld.Domain
         }
 
         /// <summary>
-        /// Binds the run to a campaign chapter; 999 keeps the current chapter.
+        /// Binds the run to a campaign chapter; 999 keeps the current chapter. The run becomes a
+        /// campaign run following the account's campaign, and needs as many regions as the chapter
+        /// asks.
         /// </summary>
         public void StartCampaignSession(int chapter)
         {
-            throw new NotImplementedException();
+            var session = ActiveSession;
+            if (session == null)
+            {
+                throw new InvalidOperationException("No run is loaded");
+            }
+
+            var campaign = Campaign;
+            if (campaign != null && chapter != 999)
+            {
+                campaign.CurrentChapterIndex = chapter;
+            }
+
+            session.IsCampaign = true;
+            if (session.Story == null)
+            {
+                session.Story = new Story();
+            }
+
+            session.Story.Campaign = campaign;
+
+            if (session.Setup == null)
+            {
+                session.Setup = new SessionSetup();
+            }
+
+            var activeChapter = campaign?.ActiveChapter;
+            if (activeChapter != null)
+            {
+                session.Setup.RegionsRequired = activeChapter.RegionsRequired;
+            }
         }
 
         /// <summary>

@@ -1,0 +1,127 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
+using UnityEngine.UI;
+
+namespace Host
+{
+    /// <summary>Starts the game and carries out the typed commands, running frames between them.</summary>
+    public static class Runner
+    {
+        /// <summary>The game time run after each command, so that its effects show.</summary>
+        const float SettleTime = 0.1f;
+        static GameObject hovered;
+
+        public static bool Ended { get; private set; }
+
+        /// <summary>Loads the content, registers the scenes, loads the first one and runs its first frame. A test may
+        /// change the loaded content before the first scene is built.</summary>
+        public static void Start(Action configure = null)
+        {
+            Ended = false;
+            hovered = null;
+            Engine.Reset();
+            // The content names the game's types, so the game's assembly is loaded first.
+            System.Reflection.Assembly.Load(typeof(SessionController).Assembly.GetName());
+            Content.LoadFolder(Path.Combine(AppContext.BaseDirectory, "content"));
+            Scenes.RegisterAll();
+            configure?.Invoke();
+            Engine.LoadScene(Scenes.First);
+            Engine.Run(SettleTime);
+        }
+
+        public static void Execute(string line, TextWriter output)
+        {
+            string[] parts = line.Trim().Split(new[] { ' ' }, 2);
+            string verb = parts[0].ToLowerInvariant(), argument = parts.Length > 1 ? parts[1].Trim() : "";
+            switch (verb)
+            {
+                case "":
+                    return;
+                case "show":
+                    Show(output);
+                    return;
+                case "click":
+                    Pointer(argument, output, go => ExecuteEvents.ExecuteHierarchy(go, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler) != null);
+                    break;
+                case "hover":
+                    Pointer(argument, output, Hover);
+                    break;
+                case "select":
+                    Pointer(argument, output, Select);
+                    break;
+                case "key":
+                    if (InputSystem.PerformAction(argument) == 0) output.WriteLine($"no enabled action named '{argument}'");
+                    break;
+                case "wait":
+                    if (float.TryParse(argument, NumberStyles.Float, CultureInfo.InvariantCulture, out float seconds)) Engine.Run(seconds);
+                    else output.WriteLine($"wait takes seconds, not '{argument}'");
+                    break;
+                case "quit":
+                    End();
+                    return;
+                default:
+                    output.WriteLine($"unknown command '{verb}' (show, click, hover, select, key, wait, quit)");
+                    return;
+            }
+            Engine.Run(SettleTime);
+            if (Engine.QuitRequested) End();
+        }
+
+        static void End()
+        {
+            Engine.Quit();
+            Ended = true;
+        }
+
+        static void Pointer(string name, TextWriter output, Func<GameObject, bool> act)
+        {
+            GameObject target = Engine.SceneObjects.FirstOrDefault(g => g.activeInHierarchy && g.name == name);
+            if (target == null) output.WriteLine($"nothing active is named '{name}'");
+            else if (!act(target)) output.WriteLine($"'{name}' does not answer that");
+        }
+
+        static bool Hover(GameObject target)
+        {
+            if (hovered) ExecuteEvents.Execute(hovered, new PointerEventData(EventSystem.current), ExecuteEvents.pointerExitHandler);
+            hovered = target;
+            return ExecuteEvents.ExecuteHierarchy(target, new PointerEventData(EventSystem.current), ExecuteEvents.pointerEnterHandler) != null;
+        }
+
+        static bool Select(GameObject target)
+        {
+            if (EventSystem.current == null) return ExecuteEvents.Execute(target, new BaseEventData(EventSystem.current), ExecuteEvents.selectHandler);
+            EventSystem.current.SetSelectedGameObject(target);
+            return true;
+        }
+
+        /// <summary>One line an active object that shows something: its name, text and widget state.</summary>
+        static void Show(TextWriter output)
+        {
+            foreach (GameObject go in Engine.SceneObjects.Where(g => g.activeInHierarchy && !Engine.IsPlaceholder(g)))
+            {
+                var parts = new List<string>();
+                TMP_Text tmp = go.GetComponent<TMP_Text>();
+                if (tmp != null && tmp.enabled && !string.IsNullOrEmpty(tmp.text)) parts.Add($"\"{tmp.text.Replace("\n", "\\n")}\"");
+                Text legacy = go.GetComponent<Text>();
+                if (legacy != null && legacy.enabled && !string.IsNullOrEmpty(legacy.text)) parts.Add($"\"{legacy.text}\"");
+                Button button = go.GetComponent<Button>();
+                if (button != null) parts.Add(button.interactable ? "[button]" : "[button, disabled]");
+                Toggle toggle = go.GetComponent<Toggle>();
+                if (toggle != null) parts.Add($"[toggle {(toggle.isOn ? "on" : "off")}]");
+                Slider slider = go.GetComponent<Slider>();
+                if (slider != null) parts.Add($"[slider {slider.value.ToString(CultureInfo.InvariantCulture)}]");
+                TMP_Dropdown dropdown = go.GetComponent<TMP_Dropdown>();
+                if (dropdown != null)
+                    parts.Add($"[dropdown {string.Join(" | ", dropdown.options.Select((o, i) => i == dropdown.value ? $"*{o.text}" : o.text))}]");
+                if (parts.Count > 0) output.WriteLine($"{go.name}: {string.Join(" ", parts)}");
+            }
+        }
+    }
+}

@@ -1,0 +1,53 @@
+using UnityEngine;
+
+namespace Host
+{
+    public static partial class Scenes
+    {
+        /// <summary>The first scene: the persistent objects and the title screen with its menu and credits.</summary>
+        static void BuildTitleScreen()
+        {
+            BuildPersistent();
+            SessionController session = Session;
+            InputControllerManager(DefaultActionMap.UI, true);
+
+            var title = Add<TitleScreen>("TitleScreen");
+            title.SessionController = session;
+            title.optionsData = Options;
+            title.CreditsCore = Content.Get<LocalisationDataCard>("CreditsCore");
+            title.CreditsHumblewood = Content.Get<LocalisationDataCard>("CreditsExpansion");
+            Transform root = title.transform;
+
+            title.VersionText = Text("VersionText", root);
+            title.GameVersionPopupText = Text("EditionText", root);
+            title.MenuObject = Obj("Menu", root);
+            title.firstSelected = title.MenuObject.AddComponent<FirstSelectedUIComponent>();
+            Transform menu = title.MenuObject.transform;
+            title.menuButtons = new[]
+            {
+                Button("Continue", menu, "Continue", title.Continue),
+                Button("Play", menu, "Play", title.Play),
+                Button("Credits", menu, "Credits", () => title.ShowCredits(true)),
+                Button("Quit", menu, "Quit", title.ExitGame),
+            };
+            title.ContinueButton = title.menuButtons[0].gameObject;
+            title.firstSelected.firstSelected = title.menuButtons[1].gameObject;
+
+            title.CreditsScreen = Obj("CreditsScreen", root, false);
+            title.CreditsText = Text("CreditsText", title.CreditsScreen.transform);
+            Button("CloseCredits", title.CreditsScreen.transform, "Back", () => title.ShowCredits(false));
+
+            title.CTAObject = Obj("CallToAction", root);
+            title.CTAObject.AddComponent<CTA>().SessionController = session;
+            Button("Wishlist", title.CTAObject.transform, "Wishlist on Steam", null);
+
+            title.SettingsPanel = Obj("SettingsPanel", root, false);
+            title.LanguageTab = Add<LanguageTab>("LanguageTab", title.SettingsPanel.transform);
+            title.LanguageTab.TitleScreen = title;
+
+            var settings = Add<MenuSettings>("MenuSettings");
+            settings.SessionController = session;
+            settings.Options = Options;
+        }
+    }
+}
