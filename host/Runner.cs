@@ -59,6 +59,12 @@ namespace Host
                 case "key":
                     if (InputSystem.PerformAction(argument) == 0) output.WriteLine($"no enabled action named '{argument}'");
                     break;
+                case "press":
+                    Press(argument, output);
+                    break;
+                case "set":
+                    Set(argument, output);
+                    break;
                 case "wait":
                     if (float.TryParse(argument, NumberStyles.Float, CultureInfo.InvariantCulture, out float seconds)) Engine.Run(seconds);
                     else output.WriteLine($"wait takes seconds, not '{argument}'");
@@ -67,7 +73,7 @@ namespace Host
                     End();
                     return;
                 default:
-                    output.WriteLine($"unknown command '{verb}' (show, click, hover, select, key, wait, quit)");
+                    output.WriteLine($"unknown command '{verb}' (show, click, hover, select, key, press, set, wait, quit)");
                     return;
             }
             Engine.Run(SettleTime);
@@ -82,9 +88,65 @@ namespace Host
 
         static void Pointer(string name, TextWriter output, Func<GameObject, bool> act)
         {
-            GameObject target = Engine.SceneObjects.FirstOrDefault(g => g.activeInHierarchy && g.name == name);
+            GameObject target = Engine.SceneObjects.FirstOrDefault(g => g.activeInHierarchy && g.name == name) ?? PointAtLink(name);
             if (target == null) output.WriteLine($"nothing active is named '{name}'");
             else if (!act(target)) output.WriteLine($"'{name}' does not answer that");
+        }
+
+        /// <summary>A rich-text link (a dialogue choice) has no object of its own: a name that matches a link's text in an
+        /// active text, or for a numbered link ("1. Take it") its number or its text after the number, moves the pointer
+        /// over that link and names the text.</summary>
+        static GameObject PointAtLink(string name)
+        {
+            foreach (GameObject go in Engine.SceneObjects.Where(g => g.activeInHierarchy && !Engine.IsPlaceholder(g)))
+            {
+                TMP_Text text = go.GetComponent<TMP_Text>();
+                if (text == null || !text.enabled) continue;
+                TMP_LinkInfo[] links = text.textInfo.linkInfo;
+                for (int i = 0; i < links.Length; i++)
+                {
+                    string label = links[i].GetLinkText().Trim();
+                    int dot = label.IndexOf(". ");
+                    bool numbered = dot > 0 && label.Substring(0, dot).All(char.IsDigit);
+                    if (label != name && !(numbered && (label.Substring(0, dot) == name || label.Substring(dot + 2) == name))) continue;
+                    Vector3 point = TMP_StandInLayout.LinkPoint(text, i);
+                    InputSystem.SetPointer(new Vector2(point.x, point.y));
+                    return go;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>The player presses a control, e.g. "&lt;Keyboard&gt;/k" or "&lt;Gamepad&gt;/buttonSouth" (a pad is plugged
+        /// in first if none is).</summary>
+        static void Press(string path, TextWriter output)
+        {
+            if (path.Length == 0)
+            {
+                output.WriteLine("press takes a control path, e.g. <Keyboard>/k");
+                return;
+            }
+            if (path.StartsWith("<Gamepad>", StringComparison.OrdinalIgnoreCase) && Gamepad.current == null) InputSystem.AddGamepad();
+            InputSystem.TypeKey(path);
+        }
+
+        /// <summary>The player drags a slider, or picks a dropdown option, to a value: "set NAME VALUE".</summary>
+        static void Set(string argument, TextWriter output)
+        {
+            int space = argument.LastIndexOf(' ');
+            if (space <= 0 || !float.TryParse(argument.Substring(space + 1), NumberStyles.Float, CultureInfo.InvariantCulture, out float value))
+            {
+                output.WriteLine($"set takes a name and a number, not '{argument}'");
+                return;
+            }
+            Pointer(argument.Substring(0, space), output, go =>
+            {
+                Slider slider = go.GetComponent<Slider>();
+                if (slider != null && slider.interactable) slider.value = value;
+                TMP_Dropdown dropdown = go.GetComponent<TMP_Dropdown>();
+                if (dropdown != null && dropdown.interactable) dropdown.value = (int)value;
+                return slider != null || dropdown != null;
+            });
         }
 
         static bool Hover(GameObject target)

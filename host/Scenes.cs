@@ -22,6 +22,8 @@ namespace Host
             PlayerInputActionmapAsset.Source = Content.Get<InputActionAsset>("ControllerActions");
             Keyboard_Mouse_InputActionmapAsset.Source = Content.Get<InputActionAsset>("KeyboardMouseActions");
             Engine.RegisterScene("TitleScreen", BuildTitleScreen);
+            Engine.RegisterScene("Run", BuildRunScene);
+            Engine.RegisterScene("Battle", BuildBattle);
             Engine.RegisterScene("LoadingScreen", () => { });
         }
 
@@ -76,6 +78,7 @@ namespace Host
             Engine.Assign(input, "sceneLoader", loader);
             input.ControllerInput = PlayerInput(inputObject.transform, "ControllerInput", "ControllerActions", "UI");
             input.KeyboardMouseInput = PlayerInput(inputObject.transform, "KeyboardMouseInput", "KeyboardMouseActions", "General");
+            input.controllerSprites.Add(new PersistentInputManager.ControllerSprites { manufacturer = "Default", sprites = Content.Get<ControllerSpritesScriptable>("DefaultControllerSprites") });
             GameObject keyboardEvents = Obj("KeyboardEventSystem", inputObject.transform);
             keyboardEvents.AddComponent<EventSystem>();
             GameObject controllerEvents = Obj("ControllerEventSystem", inputObject.transform);

@@ -23,10 +23,12 @@ namespace Host
             title.MenuObject = Obj("Menu", root);
             title.firstSelected = title.MenuObject.AddComponent<FirstSelectedUIComponent>();
             Transform menu = title.MenuObject.transform;
+            MenuSettings settings = BuildMenuSettings(null, title);
             title.menuButtons = new[]
             {
                 Button("Continue", menu, "Continue", title.Continue),
                 Button("Play", menu, "Play", title.Play),
+                Button("Settings", menu, "Settings", settings.OpenSettings),
                 Button("Credits", menu, "Credits", () => title.ShowCredits(true)),
                 Button("Quit", menu, "Quit", title.ExitGame),
             };
@@ -41,13 +43,8 @@ namespace Host
             title.CTAObject.AddComponent<CTA>().SessionController = session;
             Button("Wishlist", title.CTAObject.transform, "Wishlist on Steam", null);
 
-            title.SettingsPanel = Obj("SettingsPanel", root, false);
-            title.LanguageTab = Add<LanguageTab>("LanguageTab", title.SettingsPanel.transform);
-            title.LanguageTab.TitleScreen = title;
-
-            var settings = Add<MenuSettings>("MenuSettings");
-            settings.SessionController = session;
-            settings.Options = Options;
+            title.SettingsPanel = settings.SettingsPanel;
+            title.LanguageTab = settings.GetComponentInChildren<LanguageTab>(true);
         }
     }
 }

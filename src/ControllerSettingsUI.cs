@@ -363,9 +363,9 @@ public class ControllerSettingsUI : MonoBehaviour
             {
                 Debug.Log("Found Identical KEY " + dupKeyboardAction.name + " in an other action!");
 
-                // A default InputBinding has no path, so applying it as an override leaves the
-                // action unbound.
-                InputBinding unbindAction = new InputBinding();
+                // An override with an empty path (and no mask) leaves every binding of the action
+                // unbound.
+                InputBinding unbindAction = new InputBinding { overridePath = "" };
             
                 dupKeyboardAction.RemoveAllBindingOverrides();
                 dupKeyboardAction.ApplyBindingOverride(unbindAction);

@@ -273,8 +273,8 @@ public class DialogueParser : MonoBehaviour
                     break;
             }
 
-            // Edit the tags
-            if (events.Count > 0)
+            // Edit the tags (only for a shown choice, or a hidden one's icons end up on the choice before it)
+            if (checkedReq && events.Count > 0)
             {
                 // The gold icon can appear together with a loot icon. Only one loot icon is shown,
                 // chosen in the order rune, item, gem, tome.

@@ -147,7 +147,8 @@ public class GameHost : MonoBehaviour
 
     private void OnDestroy()
     {
-        // The thread is null when Start returned early.
-        MainGameThread?.Abort();
+        // The game is null when Start returned early. Thread.Abort is not supported on this
+        // runtime, so the game is asked to stop and its thread ends at its next wait.
+        ActiveGame?.Stop();
     }
 }

@@ -6,6 +6,8 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using static NestVisualizer;
+using UntamedTactics.Domain;
+using Attr = UntamedTactics.Domain.Ability.Attr;
 
 /// <summary>
 /// Battle view of a unit (the base of HeroVisualizer and MinionVisualizer): places the unit on its
@@ -140,7 +142,14 @@ public class UnitVisualizer : NestObjectVisualizer
             currentTile.ExitPlaceable();
         }
 
-        base.OnRemove();
+        // Destroyed in the task queue, after the death and the other visuals queued before it.
+        TaskList.EnqueueTask(() =>
+        {
+            if (gameObject)
+            {
+                Destroy(gameObject);
+            }
+        }, 1);
     }
 
     protected virtual void OnDestroy()
@@ -558,7 +567,97 @@ public class UnitVisualizer : NestObjectVisualizer
     /// </summary>
     public void RefreshAbilityTargetingUI(bool ignoreSelf, bool show)
     {
-        throw new NotImplementedException();
+        AbilityData ability = UTVisualizer.SelectedAbility;
+        if (!show || ability == null || !IsAffectedByCurrentAbility(ignoreSelf))
+        {
+            if (AbilityTargetingUI)
+            {
+                AbilityTargetingUI.SetActive(false);
+            }
+
+            DisableHealthPreview();
+            return;
+        }
+
+        string preview = ability.DisplayName ?? ability.AbilityId;
+        bool showUI = false;
+
+        int minDamage = 0, maxDamage = 0;
+        foreach (string kind in new[] { "Physical", "Elemental", "Mental" })
+        {
+            minDamage += ability.ValueOf<int>("DamageMin" + kind);
+            maxDamage += ability.ValueOf<int>("DamageMax" + kind);
+        }
+
+        int minHeal = ability.ValueOf<int>(Attr.HealingLow.ToString());
+        int maxHeal = ability.ValueOf<int>(Attr.HealingHigh.ToString());
+        bool isOwnSide = AbilityCaster != null && AbilityCaster.OwnerId == OwnerId;
+
+        if (maxDamage > 0 && !isOwnSide)
+        {
+            preview += $"\n<color=orange>{minDamage}-{maxDamage} {UTVisualizer.InformationVisualizer.localizedDamageText}</color>";
+            // The health that would be left after the highest and the lowest damage.
+            EnableHealthPreview(healthCurrent - maxDamage, healthCurrent - minDamage);
+            showUI = true;
+        }
+        else if (maxHeal > 0 && isOwnSide)
+        {
+            preview += $"\n<color=green>{minHeal}-{maxHeal} {UTVisualizer.InformationVisualizer.localizedHealText}</color>";
+            EnableHealthPreview(Mathf.Min(healthMax, healthCurrent + minHeal), Mathf.Min(healthMax, healthCurrent + maxHeal));
+            showUI = true;
+        }
+
+        if (movable)
+        {
+            int push = ability.ValueOf<int>(Attr.Push.ToString());
+            int pull = ability.ValueOf<int>(Attr.Pull.ToString());
+            if (push > 0)
+            {
+                preview += $"\n{UTVisualizer.InformationVisualizer.localizedPushText} {push}";
+                showUI = true;
+            }
+
+            if (pull > 0)
+            {
+                preview += $"\n{UTVisualizer.InformationVisualizer.localizedPullText} {pull}";
+                showUI = true;
+            }
+        }
+
+        if (showUI && AbilityTargetingUI)
+        {
+            if (AbilityBoxtext)
+            {
+                AbilityBoxtext.text = preview;
+            }
+
+            AbilityTargetingUI.SetActive(true);
+        }
+    }
+
+    /// <summary>
+    /// The unit using the selected ability: the hero whose hand is up, or the acting enemy.
+    /// </summary>
+    private UnitVisualizer AbilityCaster => UTVisualizer.IsPlayerTurn
+        ? (UnitVisualizer)UTVisualizer.AbilityHandler.CurrentCharacter
+        : UTVisualizer.AbilityHandler.CurrentEnemy;
+
+    private void EnableHealthPreview(int low, int high)
+    {
+        if (HealthBarUI)
+        {
+            HealthBarUI.SetActive(true);
+        }
+
+        if (HealthPreviewPanel)
+        {
+            HealthPreviewPanel.SetActive(true);
+        }
+
+        if (Healthtext)
+        {
+            Healthtext.text = low == high ? $"{Mathf.Max(0, low)}/{healthMax}" : $"{Mathf.Max(0, low)}-{Mathf.Max(0, high)}/{healthMax}";
+        }
     }
 
     /// <summary>
@@ -566,7 +665,20 @@ public class UnitVisualizer : NestObjectVisualizer
     /// </summary>
     public bool IsAffectedByCurrentAbility(bool ignoreSelf)
     {
-        throw new NotImplementedException();
+        AbilityData ability = UTVisualizer.SelectedAbility;
+        if (ability == null || !isAlive)
+        {
+            return false;
+        }
+
+        UnitVisualizer caster = AbilityCaster;
+        if (caster == this)
+        {
+            return !ignoreSelf && ability.ValueOf<bool>(Attr.AffectsSelf.ToString());
+        }
+
+        bool ally = caster != null && caster.OwnerId == OwnerId;
+        return ally ? ability.ValueOf<bool>(Attr.AffectsAllies.ToString()) : ability.ValueOf<bool>(Attr.AffectsEnemies.ToString());
     }
 
     /// <summary>
@@ -574,7 +686,24 @@ public class UnitVisualizer : NestObjectVisualizer
     /// </summary>
     public void SetCollidedDamageTargetUI(UnitVisualizer source)
     {
-        throw new NotImplementedException();
+        // The same collision rule as for obstacles: a fixed knockback of 7 through the damage
+        // formula, with the source's attack damage and this unit's push damage reduction.
+        int attackDamage = source != null ? source.Value<int>(UntamedTactics.Domain.Unit.UnitAttr.AttackDamage.ToString()) : 0;
+        int reduction = Value<int>(UntamedTactics.Domain.Unit.UnitAttr.PushDamageReduction.ToString());
+        int damage = UntamedTactics.GameAPI.CalculateDamage(attackDamage, 7, reduction);
+
+        if (AbilityBoxtext)
+        {
+            AbilityBoxtext.text =
+                $"{UTVisualizer.InformationVisualizer.localizedCollisionDamageText} \n <color=orange>{damage} {UTVisualizer.InformationVisualizer.localizedDamageText}</color>";
+        }
+
+        if (AbilityTargetingUI)
+        {
+            AbilityTargetingUI.SetActive(true);
+        }
+
+        EnableHealthPreview(healthCurrent - damage, healthCurrent - damage);
     }
 
     public void DisableHealthPreview()
@@ -702,7 +831,36 @@ public class UnitVisualizer : NestObjectVisualizer
 
     public virtual IEnumerator DoUnitUseAbility(TriggerData data)
     {
-        throw new NotImplementedException();
+        AbilityData ability = data.Parameters.Length > 1 ? data.Parameters[1] as AbilityData : null;
+        TileVisualizer target = data.Parameters.Length > 2 && data.Parameters[2] is int tileId
+            ? Registry.GetNestObjectVisualizer(tileId) as TileVisualizer
+            : null;
+
+        if (this is HeroVisualizer hero)
+        {
+            // The card counts as played this round (it comes back at RoundEnd).
+            if (ability != null)
+            {
+                hero.AddToCardsPlayed(ability.AbilityId);
+            }
+        }
+        else if (this is MinionVisualizer minion && ability != null && target != null && currentTile != null)
+        {
+            // An enemy shows where it aims before the effect lands.
+            yield return StartCoroutine(minion.ShowAbilityArea(this, currentTile, target, ability));
+        }
+
+        if (target != null)
+        {
+            TurnCharacterToTile(target);
+        }
+
+        if (CharacterAnimator)
+        {
+            CharacterAnimator.SetTrigger("Attack");
+        }
+
+        yield return new WaitForSeconds(0.3f / animationSpeed);
     }
 
     public virtual void OnUnitDeath(TriggerData data)
@@ -721,7 +879,32 @@ public class UnitVisualizer : NestObjectVisualizer
     /// </summary>
     public virtual IEnumerator DoUnitDeath()
     {
-        throw new NotImplementedException();
+        if (CharacterAnimator)
+        {
+            CharacterAnimator.SetBool("IsDead", true);
+            CharacterAnimator.SetTrigger("Death");
+        }
+
+        if (HealthBarUI)
+        {
+            HealthBarUI.SetActive(false);
+        }
+
+        if (HighlightArrow)
+        {
+            HighlightArrow.SetActive(false);
+        }
+
+        yield return new WaitForSeconds(0.5f / animationSpeed);
+
+        if (currentTile != null && currentTile.Character == this)
+        {
+            currentTile.ExitPlaceable();
+        }
+
+        UTVisualizer.TurnOrderHandler.UpdateOrder();
+        UTVisualizer.TurnHandler.RemoveHero(this);
+        UTVisualizer.TurnHandler.RemoveEnemy(this);
     }
 
     protected void SpawnTextPopup(string text, Color color)

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using UntamedTactics.Domain.Unit;
 using UntamedTactics.Overworld.Domain.GameDesign.Loot;
 
 namespace UntamedTactics
@@ -26,12 +28,14 @@ namespace UntamedTactics
         /// </summary>
         public List<int> GetWalkPath(int unitId, int tileId)
         {
-            throw new NotImplementedException();
+            var unit = GameFlow.UnitById(unitId);
+            return unit == null ? new List<int>() : GameFlow.WalkPath(unit, tileId);
         }
 
         public List<int> GetNeighbourTiles(int tileId)
         {
-            throw new NotImplementedException();
+            var tile = GameFlow.TileById(tileId);
+            return tile == null ? new List<int>() : GameFlow.Neighbours(tile).Select(t => t.Id).ToList();
         }
 
         /// <summary>
@@ -40,7 +44,28 @@ namespace UntamedTactics
         /// </summary>
         public List<int> GetLineAttackLane(int fromTileId, int toTileId, int range, bool nonDiagonal, string casterId = null)
         {
-            throw new NotImplementedException();
+            var from = GameFlow.TileById(fromTileId);
+            var to = GameFlow.TileById(toTileId);
+            if (from == null || to == null || from == to)
+            {
+                return new List<int>();
+            }
+
+            int dx = Math.Sign(to.X - from.X), dy = Math.Sign(to.Y - from.Y);
+            if (nonDiagonal && dx != 0 && dy != 0)
+            {
+                // Off the grid lines, the lane follows the longer axis.
+                if (Math.Abs(to.X - from.X) >= Math.Abs(to.Y - from.Y))
+                {
+                    dy = 0;
+                }
+                else
+                {
+                    dx = 0;
+                }
+            }
+
+            return Lane(from, dx, dy, range);
         }
 
         /// <summary>
@@ -48,17 +73,80 @@ namespace UntamedTactics
         /// </summary>
         public List<int> GetQueenLanes(int fromTileId, int range, bool nonDiagonal, string casterId = null)
         {
-            throw new NotImplementedException();
+            var from = GameFlow.TileById(fromTileId);
+            var lanes = new List<int>();
+            if (from == null)
+            {
+                return lanes;
+            }
+
+            for (int dx = -1; dx <= 1; dx++)
+            {
+                for (int dy = -1; dy <= 1; dy++)
+                {
+                    if ((dx == 0 && dy == 0) || (nonDiagonal && dx != 0 && dy != 0))
+                    {
+                        continue;
+                    }
+
+                    lanes.AddRange(Lane(from, dx, dy, range));
+                }
+            }
+
+            return lanes;
         }
 
+        /// <summary>
+        /// The tiles from a tile outward in one direction, up to range, ending at the map's edge
+        /// or a missing tile.
+        /// </summary>
+        private List<int> Lane(MainGameFlow.BattleTile from, int dx, int dy, int range)
+        {
+            var lane = new List<int>();
+            for (int step = 1; step <= range; step++)
+            {
+                var tile = GameFlow.TileAt(from.X + dx * step, from.Y + dy * step);
+                if (tile == null)
+                {
+                    break;
+                }
+
+                lane.Add(tile.Id);
+            }
+
+            return lane;
+        }
+
+        /// <summary>
+        /// The tile and every tile up to range steps away, diagonals counted as one step.
+        /// </summary>
         public List<int> GetSquareRange(int tileId, int range)
         {
-            throw new NotImplementedException();
+            return Area(tileId, (dx, dy) => Math.Max(Math.Abs(dx), Math.Abs(dy)) <= range);
         }
 
+        /// <summary>
+        /// The tile and every tile within a round area of that radius (dx² + dy² ≤ range² + 1, so
+        /// a radius of 2 reaches (2, 1) but not (2, 2)); radius 0 is the tile alone.
+        /// </summary>
         public List<int> GetCircleRange(int tileId, int range)
         {
-            throw new NotImplementedException();
+            return Area(tileId, (dx, dy) => range <= 0 ? dx == 0 && dy == 0 : dx * dx + dy * dy <= range * range + 1);
+        }
+
+        private List<int> Area(int tileId, Func<int, int, bool> inside)
+        {
+            var center = GameFlow.TileById(tileId);
+            if (center == null || center.IsHidden)
+            {
+                return new List<int>();
+            }
+
+            return GameFlow.Tiles
+                .Where(t => !t.IsHidden && inside(t.X - center.X, t.Y - center.Y))
+                .OrderBy(t => Math.Abs(t.X - center.X) + Math.Abs(t.Y - center.Y)).ThenBy(t => t.Y).ThenBy(t => t.X)
+                .Select(t => t.Id)
+                .ToList();
         }
 
         /// <summary>
@@ -66,7 +154,7 @@ namespace UntamedTactics
         /// </summary>
         public void WinBattle()
         {
-            throw new NotImplementedException();
+            GameFlow.ForceVictory();
         }
 
         /// <summary>
@@ -77,14 +165,48 @@ namespace UntamedTactics
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// The damage at a critical step of 1 (a plain hit): CalculateDamage(1, damage, level,
+        /// pierce).
+        /// </summary>
         public static int CalculateDamage(int level, int damage, int pierce)
         {
-            throw new NotImplementedException();
+            return CalculateDamage(1, damage, level, pierce);
         }
 
+        /// <summary>
+        /// Damage of a hit: the base damage grows by 10% for each level above 1 and by 50% for
+        /// each critical step above 1 (1 is a plain hit, 2 a critical one), rounded down, then
+        /// the reduction is taken off; never below 0. For example, (1, 10, 3, 2) is 12-2 = 10 and
+        /// (2, 10, 1, 0) is 15.
+        /// </summary>
         public static int CalculateDamage(int critical, int damage, int level, int reduction)
         {
-            throw new NotImplementedException();
+            long scaled = damage;
+            scaled = scaled * (100 + 10 * Math.Max(0, level - 1)) / 100;
+            scaled = scaled * (100 + 50 * Math.Max(0, critical - 1)) / 100;
+            return (int) Math.Max(0, scaled - reduction);
+        }
+
+        /// <summary>
+        /// The damage a rolled hit deals to a target: CalculateDamage with the attacker's level,
+        /// critical step 2 on a critical hit, the target's defense as reduction, then the target's
+        /// resistance to that damage: Weak takes a quarter off, Strong half, Immune all.
+        /// </summary>
+        public static int CalculateHitDamage(int rolled, int level, bool critical, int defense, ResistanceLevel resistance)
+        {
+            int damage = CalculateDamage(critical ? 2 : 1, rolled, level, defense);
+            switch (resistance)
+            {
+                case ResistanceLevel.Weak:
+                    return damage * 3 / 4;
+                case ResistanceLevel.Strong:
+                    return damage / 2;
+                case ResistanceLevel.Immune:
+                    return 0;
+                default:
+                    return damage;
+            }
         }
 
         /// <summary>

@@ -152,7 +152,8 @@ namespace UnityEngine.InputSystem
         /// Stand-in entry point: the user types a control, e.g. "&lt;Keyboard&gt;/k" (a bare "k" means a keyboard key;
         /// "&lt;Mouse&gt;/leftButton" and "&lt;Gamepad&gt;/buttonSouth" work too). The control (and, for a key,
         /// Keyboard.anyKey) reads as pressed this frame, and a pending interactive rebinding that does not exclude the
-        /// path completes with it. It does not perform actions bound to the key: use PerformAction for that.
+        /// path completes with it. Otherwise every enabled action with a binding whose effective path is that control
+        /// (its override, else its path) is performed, as a press of that key performs the actions bound to it.
         /// </summary>
         public static void TypeKey(string controlPath)
         {
@@ -170,8 +171,22 @@ namespace UnityEngine.InputSystem
             else if (Gamepad.current != null && string.Equals(layout, "Gamepad", StringComparison.OrdinalIgnoreCase))
                 Gamepad.current.Button(controlName)?.Tap();
 
+            bool rebound = false;
             foreach (InputActionRebindingExtensions.RebindingOperation op in pendingRebinds.ToArray())
-                if (!op.Excludes(path)) op.Complete(path);
+                if (!op.Excludes(path))
+                {
+                    op.Complete(path);
+                    rebound = true;
+                }
+            if (rebound) return;
+            foreach (InputAction action in enabledActions.ToArray())
+            {
+                if (!action.enabled || action.bindingList == null) continue;
+                InputActionAsset asset = action.actionMap?.asset;
+                if (!ReferenceEquals(asset, null) && !Object.Alive(asset)) continue;
+                if (action.bindingList.Any(b => string.Equals(ControlPaths.Normalize(b.effectivePath), path, StringComparison.OrdinalIgnoreCase)))
+                    action.Trigger(1f);
+            }
         }
 
         /// <summary>Stand-in entry point: moves the mouse pointer (Mouse.current.position).</summary>
@@ -201,9 +216,13 @@ namespace UnityEngine.InputSystem
             RaiseDeviceChange(device, InputDeviceChange.Disconnected);
         }
 
-        /// <summary>A fresh process: only the keyboard and mouse, no enabled actions, no pending rebinding.</summary>
+        /// <summary>A fresh process: only the keyboard and mouse, nothing pressed and the pointer at the origin, no enabled
+        /// actions, no pending rebinding.</summary>
         internal static void Reset()
         {
+            foreach (InputControl control in Keyboard.current.controls.Concat(Mouse.current.controls))
+                if (control is ButtonControl button) button.Clear();
+            Mouse.current.position.Set(default);
             attached.RemoveAll(d => !(d is Keyboard || d is Mouse));
             Gamepad.current = null;
             onDeviceChange = null;
@@ -244,6 +263,13 @@ namespace UnityEngine.InputSystem.Controls
         public bool isPressed => m_Held || wasPressedThisFrame;
 
         internal void Tap() => m_PressFrame = Time.frameCount;
+
+        /// <summary>Released and never pressed (a fresh process).</summary>
+        internal void Clear()
+        {
+            m_Held = false;
+            m_PressFrame = int.MinValue;
+        }
 
         internal void SetHeld(bool held)
         {

@@ -22,6 +22,22 @@ namespace Nest.Game
 
         public MainGameFlow Flow { get; }
 
+        private readonly CancellationTokenSource stopping = new CancellationTokenSource();
+
+        /// <summary>
+        /// Set by Stop: the game thread ends at its next wait.
+        /// </summary>
+        public bool IsStopping => stopping.IsCancellationRequested;
+
+        /// <summary>
+        /// Asks the game thread to end (the scene that showed the game is gone). The thread checks
+        /// it wherever it waits, so it ends within a short while.
+        /// </summary>
+        public void Stop()
+        {
+            stopping.Cancel();
+        }
+
         /// <summary>
         /// Starts the game thread and returns it. An exception that ends the game is logged, and
         /// the thread stops.
@@ -35,6 +51,9 @@ namespace Nest.Game
                     Run();
                 }
                 catch (ThreadInterruptedException)
+                {
+                }
+                catch (OperationCanceledException)
                 {
                 }
                 catch (Exception e)
@@ -55,7 +74,7 @@ namespace Nest.Game
         /// </summary>
         protected virtual void Run()
         {
-            throw new NotImplementedException();
+            Flow.Run(stopping.Token);
         }
     }
 }

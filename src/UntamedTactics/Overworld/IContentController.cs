@@ -26,5 +26,19 @@ namespace UntamedTactics.Overworld
         void LoadContent(string id);
 
         void LoadContent(List<string> ids);
+
+        /// <summary>
+        /// The unlocked loot: currencies (ResourcePool), gems, runes, items and tomes.
+        /// </summary>
+        List<LootItem> LootItemPool { get; }
+
+        /// <summary>
+        /// The currency cards' loot (gold, artefacts, upgrades).
+        /// </summary>
+        List<LootItem> ResourcePool { get; }
+
+        Artefact GenerateArtefact(Rarity minRarity = Rarity.Common, Rarity maxRarity = Rarity.Mythic);
+
+        UpgradeLoot GenerateUpgrade(Rarity minRarity = Rarity.Common, Rarity maxRarity = Rarity.Mythic);
     }
 }

@@ -1,10 +1,14 @@
 namespace Nest.Core.Util
 {
     /// <summary>
-    /// The kind of a generated hero phrase (PGHeroPhrasesDataCard). The scripts name no kind, so
-    /// none is declared yet; the design data that brings phrases adds its kinds here.
+    /// The kind of a generated hero phrase (PGHeroPhrasesDataCard). A dialogue line names a kind as
+    /// a placeholder, for example "{Greeting}" (OverworldAPI.ReplacePGText).
     /// </summary>
     public enum PhraseType
     {
+        Greeting,
+        Boast,
+        Worry,
+        Farewell
     }
 }

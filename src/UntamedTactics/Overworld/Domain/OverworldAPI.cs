@@ -421,17 +421,133 @@ namespace UntamedTactics.Overworld.Domain
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// Grants the chapter achievement of every chapter finished so far (those within the
+        /// account's unlocked chapter count, or complete in the campaign) and, once all are
+        /// finished, the campaign achievement. Granting one already held does nothing.
+        /// </summary>
         public void CheckForAllCampaignCompletionAchievements()
         {
-            throw new NotImplementedException();
+            var campaign = Campaign;
+            if (campaign?.Chapters == null || achievementsController == null)
+            {
+                return;
+            }
+
+            var unlocked = Progression?.CampaignChaptersUnlocked ?? 0;
+            var finished = 0;
+            for (var i = 0; i < campaign.Chapters.Count; i++)
+            {
+                var chapter = campaign.Chapters[i];
+                if (i >= unlocked && (chapter == null || !chapter.IsComplete))
+                {
+                    continue;
+                }
+
+                finished++;
+                if (Enum.TryParse("CampaignChapter" + (i + 1), out Other.Achievement.AchievementType type))
+                {
+                    achievementsController.ProgressAchievement(type, 1);
+                }
+            }
+
+            if (campaign.Chapters.Count > 0 && finished == campaign.Chapters.Count)
+            {
+                achievementsController.ProgressAchievement(Other.Achievement.AchievementType.CampaignComplete, 1);
+            }
         }
 
         /// <summary>
-        /// Fills the generated placeholders of a dialogue line (heroes, region, words).
+        /// Fills the generated placeholders of a dialogue line (heroes, region, words): {PC1}-{PC3}
+        /// are the party's heroes, {region} the region being visited, {location} and {elite} a
+        /// generated place and elite name, {word} a random entry of the word list with that
+        /// PropertyName (PGWordDBDataCard of this run's generator), and a PhraseType name a hero
+        /// phrase (PGHeroPhrasesDataCard). A placeholder with nothing to fill it stays as written.
         /// </summary>
         public string ReplacePGText(string text)
         {
-            throw new NotImplementedException();
+            if (string.IsNullOrEmpty(text) || text.IndexOf('{') < 0)
+            {
+                return text;
+            }
+
+            var result = new System.Text.StringBuilder();
+            var start = 0;
+            while (start < text.Length)
+            {
+                var open = text.IndexOf('{', start);
+                var close = open < 0 ? -1 : text.IndexOf('}', open + 1);
+                if (open < 0 || close < 0)
+                {
+                    result.Append(text, start, text.Length - start);
+                    break;
+                }
+
+                result.Append(text, start, open - start);
+                var token = text.Substring(open + 1, close - open - 1);
+                result.Append(PGValue(token.Trim()) ?? text.Substring(open, close - open + 1));
+                start = close + 1;
+            }
+
+            return result.ToString();
+        }
+
+        /// <summary>
+        /// The text for one placeholder, or null when there is none.
+        /// </summary>
+        private string PGValue(string token)
+        {
+            if (token.Length == 3 && token.StartsWith("PC") && char.IsDigit(token[2]))
+            {
+                var heroes = ActiveParty?.Heroes?.Where(h => h != null).ToList();
+                var index = token[2] - '1';
+                return heroes != null && index >= 0 && index < heroes.Count ? heroes[index].DisplayName : null;
+            }
+
+            if (token == "region")
+            {
+                return CurrentRegion?.DisplayName;
+            }
+
+            if (Enum.IsDefined(typeof(Nest.Core.Util.PhraseType), token))
+            {
+                var phrases = UnityEngine.Object.FindObjectsOfType<PGHeroPhrasesDataCard>()
+                    .FirstOrDefault(p => p.HeroPhrases.Any(x => x.PhraseType.ToString() == token));
+                return phrases?.GetPhrase(token);
+            }
+
+            var words = WordDB;
+            if (words == null)
+            {
+                return null;
+            }
+
+            bool HasList(string property) => words.PGWords.Any(w => w != null && w.PropertyName == property && w.PropertyValue.Count > 0);
+
+            if (token == "location")
+            {
+                return HasList("location-base") && HasList("location-prefix") ? words.GenerateLocationName() : null;
+            }
+
+            if (token == "elite")
+            {
+                return HasList("name") && HasList("title-prefix") && HasList("title-suffix") ? words.GenerateEliteName() : null;
+            }
+
+            var list = words.PGWords.FirstOrDefault(w => w != null && w.PropertyName == token && w.PropertyValue.Count > 0);
+            return list?.GetRandomValue();
+        }
+
+        /// <summary>
+        /// The word lists of this run's generator (the word DB naming it), else any loaded one.
+        /// </summary>
+        private PGWordDBDataCard WordDB
+        {
+            get
+            {
+                var all = UnityEngine.Object.FindObjectsOfType<PGWordDBDataCard>();
+                return all.FirstOrDefault(db => ReferenceEquals(db.PGSessionDataCard, worldBuilder)) ?? all.FirstOrDefault();
+            }
         }
 
         #endregion

@@ -23,6 +23,27 @@ namespace UntamedTactics.Overworld.Domain.GameDesign
             /// For DefeatEnemies battles: how many enemies are to be defeated.
             /// </summary>
             public int SurvivalRoundTarget;
+
+            /// <summary>
+            /// Where the party's heroes stand at the start, in party order.
+            /// </summary>
+            public List<UnitSpawn> HeroSpawns = new List<UnitSpawn>();
+
+            /// <summary>
+            /// The minions of this layout (Unit is the minion card's name) and where they stand.
+            /// </summary>
+            public List<UnitSpawn> MinionSpawns = new List<UnitSpawn>();
+        }
+
+        /// <summary>
+        /// A unit placed on a cell of the map by a layout.
+        /// </summary>
+        [Serializable]
+        public class UnitSpawn
+        {
+            public string Unit;
+            public int X;
+            public int Y;
         }
 
         /// <summary>
@@ -31,6 +52,14 @@ namespace UntamedTactics.Overworld.Domain.GameDesign
         [Serializable]
         public class TileData
         {
+            public int X;
+            public int Y;
+
+            /// <summary>
+            /// The tile type's name (a TileTypeDataCard.Name, e.g. "XX_Grass"), or "Hidden" for no
+            /// tile.
+            /// </summary>
+            public string Type;
         }
 
         public int Width { get; set; }

@@ -17,7 +17,15 @@ namespace UntamedTactics.Overworld.Domain.Other
             PGExpert,
             MAX_UPGRADES,
             RunesmithLorraine,
-            MerchantDorian
+            MerchantDorian,
+
+            // Campaign completion: one a chapter (by its place in the campaign), and the whole
+            // campaign.
+            CampaignChapter1,
+            CampaignChapter2,
+            CampaignChapter3,
+            CampaignChapter4,
+            CampaignComplete
         }
 
         public AchievementType AchievementId { get; set; }

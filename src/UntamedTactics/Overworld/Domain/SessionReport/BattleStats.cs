@@ -3,7 +3,7 @@ using System;
 namespace UntamedTactics.Overworld.Domain.SessionReport
 {
     /// <summary>
-    /// The statistics of a fought battle.
+    /// What happened in one battle so far.
     /// </summary>
     [Serializable]
     public class BattleStats
@@ -11,5 +11,12 @@ namespace UntamedTactics.Overworld.Domain.SessionReport
         public BattleStats()
         {
         }
+
+        public int Rounds;
+        public int EnemiesDefeated;
+        public int HeroesDefeated;
+        public int DamageDealt;
+        public int DamageTaken;
+        public int AbilitiesUsed;
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Runtime.Serialization;
 
 namespace UntamedTactics.Overworld.Domain.GameDesign.Battle
@@ -14,6 +15,15 @@ namespace UntamedTactics.Overworld.Domain.GameDesign.Battle
         /// Name of the gem card socketed into this ability; null or empty when the socket is empty.
         /// </summary>
         public string Gem { get; set; }
+
+        /// <summary>
+        /// Starts with an empty list of tags (Attr.Tags), which the class it belongs to and the
+        /// ability's own kind (e.g. "Reaction") are added to.
+        /// </summary>
+        public AbilityData()
+        {
+            UpdateValue(UntamedTactics.Domain.Ability.Attr.Tags.ToString(), new List<string>());
+        }
 
         /// <summary>
         /// A copy with the same id, names and gem and its own attribute bag (the values themselves

@@ -24,11 +24,33 @@ namespace UntamedTactics.Overworld.Domain.GameDesign.Loot
         public Cost SellPrice { get; set; }
 
         /// <summary>
-        /// Rolls a buy price for this item; the card keeps the result as its RolledBuyPrice.
+        /// The lowest and highest buy price of each rarity, in gold; a rarity above Legendary
+        /// (Mythic, Elite) uses the last band.
+        /// </summary>
+        private static readonly int[,] PriceBands =
+        {
+            { 20, 30 },   // Common
+            { 35, 50 },   // Uncommon
+            { 60, 80 },   // Rare
+            { 90, 120 },  // Epic
+            { 140, 180 }, // Legendary
+            { 200, 250 }, // Mythic and above
+        };
+
+        /// <summary>
+        /// Rolls a buy price for this item within the band of its rarity (inclusive) and makes it
+        /// the item's BuyPrice; the card keeps the result as its RolledBuyPrice. Paid in gold.
         /// </summary>
         public virtual Cost EvaluateItemPrice()
         {
-            throw new NotImplementedException();
+            var band = Math.Max(0, Math.Min((int)Rarity, PriceBands.GetLength(0) - 1));
+            var cost = new Cost
+            {
+                Amount = Nest.Core.Util.RNG.Range(PriceBands[band, 0], PriceBands[band, 1] + 1),
+                CostCurrency = Currency.Depth,
+            };
+            BuyPrice = cost;
+            return cost;
         }
     }
 }
