@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
@@ -24,7 +25,9 @@ namespace Host
             Engine.RegisterScene("TitleScreen", BuildTitleScreen);
             Engine.RegisterScene("Run", BuildRunScene);
             Engine.RegisterScene("Battle", BuildBattle);
+            Engine.RegisterScene("WorldMap", BuildWorldMap);
             Engine.RegisterScene("LoadingScreen", () => { });
+            RegisterCinematics();
         }
 
         static SessionController Session => Content.Get<SessionController>("SessionController");
@@ -95,6 +98,7 @@ namespace Host
             sound.AudioSourceMusic.loop = true;
             sound.AudioSourceAmbient = Add<AudioSource>("Ambience", sound.transform);
             sound.AudioSourceAmbient.loop = true;
+            sound.AmbientTracks = new[] { "AmbientMap", "AmbientCamp", "AmbientBattle", "AmbientWind" }.Select(Clip).ToArray();
             sound.NarratorDialogue = Add<NarratorDialogue>("NarratorDialogue", sound.transform);
             sound.NarrationController = Add<NarrationController>("NarrationController", sound.transform);
             sound.NarrationController.GameDesign = session.GameDesignCard;
@@ -104,6 +108,7 @@ namespace Host
 
             var achievements = Add<AchievementsUI>("AchievementsUI");
             achievements.SessionController = session;
+            NarrationAndAchievementParts(sound, achievements);
         }
 
         static PlayerInput PlayerInput(Transform parent, string name, string actions, string defaultMap)

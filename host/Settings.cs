@@ -52,6 +52,7 @@ namespace Host
             settings.DebugPanel = Obj("DebugPanel", panel, false);
             Button("WinBattle", settings.DebugPanel.transform, "Win Battle", settings.WinBattle);
             Button("LoseBattle", settings.DebugPanel.transform, "Lose Battle", settings.LoseBattle);
+            BuildDebugMenu(settings.DebugPanel.transform);
 
             // The options panel: the tab buttons, their pages, and the way back.
             settings.OptionsPanel = Obj("OptionsPanel", panel, false);

@@ -236,14 +236,14 @@ public class CharacterDetails : MonoBehaviour
 
     void SetupStats(Hero character)
     {
-        var hp = character.ValueOf<int>(UnitAttr.BaseHealth.ToString());
+        var hp = character.ValueOf<int>(UnitAttr.MaxHealth.ToString());
         var attack = character.ValueOf<int>(UnitAttr.Attack.ToString());
-        var defence = character.ValueOf<int>(UnitAttr.Defence.ToString());
-        var speed = character.ValueOf<int>(UnitAttr.Initiative.ToString());
-        var movementrange = character.ValueOf<int>(UnitAttr.MoveRange.ToString());
-        var criticalHitChance = character.ValueOf<int>(UnitAttr.CriticalHitChance.ToString());
-        var criticalHitDamage = character.ValueOf<int>(UnitAttr.CriticalHitDamage.ToString());
-        var defencePhysical = character.ValueOf<int>(UnitAttr.DefencePhysical.ToString());
+        var defence = character.ValueOf<int>(UnitAttr.Defense.ToString());
+        var speed = character.ValueOf<int>(UnitAttr.Speed.ToString());
+        var movementrange = character.ValueOf<int>(UnitAttr.Move.ToString());
+        var criticalHitChance = character.ValueOf<int>(UnitAttr.CriticalChance.ToString());
+        var criticalHitDamage = character.ValueOf<int>(UnitAttr.CriticalDamageBonus.ToString());
+        var defencePhysical = character.ValueOf<int>(UnitAttr.Dodge.ToString());
 
         if (HealthText)
             HealthText.text = $"<color=white>{hp}</color>";

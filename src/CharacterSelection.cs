@@ -482,12 +482,11 @@ public class CharacterSelection : MonoBehaviour
     {
         var health = character.ValueOf<int>(UntamedTactics.Domain.Unit.UnitAttr.MaxHealth.ToString());
         var attack = character.ValueOf<int>(UntamedTactics.Domain.Unit.UnitAttr.Attack.ToString());
-        // The Defense label shows the Protection attribute.
-        var defense = character.ValueOf<int>(UntamedTactics.Domain.Unit.UnitAttr.Protection.ToString());
+        var defense = character.ValueOf<int>(UntamedTactics.Domain.Unit.UnitAttr.Defense.ToString());
         var spd = character.ValueOf<int>(UntamedTactics.Domain.Unit.UnitAttr.Speed.ToString());
         var move = character.ValueOf<int>(UntamedTactics.Domain.Unit.UnitAttr.Move.ToString());
-        var critChance = character.ValueOf<int>(UntamedTactics.Domain.Unit.UnitAttr.CritChance.ToString());
-        var critPower = character.ValueOf<int>(UntamedTactics.Domain.Unit.UnitAttr.CritDamage.ToString());
+        var critChance = character.ValueOf<int>(UntamedTactics.Domain.Unit.UnitAttr.CriticalChance.ToString());
+        var critPower = character.ValueOf<int>(UntamedTactics.Domain.Unit.UnitAttr.CriticalDamageBonus.ToString());
         var dodge = character.ValueOf<int>(UntamedTactics.Domain.Unit.UnitAttr.Dodge.ToString());
 
         // Every stat is shown as a whole number wrapped in white rich-text color tags.

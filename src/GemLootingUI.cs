@@ -294,8 +294,8 @@ public class GemLootingUI : MonoBehaviour
             Portraits[i].sprite = heroData.PortraitCircle;
             
             var allAbilities = party.Heroes[i].Abilities;
-            // The gem's compatibility is checked against each ability's CardGroups attribute.
-            var compatibleAbilities = allAbilities.Where(a => CurrentGem.CanApplyOnAbility(a.ValueOf<List<string>>(Attr.CardGroups.ToString()))).ToList();
+            // The gem's compatibility is checked against each ability's AbilityTags attribute.
+            var compatibleAbilities = allAbilities.Where(a => CurrentGem.CanApplyOnAbility(a.ValueOf<List<string>>(Attr.AbilityTags.ToString()))).ToList();
             
             SetupAbilities(allAbilities, compatibleAbilities, i, party.Heroes[i].Id);
             CharacterPanels[i].SetActive(true);

@@ -59,7 +59,7 @@ public class LevelingUI : MonoBehaviour
     /// </summary>
     private string[] attributeNames = new string[]
     {
-        "MaxHealth", "Attack", "Defense", "Speed", "Move", "CritChance", "CritDamage", "Dodge"
+        "MaxHealth", "Attack", "Defense", "Speed", "Move", "CriticalChance", "CriticalDamageBonus", "Dodge"
     };
     [Header("Ability Selection")]
     [HideInInspector]
@@ -361,10 +361,10 @@ public class LevelingUI : MonoBehaviour
             case "MaxHealth":
                 readableName = LocalizationHandler.Localize("Health");
                 break;
-            case "CritChance":
+            case "CriticalChance":
                 readableName = $"Critical Hit %";
                 break;
-            case "CritDamage":
+            case "CriticalDamageBonus":
                 readableName = LocalizationHandler.Localize("Critical Damage");
                 break;
             case "Dodge":

@@ -48,8 +48,8 @@ public class TomeLootingUI : MonoBehaviour
 
     private string[] attributeNames =
     {
-        "MaxHealth", "Attack", "Defense", "Speed", "Move", "CritChance",
-        "CritDamage", "Dodge"
+        "MaxHealth", "Attack", "Defense", "Speed", "Move", "CriticalChance",
+        "CriticalDamageBonus", "Dodge"
     };
 
     public TextMeshProUGUI[] AttributeValueTextsFirst;
@@ -282,10 +282,10 @@ public class TomeLootingUI : MonoBehaviour
             case "MaxHealth":
                 newAttributeName = LocalizationHandler.Localize("Health");
                 break;
-            case "CritChance":
+            case "CriticalChance":
                 newAttributeName = LocalizationHandler.Localize("Critical %");
                 break;
-            case "CritDamage":
+            case "CriticalDamageBonus":
                 newAttributeName = LocalizationHandler.Localize("Critical Damage");
                 break;
         }

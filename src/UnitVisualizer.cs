@@ -288,8 +288,11 @@ public class UnitVisualizer : NestObjectVisualizer
 
     public virtual void OnMaxHealthUpdate(int health)
     {
-        // Applied in the task queue so the bar changes in order with the damage shown before it.
-        TaskList.EnqueueTask(() => { healthMax = health; });
+        // The unit's MaxHealth (MAX_HEALTH) when it has one: heroes call this for their Health,
+        // which is their current health. Applied in the task queue so the bar changes in order
+        // with the damage shown before it.
+        int max = Value<int>("MaxHealth");
+        TaskList.EnqueueTask(() => { healthMax = max > 0 ? max : health; });
     }
 
     public virtual void OnPlayedStateChange(bool played)

@@ -200,7 +200,10 @@ namespace UntamedTactics
                 actor.OnActionAnswered += (a, id, payload) => answers.Add(Tuple.Create(a, id, payload));
             }
 
-            Setup();
+            if (!IsSetUp)
+            {
+                Setup();
+            }
 
             bool? outcome = CheckEnd();
             while (outcome == null)
@@ -247,8 +250,15 @@ namespace UntamedTactics
             }
         }
 
-        private void Setup()
+        public bool IsSetUp { get; private set; }
+
+        /// <summary>
+        /// Sends the players, builds the tiles of the selected layout, places the party's heroes
+        /// and the layout's minions, and sends BattleStart. Run does it first unless it was done.
+        /// </summary>
+        public void Setup()
         {
+            IsSetUp = true;
             HumanPlayer = Context.Actors.FirstOrDefault(a => !(a is AIActor))?.Player
                           ?? Context.Players.FirstOrDefault();
             EnemyPlayer = Context.Actors.OfType<AIActor>().FirstOrDefault()?.Player

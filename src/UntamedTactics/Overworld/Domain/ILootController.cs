@@ -10,7 +10,7 @@ namespace UntamedTactics.Overworld.Domain
     {
         /// <summary>
         /// A reward of a concrete type (currency, experience or loot) for the requested kind, with
-        /// its amount and, for loot, the loot card name in RewardId.
+        /// its amount and its loot card's name in RewardId; null for None (no reward).
         /// </summary>
         EncounterReward GenerateEncounterReward(EncounterReward.EncounterRewardType type, Rarity maxRarity = Rarity.Common);
     }

@@ -19,19 +19,19 @@ namespace UntamedTactics.Overworld.Domain
         }
 
         /// <summary>
-        /// Turns a request into a concrete reward. None (the exit node of a region) gives a reward
-        /// of kind None worth nothing; CharacterPick (a battle node) one gem, rune, item or tome of
+        /// Turns a request into a concrete reward. None (the exit node of a region) gives no reward
+        /// (null): the exit pays the region's completion reward instead; CharacterPick (a battle node) one gem, rune, item or tome of
         /// at most maxRarity for a hero to take; Random any unlocked loot of at most maxRarity,
         /// currencies included; RegionCompletionReward the upgrades of an upgrades card;
-        /// ArtefactReward the artefacts of an artefact card. Loot rewards carry the loot card's
-        /// name as RewardId, currency rewards their amount.
+        /// ArtefactReward the artefacts of an artefact card. Every reward carries its loot card's
+        /// name as RewardId and, for currencies, their amount.
         /// </summary>
         public EncounterReward GenerateEncounterReward(EncounterReward.EncounterRewardType type, Rarity maxRarity = Rarity.Common)
         {
             switch (type)
             {
                 case EncounterReward.EncounterRewardType.None:
-                    return new EncounterReward { Type = EncounterReward.EncounterRewardType.None, RewardAmount = 0, RewardId = "" };
+                    return null;
                 case EncounterReward.EncounterRewardType.CharacterPick:
                     return FromLoot(Pick(contentController.LootItemPool
                         .Where(l => l != null && !contentController.ResourcePool.Contains(l) && l.Rarity <= maxRarity).ToList(), type, maxRarity));
@@ -64,7 +64,7 @@ namespace UntamedTactics.Overworld.Domain
             {
                 Type = KindOf(loot),
                 RewardAmount = AmountOf(loot),
-                RewardId = loot is GoldLoot || loot is Artefact || loot is UpgradeLoot ? "" : loot.Name,
+                RewardId = loot.Name,
             };
         }
 

@@ -197,9 +197,14 @@ namespace UntamedTactics.Overworld.Domain
             RequireParty().Location = PartyLocation.Map;
         }
 
+        /// <summary>
+        /// Goes to the camp; a pending camp visit is used up.
+        /// </summary>
         public void VisitCamp()
         {
-            RequireParty().Location = PartyLocation.Camp;
+            var party = RequireParty();
+            party.Location = PartyLocation.Camp;
+            party.CampVisitPending = false;
         }
 
         public void VisitBattle()
@@ -260,7 +265,21 @@ namespace UntamedTactics.Overworld.Domain
         /// </summary>
         public bool CanVisitCamp
         {
-            get { throw new NotImplementedException(); }
+            get
+            {
+                var session = ActiveSession;
+                if (session?.Party == null)
+                {
+                    return false;
+                }
+
+                if (session.IsCampaign && Campaign?.ActiveChapter != null && Campaign.ActiveChapter.DisableCampVisit)
+                {
+                    return false;
+                }
+
+                return session.Party.CampVisitPending;
+            }
         }
 
         public void ChangeStealthLevel(int amount)
@@ -298,15 +317,107 @@ namespace UntamedTactics.Overworld.Domain
         /// </summary>
         public void CompleteCurrentEncounter()
         {
-            throw new NotImplementedException();
+            var session = ActiveSession;
+            var encounter = session?.CurrentEncounter;
+            if (encounter == null)
+            {
+                return;
+            }
+
+            encounter.IsComplete = true;
+            if (encounter.ExperienceValue > 0)
+            {
+                GainExperience(encounter.ExperienceValue);
+            }
+
+            var boss = session.World?.LastBossEncounter;
+            if (boss != null && (ReferenceEquals(boss, encounter) || boss.Name == encounter.Name))
+            {
+                boss.IsComplete = true;
+                session.IsComplete = true;
+            }
+
+            var quest = QuestOf(encounter);
+            if (quest == null)
+            {
+                return;
+            }
+
+            quest.IsComplete = true;
+            if (!string.IsNullOrEmpty(quest.ChoiceUnlock))
+            {
+                Campaign?.AddChoice(quest.ChoiceUnlock);
+            }
+
+            if (quest.FinishesRegion && CurrentRegion != null)
+            {
+                CurrentRegion.IsComplete = true;
+            }
+
+            if (quest.FinishesRun || quest.IsLastBoss)
+            {
+                session.IsComplete = true;
+            }
+            else if (!session.IsCampaign && ReferenceEquals(session.Story?.PGQuest, quest))
+            {
+                // The next region gets a quest of its own.
+                session.Story.PGQuest = null;
+            }
+        }
+
+        /// <summary>
+        /// The open quest that the encounter plays: the active quest first, then (campaign) any
+        /// open quest of the chapter naming that encounter; null when none does.
+        /// </summary>
+        private Quest QuestOf(Encounter encounter)
+        {
+            var active = ActiveQuest;
+            if (active != null && !active.IsComplete && active.EncounterName == encounter.Name)
+            {
+                return active;
+            }
+
+            if (ActiveSession.IsCampaign)
+            {
+                return Campaign?.ActiveChapter?.Quests?.FirstOrDefault(q => q != null && !q.IsComplete && q.EncounterName == encounter.Name);
+            }
+
+            return null;
         }
 
         /// <summary>
         /// Completes the node the party stands on; the "End" node completes the region.
         /// </summary>
+        /// <remarks>
+        /// With the boss already available the party leaves the region whatever node it stands
+        /// on; finishing a region makes a camp visit due.
+        /// </remarks>
         public void CompleteCurrentRegionEncounter(bool canFightBoss)
         {
-            throw new NotImplementedException();
+            var party = RequireParty();
+            var region = CurrentRegion;
+            var regionEncounter = CurrentRegionEncounter;
+            if (region == null || regionEncounter == null)
+            {
+                return;
+            }
+
+            regionEncounter.IsComplete = true;
+            regionEncounter.IsRewarded = true;
+
+            var isEnd = regionEncounter.Location == "End";
+            if (isEnd)
+            {
+                region.IsComplete = true;
+                party.CampVisitPending = true;
+            }
+
+            if (isEnd || canFightBoss)
+            {
+                party.RegionName = "";
+                party.RegionLocation = "";
+                party.Location = PartyLocation.Map;
+            }
         }
 
         /// <summary>
@@ -356,9 +467,19 @@ namespace UntamedTactics.Overworld.Domain
             }
         }
 
+        /// <summary>
+        /// The boss may be fought once the required regions are complete; in a campaign the
+        /// active quest must also be the chapter's last boss.
+        /// </summary>
         public bool CanFightBoss()
         {
-            throw new NotImplementedException();
+            var session = ActiveSession;
+            if (session == null || !AreAllRegionsComplete())
+            {
+                return false;
+            }
+
+            return !session.IsCampaign || (ActiveQuest != null && ActiveQuest.IsLastBoss);
         }
 
         /// <summary>
@@ -366,7 +487,15 @@ namespace UntamedTactics.Overworld.Domain
         /// </summary>
         public BattleEncounter GenerateBossEncounter()
         {
-            throw new NotImplementedException();
+            var world = ActiveSession?.World;
+            if (world == null)
+            {
+                throw new InvalidOperationException("No run is loaded");
+            }
+
+            var boss = worldBuilder.GenerateBossEncounter();
+            world.LastBossEncounter = boss;
+            return boss;
         }
 
         /// <summary>
@@ -416,9 +545,25 @@ namespace UntamedTactics.Overworld.Domain
             Campaign?.Reset();
         }
 
+        /// <summary>
+        /// Finishes the run's map at once (a debug skip): every region and every region encounter
+        /// counts as complete and no encounter is left in play, so only the boss remains.
+        /// </summary>
         public void ForceCompleteSession()
         {
-            throw new NotImplementedException();
+            var session = ActiveSession;
+            if (session?.World?.Regions == null)
+            {
+                return;
+            }
+
+            foreach (var region in session.World.Regions)
+            {
+                region.IsComplete = true;
+                region.RegionEncounters?.ForEach(e => e.IsComplete = true);
+            }
+
+            session.CurrentEncounter = null;
         }
 
         /// <summary>
@@ -662,15 +807,33 @@ namespace UntamedTactics.Overworld.Domain
         /// </summary>
         public void RewardReroll()
         {
-            throw new NotImplementedException();
+            if (!RewardRerollIsEnabled())
+            {
+                throw new InvalidOperationException("No reward reroll is left");
+            }
+
+            RequireParty().RewardRerollsUsed++;
         }
 
         /// <summary>
-        /// Whether an encounter reward may be rerolled.
+        /// Whether an encounter reward may be rerolled: each unlocked mirror upgrade with the
+        /// RewardReroll effect gives one reroll a run.
         /// </summary>
         public bool RewardRerollIsEnabled()
         {
-            throw new NotImplementedException();
+            var party = ActiveParty;
+            if (party == null)
+            {
+                return false;
+            }
+
+            var unlocked = contentController.UnlockedUpgrades ?? new List<string>();
+            var rerolls = UnityEngine.Object.FindObjectsOfType<UpgradeDataCard>()
+                .Where(u => u != null && u.Effect == Upgrade.UpgradeEffect.RewardReroll)
+                .Select(u => u.Name)
+                .Distinct()
+                .Count(unlocked.Contains);
+            return party.RewardRerollsUsed < rerolls;
         }
 
         #endregion
@@ -682,22 +845,106 @@ namespace UntamedTactics.Overworld.Domain
         /// </summary>
         public Dictionary<string, int> LevelUpHeroSequence(int heroId)
         {
-            throw new NotImplementedException();
+            var hero = GetHero(heroId);
+            hero.Level++;
+
+            var increases = new Dictionary<string, int>();
+            var gains = hero.AttributeGainsOnLevelup?.AttributeGains ?? new List<LevelUp.AttributeGain>();
+            foreach (var gain in gains.Where(g => g != null && !string.IsNullOrEmpty(g.Attribute) && g.Amount > 0))
+            {
+                hero.UpdateValue(gain.Attribute, hero.ValueOf<int>(gain.Attribute) + gain.Amount);
+                increases.TryGetValue(gain.Attribute, out var sum);
+                increases[gain.Attribute] = sum + gain.Amount;
+            }
+
+            return increases;
         }
 
+        /// <summary>
+        /// The number of choices a level-up offers.
+        /// </summary>
+        public const int LevelUpChoiceCount = 3;
+
+        /// <summary>
+        /// Three runes from the hero's class rune pools that it does not wear yet, filled up from
+        /// the content's rune pool when the classes offer fewer.
+        /// </summary>
         public List<Rune> GetHeroRuneChoices(int heroId)
         {
-            throw new NotImplementedException();
+            var hero = GetHero(heroId);
+            var worn = new HashSet<string>(hero.Runes.Where(r => r != null).Select(r => r.Name));
+            var classRunes = hero.Classes.Where(c => c != null).SelectMany(c => c.RunePool).Where(r => r != null);
+            return PickDistinct(classRunes, worn, LevelUpChoiceCount,
+                ContentPool?.RunePool?.Where(r => r != null) ?? Enumerable.Empty<Rune>());
         }
 
+        /// <summary>
+        /// Three reactions: those of the hero's classes and kits first, then other reactions of the
+        /// game's classes and kits. They are remembered for MakeReactionSelectionOnHero.
+        /// </summary>
         public List<AbilityData> GetHeroReactionChoices(int heroId)
         {
-            throw new NotImplementedException();
+            var hero = GetHero(heroId);
+            var own = hero.Classes.Where(c => c != null).Select(c => c.Reaction)
+                .Concat(hero.Kits.Where(k => k != null).Select(k => k.Reaction))
+                .Where(r => r != null);
+            var cards = ContentPool?.GameDesignCard?.AllDataCards ?? new List<DataCard>();
+            var others = cards.OfType<ClassDataCard>().Select(c => c.Reaction)
+                .Concat(cards.OfType<HeroKitDataCard>().Select(k => k.Reaction))
+                .Where(c => c != null).Select(c => c.DataObject as AbilityData);
+            var choices = PickDistinct(own, new HashSet<string>(), LevelUpChoiceCount, others);
+            offeredReactions[heroId] = choices;
+            return choices;
         }
 
+        /// <summary>
+        /// Abilities from the hero's class pools and the neutral pool that the hero does not have.
+        /// </summary>
         public List<AbilityData> GetHeroAbilityChoices(int heroId, int count)
         {
-            throw new NotImplementedException();
+            var hero = GetHero(heroId);
+            var known = new HashSet<string>(hero.Abilities.Where(a => a != null).Select(a => a.Name));
+            var pool = hero.Classes.Where(c => c != null).SelectMany(c => c.AbilityPool)
+                .Concat(ContentPool?.NeutralAbilityPool ?? new List<AbilityData>())
+                .Where(a => a != null);
+            return PickDistinct(pool, known, count, Enumerable.Empty<AbilityData>());
+        }
+
+        private readonly Dictionary<int, List<AbilityData>> offeredReactions = new Dictionary<int, List<AbilityData>>();
+
+        /// <summary>
+        /// The content pools behind the content controller (the level-up pools are not part of
+        /// IContentController).
+        /// </summary>
+        private ContentPoolDataCard ContentPool => contentController as ContentPoolDataCard;
+
+        /// <summary>
+        /// Up to count entries with distinct names not in excluded: the first source shuffled,
+        /// then the fallback shuffled.
+        /// </summary>
+        private static List<T> PickDistinct<T>(IEnumerable<T> first, HashSet<string> excluded, int count, IEnumerable<T> fallback) where T : DataObject
+        {
+            var names = new HashSet<string>(excluded);
+            var picked = new List<T>();
+            foreach (var entry in Shuffled(first).Concat(Shuffled(fallback)))
+            {
+                if (picked.Count >= count) break;
+                if (names.Add(entry.Name)) picked.Add(entry);
+            }
+
+            return picked;
+        }
+
+        private static IEnumerable<T> Shuffled<T>(IEnumerable<T> source)
+        {
+            var list = source.ToList();
+            for (var i = list.Count - 1; i > 0; i--)
+            {
+                var j = Nest.Core.Util.RNG.Range(0, i + 1);
+                (list[i], list[j]) = (list[j], list[i]);
+            }
+
+            return list;
         }
 
         public void AddAbilityOnHero(AbilityData ability, int heroId)
@@ -715,7 +962,15 @@ namespace UntamedTactics.Overworld.Domain
         /// </summary>
         public void MakeReactionSelectionOnHero(int heroId, int abilityId)
         {
-            throw new NotImplementedException();
+            var hero = GetHero(heroId);
+            offeredReactions.TryGetValue(heroId, out var offered);
+            var reaction = offered?.FirstOrDefault(a => a != null && a.Id == abilityId);
+            if (reaction == null)
+            {
+                throw new ArgumentException($"No reaction with id {abilityId} was offered to hero {hero.Name}", nameof(abilityId));
+            }
+
+            hero.ReactAbility = reaction;
         }
 
         public void EquipRune(Rune rune, int heroId)
@@ -758,7 +1013,11 @@ namespace UntamedTactics.Overworld.Domain
         /// </summary>
         public void LootTome(int heroId, Tome tome)
         {
-            throw new NotImplementedException();
+            var hero = GetHero(heroId);
+            foreach (var effect in tome.Effects.Where(e => e != null && !string.IsNullOrEmpty(e.ValueName)))
+            {
+                hero.UpdateValue(effect.ValueName, hero.ValueOf<int>(effect.ValueName) + effect.Value);
+            }
         }
 
         #endregion

@@ -56,6 +56,16 @@ namespace UntamedTactics.Overworld.Domain.SaveState
 
         public bool HasLootedTribute { get; set; }
 
+        /// <summary>
+        /// A camp visit is due (set when a region is finished, used up by the visit).
+        /// </summary>
+        public bool CampVisitPending { get; set; }
+
+        /// <summary>
+        /// Encounter-reward rerolls spent this run.
+        /// </summary>
+        public int RewardRerollsUsed { get; set; }
+
         public Party()
         {
         }

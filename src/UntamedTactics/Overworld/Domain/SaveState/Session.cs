@@ -62,9 +62,27 @@ namespace UntamedTactics.Overworld.Domain.SaveState
         /// <summary>
         /// Ends the run, won or lost, and scores it.
         /// </summary>
+        /// <summary>
+        /// Whether the finished run was won.
+        /// </summary>
+        public bool IsWon { get; set; }
+
+        /// <remarks>
+        /// The score: 10 a completed region, 5 a party level, 25 for a win.
+        /// </remarks>
         public void CompleteSession(bool won)
         {
-            throw new NotImplementedException();
+            IsComplete = true;
+            IsWon = won;
+
+            ScoreBreakdown = new List<Tuple<string, int>>();
+            var regions = World?.Regions?.FindAll(r => r != null && r.IsComplete).Count ?? 0;
+            ScoreBreakdown.Add(Tuple.Create("Regions completed", regions * 10));
+            ScoreBreakdown.Add(Tuple.Create("Party level", (Party?.Level ?? 0) * 5));
+            if (won)
+            {
+                ScoreBreakdown.Add(Tuple.Create("Victory", 25));
+            }
         }
 
         public SessionReport GenerateSessionReport()

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using UntamedTactics.Overworld.Domain.GameDesign.Loot;
+using UntamedTactics.Overworld.Domain.GameDesign.Region;
 
 namespace UntamedTactics.Overworld.Domain.GameDesign.Camp
 {
@@ -32,7 +34,31 @@ namespace UntamedTactics.Overworld.Domain.GameDesign.Camp
         /// </summary>
         public void RefreshStock(ILootController lootController, int extraGems, int extraRunes, int extraItems, int extraTomes, int extraArtefacts)
         {
-            throw new NotImplementedException();
+            var items = new List<string>(StandardStock ?? new List<string>());
+
+            var randomStock = new List<string>(RandomStock ?? new List<string>());
+            for (var i = 0; i < StockCount && randomStock.Count > 0; i++)
+            {
+                var index = Nest.Core.Util.RNG.Range(0, randomStock.Count);
+                items.Add(randomStock[index]);
+                randomStock.RemoveAt(index);
+            }
+
+            void AddRandom(EncounterReward.EncounterRewardType kind, int count)
+            {
+                for (var i = 0; i < count; i++)
+                {
+                    items.Add(lootController.GenerateEncounterReward(kind, Rarity.Mythic).RewardId);
+                }
+            }
+
+            AddRandom(EncounterReward.EncounterRewardType.Gem, RandomGemCount + extraGems);
+            AddRandom(EncounterReward.EncounterRewardType.Rune, RandomRuneCount + extraRunes);
+            AddRandom(EncounterReward.EncounterRewardType.Item, RandomItemCount + extraItems);
+            AddRandom(EncounterReward.EncounterRewardType.Tome, RandomTomeCount + extraTomes);
+            AddRandom(EncounterReward.EncounterRewardType.Artefacts, ArtefactCount + extraArtefacts);
+
+            Items = items;
         }
     }
 }

@@ -16,7 +16,17 @@ namespace UntamedTactics.Overworld.Domain.GameDesign.Loot
         /// <summary>
         /// What a vendor asks for the item.
         /// </summary>
-        public Cost BuyPrice { get; set; }
+        private Cost? buyPrice;
+
+        /// <summary>
+        /// The price to buy it. A loot card sets only the sell price (a quarter of the price it
+        /// rolled), so unless a price was given the buy price is four times the sell price.
+        /// </summary>
+        public Cost BuyPrice
+        {
+            get { return buyPrice ?? new Cost { Amount = SellPrice.Amount * 4, CostCurrency = SellPrice.CostCurrency }; }
+            set { buyPrice = value; }
+        }
 
         /// <summary>
         /// What salvaging the item pays.
