@@ -145,6 +145,8 @@ namespace Host
             characterUI.gameObject.SetActive(true);
 
             ut.DialogueController = characterUI.DialogueController;
+            BattleTutorial(ut, ui);
+            AddBattleRules(nest, ut, design, characterUI);
         }
 
         static StatusEffectHandler StatusIcons(string name, Transform parent, GameDesignDataCard design)

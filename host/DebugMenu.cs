@@ -29,9 +29,29 @@ namespace Host
             GameObject battle = Engine.NewPrefab("DebugBattle");
             var load = battle.AddComponent<BattleLoadButton>();
             load.TitleText = battle.AddComponent<TMPro.TextMeshProUGUI>();
+            load.SessionController = Session;
             battle.AddComponent<DebugBattleClick>();
             debug.ButtonPrefab = battle;
+
+            debug.LootButtonTransform = Obj("DebugLoot", t).transform;
+            GameObject loot = Engine.NewPrefab("DebugLootItem");
+            var lootButton = loot.AddComponent<LootItemDebugButton>();
+            lootButton.TitleText = loot.AddComponent<TMPro.TextMeshProUGUI>();
+            lootButton.Button = loot.AddComponent<UnityEngine.UI.Button>();
+            loot.AddComponent<DebugLootWiring>();
+            debug.LootButtonPrefab = loot;
             return debug;
+        }
+
+        /// <summary>The looting screens the debug menu's loot buttons open, in a scene that has them.</summary>
+        static void DebugLooting(MenuSettings menu, CharacterUI ui, QuestRewardUI resources)
+        {
+            var debug = menu.GetComponentInChildren<MenuSettingsDebug>(true);
+            debug.ItemLootingUI = ui.ItemLootingUI;
+            debug.RuneLootingUI = ui.RuneLootingUI;
+            debug.GemLootingUI = ui.GemLootingUI;
+            debug.TomeLootingUI = ui.TomeLootingUI;
+            debug.ResourceUI = resources;
         }
     }
 
@@ -39,5 +59,17 @@ namespace Host
     public class DebugBattleClick : MonoBehaviour, IPointerClickHandler
     {
         public void OnPointerClick(PointerEventData eventData) => GetComponent<BattleLoadButton>().LoadBattle();
+
+        /// <summary>Host-side: named after its battle ("DebugBattle Flight through the ruins") so a typed click reaches it.</summary>
+        void Start() => gameObject.name = "DebugBattle " + System.Text.RegularExpressions.Regex.Replace(GetComponent<BattleLoadButton>().TitleText.text, "<[^>]*>", "").Split('\n')[0];
+    }
+
+    /// <summary>The loot button prefab's inspector wiring (a persistent listener, which a clone keeps): its click grants
+    /// the loot. Once set up, the button is named after its label ("Gold - Gold pouch") so that a typed click reaches it.</summary>
+    public class DebugLootWiring : MonoBehaviour
+    {
+        void Awake() => GetComponent<UnityEngine.UI.Button>().onClick.AddListener(GetComponent<LootItemDebugButton>().LootItem);
+
+        void Start() => gameObject.name = GetComponent<LootItemDebugButton>().TitleText.text;
     }
 }

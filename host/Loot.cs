@@ -88,13 +88,16 @@ namespace Host
             return screen;
         }
 
-        /// <summary>The confirmation prompt with its yes and no buttons.</summary>
+        /// <summary>The confirmation prompt with its yes and no buttons, which the pad's Submit and Cancel
+        /// press (the pad is on the UI map while it shows).</summary>
         static GameObject Confirm(string name, Transform parent, out TextMeshProUGUI text, string yes, UnityEngine.Events.UnityAction onYes, string no, UnityEngine.Events.UnityAction onNo)
         {
             GameObject panel = Obj(name, parent, false);
             text = Text(name + "Text", panel.transform);
-            Button(yes, panel.transform, "Yes", onYes);
-            Button(no, panel.transform, "No", onNo);
+            panel.AddComponent<UiActiveCheckComponent>();
+            var pad = panel.AddComponent<ConformationPopupControllerComponent>();
+            Engine.Assign(pad, "submitButton", Button(yes, panel.transform, "Yes", onYes));
+            Engine.Assign(pad, "cancelButton", Button(no, panel.transform, "No", onNo));
             return panel;
         }
 

@@ -115,18 +115,22 @@ namespace Host
             run.RunEndCTAScreen = Obj("DemoCompleteScreen", root, false);
             Button("CloseDemoComplete", run.RunEndCTAScreen.transform, "Continue", run.CloseCampaignCompleteUI);
             run.CTAButtons = Obj("CallToAction", root, false);
-            Button("Wishlist", run.CTAButtons.transform, "Wishlist on Steam", null);
+            var cta = run.CTAButtons.AddComponent<CTA>();
+            cta.SessionController = Session;
+            Button("Wishlist", run.CTAButtons.transform, "Wishlist on Steam", cta.OpenSteamPage);
 
             run.MirrorCanvas = Obj("MirrorCanvas", root, false);
             run.TrophyCanvas = Obj("TrophyCanvas", root, false);
             run.MementosObject = Obj("MementosPanel", root, false);
             run.FadingScreen = Obj("FadingScreen", root, false);
 
-            run.GiftTrackUI = Add<GiftTrackUI>("GiftTrack", root, false);
-            run.GiftTrackUI.SessionController = session;
-            run.GiftTrackUI.ExitButtonObject = Obj("GiftTrackExit", run.GiftTrackUI.transform);
-            run.RewardUI = Add<Assets.Scripts.Nightmare.RewardUI>("RewardScreen", root);
-            run.RewardUI.GiftTrackUI = run.GiftTrackUI;
+            // The mirror and the gift track (BuildMirror, BuildGiftTrack in CampScene.cs); closing the mirror ends the
+            // reward sequence's wait for it.
+            BuildMirror(run.MirrorCanvas.transform, () => { run.CloseMirror(); run.InteractedWithMirrorUI(); });
+            Button("Mirror", hub, "Wall of Wisdom", run.ToggleMirror);
+            run.GiftTrackUI = BuildGiftTrack(root);
+            Button("Gifts", hub, "Gift track", run.OpenGiftTrack);
+            run.RewardUI = BuildRewardUI(root, run.GiftTrackUI);
 
             run.CharacterSelectionCanvas = Obj("CharacterSelectionCanvas", null, false);
             BuildCharacterSelection(run);

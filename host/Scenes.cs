@@ -26,6 +26,7 @@ namespace Host
             Engine.RegisterScene("Run", BuildRunScene);
             Engine.RegisterScene("Battle", BuildBattle);
             Engine.RegisterScene("WorldMap", BuildWorldMap);
+            Engine.RegisterScene("Camp", BuildCamp);
             Engine.RegisterScene("LoadingScreen", () => { });
             RegisterCinematics();
         }

@@ -3,6 +3,7 @@ using System.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
 
@@ -48,6 +49,10 @@ namespace Host
             settings.InRunOnlyActions = new List<GameObject> { quitRun.gameObject };
             settings.CTAButtons = Obj("CTAButtons", menu);
             Button("GiveFeedback", settings.CTAButtons.transform, "Give Feedback", settings.ProvideFeedback);
+            var cta = settings.CTAButtons.AddComponent<CTA>();
+            cta.SessionController = Session;
+            Button("MenuWishlist", settings.CTAButtons.transform, "Wishlist", cta.OpenSteamPage);
+            Button("MenuDiscord", settings.CTAButtons.transform, "Join Discord", cta.OpenDiscordPage);
 
             settings.DebugPanel = Obj("DebugPanel", panel, false);
             Button("WinBattle", settings.DebugPanel.transform, "Win Battle", settings.WinBattle);
@@ -66,8 +71,8 @@ namespace Host
             settings.backButtonPreview = KeyboundVisual("BackPrompt", page, "Back", true);
 
             VideoTab video = Tab<VideoTab>(settings, bar, page, "Video");
-            video.ResolutionDropdown = Dropdown("Resolution", video.TabPanel.transform, video.UpdateResolution);
-            video.DisplayModeDropdown = Dropdown("DisplayMode", video.TabPanel.transform, video.UpdateDisplayMode);
+            video.ResolutionDropdown = Dropdown("Resolution", video.TabPanel.transform, video.UpdateResolution, settings);
+            video.DisplayModeDropdown = Dropdown("DisplayMode", video.TabPanel.transform, video.UpdateDisplayMode, settings);
             video.BrightnessSlider = Slider("Brightness", video.TabPanel.transform, 0, 1, false, video.UpdateBrightness);
             settings.videoButton = video.button;
 
@@ -99,7 +104,7 @@ namespace Host
             settings.controlsButton = controls.button;
 
             LanguageTab language = Tab<LanguageTab>(settings, bar, page, "Language");
-            language.LanguageDropdown = Dropdown("LanguageChoice", language.TabPanel.transform, language.UpdateLanguage);
+            language.LanguageDropdown = Dropdown("LanguageChoice", language.TabPanel.transform, language.UpdateLanguage, settings);
             language.TitleScreen = title;
             settings.languageButton = language.button;
 
@@ -154,15 +159,22 @@ namespace Host
             return toggle;
         }
 
-        /// <summary>A dropdown whose list items (from its template) are named "Item N: option", each clickable.</summary>
-        static TMP_Dropdown Dropdown(string name, Transform parent, UnityAction changed)
+        /// <summary>A dropdown whose list items (from its template) are named "Item N: option", each clickable. Its
+        /// DropdownControlerBackTrigger (its EventTrigger's click) lets the pad's Back close the open list.</summary>
+        static TMP_Dropdown Dropdown(string name, Transform parent, UnityAction changed, MenuSettings menu)
         {
             TMP_Dropdown dropdown = Add<TMP_Dropdown>(name, parent);
             GameObject template = Obj("Template", dropdown.transform, false);
             Toggle item = Add<Toggle>("Item", template.transform);
+            item.gameObject.tag = "DropDown Entree";
             Text("ItemLabel", item.transform);
             dropdown.template = (RectTransform)template.transform;
             dropdown.onValueChanged.AddListener(_ => changed());
+            dropdown.gameObject.AddComponent<EventTrigger>();
+            var back = dropdown.gameObject.AddComponent<DropdownControlerBackTrigger>();
+            Engine.Assign(back, "menuSetting", menu);
+            Engine.Assign(back, "thisDropdown", dropdown);
+            dropdown.gameObject.AddComponent<DropdownClickTrigger>();
             return dropdown;
         }
 
@@ -187,7 +199,13 @@ namespace Host
         static ControllerSettingsUI ControllerSettings(MenuSettings settings, Transform page)
         {
             var ui = page.gameObject.AddComponent<ControllerSettingsUI>();
-            Transform list = Obj("Keybinds", page).transform;
+            var scroll = Add<ScrollRect>("KeybindScroll", page);
+            Transform viewport = Obj("KeybindViewport", scroll.transform).transform;
+            Transform list = Obj("Keybinds", viewport).transform;
+            scroll.content = (RectTransform)list;
+            var focus = page.gameObject.AddComponent<FocusOnSelectedScrollrect>();
+            Engine.Assign(focus, "scrollRect", scroll);
+            Engine.Assign(focus, "viewport", viewport);
             var first = list.gameObject.AddComponent<FirstSelectedUIComponent>();
             GameObject window = Obj("KeyboundWindow", page, false);
             Engine.Assign(ui, "SettingsMenu", settings);
@@ -294,5 +312,12 @@ namespace Host
             keyboard.gameObject.name = "Rebind " + row.Action.name;
             pad.gameObject.name = "RebindPad " + row.Action.name;
         }
+    }
+
+    /// <summary>The dropdown's EventTrigger entry as the settings scene wires it: a click on the dropdown (after it has
+    /// opened its list) calls DropdownControlerBackTrigger.DropdownClick.</summary>
+    public class DropdownClickTrigger : MonoBehaviour, IPointerClickHandler
+    {
+        public void OnPointerClick(PointerEventData eventData) => GetComponent<DropdownControlerBackTrigger>().DropdownClick();
     }
 }

@@ -40,8 +40,9 @@ namespace Host
             Button("CloseCredits", title.CreditsScreen.transform, "Back", () => title.ShowCredits(false));
 
             title.CTAObject = Obj("CallToAction", root);
-            title.CTAObject.AddComponent<CTA>().SessionController = session;
-            Button("Wishlist", title.CTAObject.transform, "Wishlist on Steam", null);
+            var cta = title.CTAObject.AddComponent<CTA>();
+            cta.SessionController = session;
+            Button("Wishlist", title.CTAObject.transform, "Wishlist on Steam", cta.OpenSteamPage);
 
             title.SettingsPanel = settings.SettingsPanel;
             title.LanguageTab = settings.GetComponentInChildren<LanguageTab>(true);

@@ -20,7 +20,8 @@ namespace Host
         {
             SessionController session = Session;
             GameDesignDataCard design = session.GameDesignCard;
-            InputControllerManager(DefaultActionMap.WorldMap, false).MenuSettings = BuildPauseMenu();
+            InputControllerManager input = InputControllerManager(DefaultActionMap.WorldMap, false);
+            MenuSettings menu = input.MenuSettings = BuildPauseMenu();
 
             var cameraObject = Obj("MapCamera");
             cameraObject.tag = "MainCamera";
@@ -65,7 +66,8 @@ namespace Host
                 map.PartySpriteRenderer[i] = map.PartyPortraitObject[i].AddComponent<SpriteRenderer>();
             }
 
-            map.Tutorial = MapTutorial(root);
+            map.Tutorial = input.activeTutorialComponent = TutorialVideos("MapTutorial", root);
+            Button("Tutorials", menu.MenuPanel.transform, "Tutorials", map.Tutorial.ToggleTutorialReplay);
 
             // The camp marker: its stronghold button is the camp button's click, as the scene wires it.
             var camp = Add<CampRegion>("Camp", root);
@@ -97,6 +99,7 @@ namespace Host
             map.Vendor.GemLootingUI = hud.GemLootingUI;
             map.Vendor.RuneLootingUI = hud.RuneLootingUI;
             map.Vendor.TomeLootingUI = hud.TomeLootingUI;
+            DebugLooting(menu, hud, map.QuestRewardUI);
         }
 
         /// <summary>The region cards of the campaign's chapters and of the adventure, each once.</summary>
@@ -193,24 +196,6 @@ namespace Host
             go.AddComponent<RectTransform>();
             go.AddComponent<UnityEngine.UI.Extensions.UILineRenderer>();
             return go;
-        }
-
-        /// <summary>The first-visit map tutorial: "TutorialNext" shows the next page, "TutorialSkip" closes it.</summary>
-        static TutorialVideoUI MapTutorial(Transform parent)
-        {
-            var tutorial = Add<TutorialVideoUI>("MapTutorial", parent);
-            Engine.Assign(tutorial, "SessionController", Session);
-            var pages = Content.AllOf<LocalisationDataCard>().Where(c => c.name.StartsWith("MapTutorial")).OrderBy(c => c.name).ToArray();
-            tutorial.TutorialLocalisationCard = pages;
-            tutorial.Videos = pages.Select(p => new UnityEngine.Video.VideoClip { name = p.name }).ToArray();
-            tutorial.TutorialVisualPanel = Obj("TutorialPanel", tutorial.transform, false);
-            tutorial.VisualObject = Obj("TutorialVideo", tutorial.TutorialVisualPanel.transform, false);
-            tutorial.TutorialTitle = Text("TutorialTitle", tutorial.VisualObject.transform);
-            tutorial.TutorialDescription = Text("TutorialText", tutorial.VisualObject.transform);
-            Button("TutorialNext", tutorial.VisualObject.transform, "Continue", tutorial.NextTutorialMessage);
-            Button("TutorialSkip", tutorial.VisualObject.transform, "Skip", tutorial.CloseTutorial);
-            tutorial.CloseButtonReplay = Obj("TutorialReplayClose", tutorial.transform, false);
-            return tutorial;
         }
 
         /// <summary>The reward popup: the reward's title and text, "RewardContinue" grants it, "RewardReroll" rerolls it.</summary>

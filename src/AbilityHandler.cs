@@ -42,6 +42,7 @@ public class AbilityHandler : MonoBehaviour
     public bool IsTargeting = false;
 
     private Coroutine closeCardRoutine;
+    private Coroutine spawnCardsRoutine;
 
     #endregion
 
@@ -333,7 +334,12 @@ public class AbilityHandler : MonoBehaviour
 
     public void SpawnCards(List<AbilityData> cardDataList)
     {
-        StartCoroutine(SpawnSpeedController(cardDataList));
+        // A hand still dealing (the respawn after an escape card) stops, so it cannot deal into the next hero's hand.
+        if (spawnCardsRoutine != null)
+        {
+            StopCoroutine(spawnCardsRoutine);
+        }
+        spawnCardsRoutine = StartCoroutine(SpawnSpeedController(cardDataList));
     }
 
     IEnumerator SpawnSpeedController(List<AbilityData> cardDataList)

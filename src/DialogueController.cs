@@ -148,6 +148,8 @@ public class DialogueController : MonoBehaviour
 
         DialogueParser.ResetDialogueBox();
         DialogueParser.ChangeDialogueSet(dialogue);
+        // The pad's dialogue actions (choice up, down, select) are in the Dialogue map.
+        PersistentInputManager.ChangeActionMapToDialogue();
     }
 
     /// <summary>
@@ -415,6 +417,11 @@ public class DialogueController : MonoBehaviour
         PreventEncounterCompletionOnFinishDialogue = false;
         StopSpeaking();
         gameObject.SetActive(false);
+        // Leaves the Dialogue map for the one the scene had before.
+        if (FindObjectOfType<PersistentInputManager>() != null && PersistentInputManager.IsDialogueActionMapActive())
+        {
+            PersistentInputManager.BackToLastActionMap();
+        }
     }
 
     /// <summary>

@@ -203,6 +203,8 @@ public class OpenTextLinks : MonoBehaviour, IPointerClickHandler, IPointerEnterH
             currentLinkIndex = 0;
         }
 
+        m_selectedLink = currentLinkIndex;
+        SetLinkToColor(m_selectedLink, ColorManager.Instance.linkHover);
         ShowControllerSupportButton();
     }
 
@@ -249,6 +251,8 @@ public class OpenTextLinks : MonoBehaviour, IPointerClickHandler, IPointerEnterH
             m_selectedLink = -1;
         }
 
+        m_selectedLink = currentLinkIndex;
+        SetLinkToColor(m_selectedLink, ColorManager.Instance.linkHover);
         ShowControllerSupportButton();
     }
 

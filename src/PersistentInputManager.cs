@@ -629,6 +629,7 @@ public class PersistentInputManager : MonoBehaviour
         m_instance.inputControllerManager.ForceAllUIToClose();
         SetFirstSelected(null);
         m_instance.KeyboardMouseInput.SwitchCurrentActionMap(uiActionMap);
+        if (m_instance.controllerSupportActive) m_instance.ControllerInput.SwitchCurrentActionMap(dialogueActionMap);
     }
 
     /// <summary>

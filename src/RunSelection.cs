@@ -215,6 +215,9 @@ public class RunSelection : MonoBehaviour
             SessionController.SaveAccount();
         }
 
+        // The finished run's reward plays beside the completion screen; it reads the finished
+        // session at once, before Startup below replaces it.
+        StartCoroutine(RewardSequence());
         SessionController.API.CheckForAllCampaignCompletionAchievements();
         // Branches are checked in order, so the demo or limited-version screen wins over all
         // others. For a non-full version it shows once two chapters are unlocked or the run was

@@ -541,17 +541,17 @@ public class SessionController : ScriptableObject, ISessionController, IGameData
     [Header("Other")]
     public Campaign DebugCampaign;
     /// <summary>
-    /// Sets up achievements, edition content, storefront DLC state and the data controller on every
-    /// call, even when a session is already loaded. Loading of account and session happens only on
-    /// the first call or when forceReset is true, because sessionData is static and shared by all
-    /// instances.
+    /// Sets up achievements (on the first call), edition content, storefront DLC state and the data
+    /// controller on every call, even when a session is already loaded. Loading of account and
+    /// session happens only on the first call or when forceReset is true, because sessionData is
+    /// static and shared by all instances.
     /// </summary>
     public void Initialize(bool forceReset = false, bool autoCreateSession = false)
     {
 
         // Passing !SteamBuild makes the achievements controller skip all Steam calls on non-Steam
-        // builds.
-        AchievementsController = new SteamAchievementsController(this, AchievementsHandler, !this.SteamBuild);
+        // builds. Made once: AchievementsUI and the API keep the first one.
+        AchievementsController ??= new SteamAchievementsController(this, AchievementsHandler, !this.SteamBuild);
 
         // Picks campaign and content pool by edition. Prologue and StreamerVersion share the
         // prologue data, and any unlisted edition gets the full data. The account progress card is

@@ -16,7 +16,7 @@ public class UnityPhotonListener
 
     private PhotonClient client;
     private IActionVisualizer actionVisualizer;
-    private Nest.Core.Domain.IResultReceiver resultReceiver;
+    private IResultVisualizer resultVisualizer;
 
     private int clientNr => client.PlayerNr;
 
@@ -24,6 +24,7 @@ public class UnityPhotonListener
     {
         this.client = client;
         this.actionVisualizer = actionVisualizer;
+        this.resultVisualizer = resultVisualizer;
 
         // The listener subscribes here and never unsubscribes, so it stays alive as long as the
         // client does.
@@ -49,14 +50,13 @@ public class UnityPhotonListener
                 break;
             case ResultEvent:
                 var resultMsg = message as Nest.Networking.Messages.ResultMessage;
-                // Each Photon result is wrapped as a single-item batch, because the receiver takes
-                // lists.
+                // Each Photon result is wrapped as a Result for the visualizer.
                 var result = new Nest.Core.Domain.Result
                 {
                     ResultData = resultMsg.MessageData,
                     Id = resultMsg.ResultId
                 };
-                resultReceiver.ReceiveResults(new List<Nest.Core.Domain.Result> {result});
+                resultVisualizer.Visualize(result);
                 break;
         }
     }

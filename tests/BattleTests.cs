@@ -32,6 +32,7 @@ public class BattleTests : Fresh, System.IDisposable
     {
         Runner.Start();
         Session.StartNewSession();
+        Session.Account.Progression.CompletedTutorial = true; // the first chapter's battle tutorial is seen
         Session.SelectEncounter((Session.GetDataCard(encounter) as BattleEncounterDataCard).Encounter);
         SceneLoader.Instance.LoadLevel(Level.Battle);
         Send("wait 3");

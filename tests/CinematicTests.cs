@@ -149,4 +149,60 @@ public class CinematicTests : Fresh
         }
         finally { Environment.SetEnvironmentVariable("GAME_DEBUG_BUILD", null); }
     }
+
+    const string ToMap = "wait 2|click Play|wait 3|click Campaign|click StartCampaign|wait 1|click PortraitGreycoat|click PortraitTamsin|click PortraitMarlowe|click Ready|wait 2";
+
+    [Fact]
+    public void TheMapTutorialRunsThroughEveryClipAndTheMenuReplaysOne()
+    {
+        Runner.Start();
+        Send(ToMap.Split('|'));
+        Assert.Contains("[1 out of 3. Click anywhere to continue]", Send("show"));
+        Send("click TutorialNext", "click TutorialNext");
+        Assert.Contains("TutorialTitle: \"Loot\"", Send("show"));
+        Send("click TutorialNext", "wait 1");
+        Assert.False(Find("TutorialPanel").activeSelf);
+        Assert.True(Session.Account.Progression.CompletedTutorialMap);
+
+        string replay = Send("key Menu Toggle", "click Tutorials", "click TutorialReplay 2", "show");
+        Assert.Contains("TutorialText: \"Pick a hero, then a card, then a target.\"", replay);
+        Send("click TutorialReplayClose");
+        Assert.False(Find("TutorialPanel").activeSelf);
+    }
+
+    /// <summary>Back on the title (which initializes the session again), a won easy run's achievement still raises the
+    /// pop-up: the pop-up and the code that progresses achievements share one controller.</summary>
+    [Fact]
+    public void AfterReturningToTheTitleAnAchievementStillRaisesThePopup()
+    {
+        Runner.Start();
+        Send("wait 2", "click Play", "wait 3", "key Menu Toggle", "click MainMenu", "wait 2");
+        SessionController.AchievementsController.ProgressAchievement(AchievementType.PGEasy, 1);
+        Assert.Contains("AchievementTitle: \"Finish a run on Easy\"", Send("wait 0.5", "show"));
+    }
+
+    class Visualizer : Nest.Core.Domain.Messages.IActionVisualizer, Nest.Core.Domain.Messages.IResultVisualizer
+    {
+        public List<object> Calls = new List<object>();
+        public void VisualizeAction(Nest.Core.Domain.Messages.PlayerActionData action, Action<object[]> callback, bool persistent = false) { Calls.Add(action); callback(new object[] { 3 }); }
+        public void DisableTemporaryActions() { }
+        public void DisablePersistentAction(string actionType) { }
+        public void Visualize(Nest.Core.Domain.Result result) => Calls.Add(result);
+    }
+
+    [Fact]
+    public void TheOnlineListenerTurnsRequestAndResultEventsIntoVisualizerCalls()
+    {
+        var client = new Nest.Photon.PhotonClient();
+        var visualizer = new Visualizer();
+        new UnityPhotonListener(client, visualizer, visualizer);
+        var action = new Nest.Core.Domain.Messages.PlayerAction();
+        client.RaiseEvent(50, 2, new Nest.Networking.Messages.RequestActionMessage { Id = 7, AvailableActions = { action } });
+        client.RaiseEvent(52, 2, new Nest.Networking.Messages.ResultMessage { ResultId = 9, MessageData = "hit" });
+
+        Assert.Same(action, visualizer.Calls[0]);
+        Assert.Equal(7, ((Nest.Photon.Events.ResponsePhotonEvent)client.SentMessages[0]).RequestId);
+        var result = (Nest.Core.Domain.Result)visualizer.Calls[1];
+        Assert.Equal((9, "hit"), (result.Id, result.ResultData));
+    }
 }

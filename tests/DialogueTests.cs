@@ -114,4 +114,22 @@ public class DialogueTests : Fresh
         Assert.Contains($"<color=#{previously}><link=\"road\">3. Ask about the road.", text);
         Assert.Contains($"<color=#{active}><link=\"purse\">1. Take the purse.", text);
     }
+
+    /// <summary>From the start to the Lookout's dialogue on the map: the pad's Down highlights a choice and Select
+    /// takes it; the controller is on the Dialogue map while the dialogue runs, and leaves it when it ends.</summary>
+    [Fact]
+    public void ThePadsDialogueActionsPickAChoiceFromTheMap()
+    {
+        Runner.Start();
+        Send("wait 2", "click Play", "wait 3", "click Campaign", "click StartCampaign", "wait 1", "click PortraitGreycoat",
+            "click PortraitTamsin", "click PortraitMarlowe", "click Ready", "wait 2", "click TutorialSkip", "wait 3",
+            "click Stranglevine Ridge", "wait 3", "click Lookout", "wait 6");
+        Assert.Equal("Dialogue", PersistentInputManager.s_playerInput.currentActionMap.name);
+
+        string shown = Send("key Dialogue Option Down", "key Select_Dialogue", "wait 3", "show");
+
+        Assert.Contains("Lookout: \"A voice on the ridge, quest, done\"", shown);
+        Assert.DoesNotContain("DialogueText", shown);
+        Assert.NotEqual("Dialogue", PersistentInputManager.s_playerInput.currentActionMap.name);
+    }
 }

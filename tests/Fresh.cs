@@ -30,7 +30,8 @@ public abstract class Fresh : IDisposable
             {
                 if (field.IsLiteral) continue;
                 object value = field.GetValue(null);
-                bool reference = typeof(Delegate).IsAssignableFrom(field.FieldType) || value is UnityEngine.Object || value is SessionData;
+                bool reference = typeof(Delegate).IsAssignableFrom(field.FieldType) || value is UnityEngine.Object || value is SessionData
+                    || value is UntamedTactics.Overworld.Domain.BaseAchievementsController;
                 if (reference && !field.IsInitOnly) field.SetValue(null, null);
                 else if (value is IEnumerable && !(value is string) && !(value is Array))
                     value.GetType().GetMethod("Clear", BindingFlags.Instance | BindingFlags.Public, null, Type.EmptyTypes, null)?.Invoke(value, null);
@@ -50,6 +51,19 @@ public abstract class Fresh : IDisposable
         Output.GetStringBuilder().Clear();
         foreach (string command in commands) Runner.Execute(command, Output);
         return Output.ToString();
+    }
+
+    /// <summary>A started run with the battle encounter selected (as the world map selects it) and the Battle scene
+    /// loaded, as BattleTests starts its fights.</summary>
+    protected void StartFight(string encounter)
+    {
+        Runner.Start();
+        var session = Content.Get<SessionController>("SessionController");
+        session.StartNewSession();
+        session.Account.Progression.CompletedTutorial = true; // the first chapter's battle tutorial is seen
+        session.SelectEncounter((session.GetDataCard(encounter) as BattleEncounterDataCard).Encounter);
+        SceneLoader.Instance.LoadLevel(Level.Battle);
+        Send("wait 3");
     }
 
     protected static GameObject Find(string name) => Engine.SceneObjects.FirstOrDefault(g => g.name == name);

@@ -211,4 +211,49 @@ public class SettingsTests : Fresh
         Assert.Equal(-80f, voices);
         Assert.Equal(-60f + 0.65f * 64f, effects, 3);
     }
+
+    static SessionController Session => Content.Get<SessionController>("SessionController");
+
+    /// <summary>The exits not covered above: the map's Quit Run and the Run scene's Exit Game (MenuSettings), the older
+    /// pause menu's Quit Run (SettingsMenu, held by no scene: built as a scene would) and the Run menu's Exit Game.</summary>
+    [Fact]
+    public void QuitRunAndExitGameWorkInEachPauseMenu()
+    {
+        Runner.Start();
+        Send("wait 2", "click Play", "wait 3", "click Campaign", "click StartCampaign", "wait 1", "click PortraitGreycoat",
+            "click PortraitTamsin", "click PortraitMarlowe", "click Ready", "wait 2", "click TutorialSkip", "wait 3",
+            "key Menu Toggle", "click QuitRun", "wait 3");
+        Assert.True(SceneLoader.Instance.IsCurrentLevel(Level.Run));
+        Send("wait 0.5", "key Menu Toggle", "click ExitGame");
+        Assert.True(Engine.QuitRequested);
+
+        Restart();
+        Send("wait 2");
+        Session.StartNewSession();
+        var run = Session.CurrentSession;
+        Engine.Build(() => Scenes.BuildSettingsMenu());
+        Find<SettingsMenu>().ToggleMenu();
+        Send("click PauseExitRun", "wait 3");
+        Assert.True(SceneLoader.Instance.IsCurrentLevel(Level.Run));
+        Assert.True(run.IsComplete);
+        Find<RunSettingsMenu>().ToggleMenu();
+        Send("click RunExitGame");
+        Assert.True(Engine.QuitRequested);
+    }
+
+    /// <summary>The pad's helpers in the settings: Back closes an open dropdown list, and a volume moved on the pad
+    /// steps by ten.</summary>
+    [Fact]
+    public void OnThePadBackClosesADropdownAndAVolumeStepsByTen()
+    {
+        StartAndOpen("VideoTab");
+        Send("click Resolution");
+        Assert.True(Active("Dropdown List"));
+        Send("key Back");
+        Assert.False(Active("Dropdown List"));
+        Assert.True(Active("VideoPanel"));
+
+        Send("click AudioTab", "press <Gamepad>/buttonSouth", "wait 0.3", "set MasterVolume 81");
+        Assert.Contains("MasterVolume: [slider 90]", Send("show"));
+    }
 }

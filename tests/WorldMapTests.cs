@@ -15,7 +15,7 @@ public class WorldMapTests : Fresh
         Runner.Start();
         Send("wait 2", "click Play", "wait 3", "click Campaign", "click StartCampaign", "wait 1",
             "click PortraitGreycoat", "click PortraitTamsin", "click PortraitMarlowe", "click Ready", "wait 3");
-        return Send("click TutorialNext", "wait 3", "show");
+        return Send("click TutorialSkip", "wait 3", "show");
     }
 
     string PlayLookout() => Send("click Lookout", "wait 3", "click 1", "wait 3", "show");

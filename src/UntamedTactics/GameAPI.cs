@@ -162,7 +162,7 @@ namespace UntamedTactics
         /// </summary>
         public void AddLootToPlayer(LootItem loot)
         {
-            throw new NotImplementedException();
+            GameFlow.GiveLoot(loot);
         }
 
         /// <summary>
@@ -215,15 +215,17 @@ namespace UntamedTactics
         /// </summary>
         public static int CalculateDoTStacks(int critical, int duration)
         {
-            throw new NotImplementedException();
+            return duration << Math.Min(30, Math.Max(0, critical - 1));
         }
 
         /// <summary>
-        /// Stacks of a stat buff (Attack, Defense, Speed) for a critical value.
+        /// Stacks of a stat buff (Attack, Defense, Speed) for a critical value: each critical step
+        /// above 1 adds one stack to the duration's stacks, on the side of its sign (a debuff's
+        /// negative stacks grow more negative); 0 stays 0.
         /// </summary>
         public static int CalculateBuffStacks(int critical, int duration)
         {
-            throw new NotImplementedException();
+            return duration + Math.Sign(duration) * Math.Max(0, critical - 1);
         }
     }
 }

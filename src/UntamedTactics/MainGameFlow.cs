@@ -29,7 +29,7 @@ namespace UntamedTactics
     /// The flow of one battle: it sets the encounter up, runs the rounds and ends the fight. Built
     /// by GameHost and run by Nest.Game.Game on its own thread.
     /// </summary>
-    public class MainGameFlow
+    public partial class MainGameFlow
     {
         /// <summary>
         /// The power a hero has at the start of each of its turns.
@@ -314,6 +314,7 @@ namespace UntamedTactics
                 created.Add(Created(AddUnit(CreateMinion(minion), tile).Object));
             }
 
+            created.AddRange(CreateBoardObjects(layout));
             Send(created);
             Send(Event(TriggerType.BattleStart, (int) BattleStartBonus.None));
         }
@@ -417,6 +418,7 @@ namespace UntamedTactics
             }
 
             Send(Event(TriggerType.OnUnitTurnStart, unit.Id), Event(TriggerType.OnUnitTurn, unit.Id));
+            TickStatusEffects(unit, true);
 
             var actor = ActorOf(unit);
             while (unit.Alive && CheckEnd() == null)
@@ -433,6 +435,12 @@ namespace UntamedTactics
                 if (action.ActionType == EndTurnAction)
                 {
                     break;
+                }
+
+                if (action.ActionType != ActivateAbilityAction)
+                {
+                    AnswerBoardAction(unit, action, answer.Item2);
+                    continue;
                 }
 
                 var ability = action.ValueOf<AbilityData>("abilitydata");
@@ -452,10 +460,18 @@ namespace UntamedTactics
 
             if (unit.Alive)
             {
+                TickStatusEffects(unit, false);
+            }
+
+            if (unit.Alive)
+            {
                 SetValue(unit.Object, unit.IsHero ? UnitAttr.PlayedState.ToString() : UnitAttr.IS_PLAYED.ToString(), true);
             }
 
-            Send(Event(TriggerType.OnUnitTurnEnd, unit.Id));
+            if (!escapedIds.Contains(unit.Id))
+            {
+                Send(Event(TriggerType.OnUnitTurnEnd, unit.Id));
+            }
         }
 
         private void EndRound()
@@ -492,7 +508,8 @@ namespace UntamedTactics
             }
 
             int power = unit.IsHero ? unit.Object.ValueOf<int>("Power") : int.MaxValue;
-            foreach (var ability in unit.Abilities)
+            // A stunned unit plays no card.
+            foreach (var ability in IsStunned(unit) ? new List<AbilityData>() : unit.Abilities)
             {
                 if (unit.UsedThisRound.Contains(ability.AbilityId) || Math.Max(0, ability.ValueOf<int>(Attr.PowerCost.ToString())) > power)
                 {
@@ -508,6 +525,7 @@ namespace UntamedTactics
                 actions.Add(NewAction(unit, ActivateAbilityAction, ability, targets, true));
             }
 
+            actions.AddRange(BoardActions(unit));
             var endTurn = new PlayerAction { Id = RNG.NextId, ActionType = EndTurnAction };
             endTurn.UpdateValue("UnitId", unit.Id);
             actions.Add(endTurn);
@@ -549,6 +567,11 @@ namespace UntamedTactics
                     return null;
                 }
 
+                if (OfferGivenLoot(actor))
+                {
+                    actor.OnRequestAction(actions);
+                }
+
                 if (answers.TryTake(out var answer, 50) && answer.Item1 == actor && ids.Contains(answer.Item2))
                 {
                     return Tuple.Create(answer.Item2, answer.Item3);
@@ -584,7 +607,7 @@ namespace UntamedTactics
                 var tile = queue.Dequeue();
                 foreach (var next in Neighbours(tile))
                 {
-                    if (distances.ContainsKey(next.Id) || UnitOnTile(next.Id) != null)
+                    if (distances.ContainsKey(next.Id) || IsBlocked(next.Id))
                     {
                         continue;
                     }
@@ -626,7 +649,7 @@ namespace UntamedTactics
                 var tile = queue.Dequeue();
                 foreach (var next in Neighbours(tile))
                 {
-                    if (previous.ContainsKey(next.Id) || (UnitOnTile(next.Id) != null && next.Id != target.Id))
+                    if (previous.ContainsKey(next.Id) || (IsBlocked(next.Id) && next.Id != target.Id))
                     {
                         continue;
                     }
@@ -672,6 +695,7 @@ namespace UntamedTactics
             results.Add(Change(unit.Object, "MovedPoints", unit.Object.ValueOf<int>("MovedPoints") + path.Count));
             results.Add(Event(TriggerType.OnUnitEndMove, unit.Id));
             Send(results);
+            OnUnitEntersTile(unit, tileId);
         }
 
         #endregion
@@ -683,7 +707,8 @@ namespace UntamedTactics
         /// <summary>
         /// The tiles the unit may aim the ability at: itself for a self-centred ability (cast
         /// range 0), otherwise the tiles in range (square for range 1, circle beyond; the lanes
-        /// for lines), and only those where it would hit a unit it may target.
+        /// for lines), and only those where it would hit a unit it may target (or, for a hero's
+        /// damaging ability, a destructible obstacle).
         /// </summary>
         public List<int> AbilityTargets(BattleUnit caster, AbilityData ability)
         {
@@ -699,7 +724,7 @@ namespace UntamedTactics
                 : range <= 1
                     ? GameApi.GetSquareRange(caster.TileId, range)
                     : GameApi.GetCircleRange(caster.TileId, range);
-            return inRange.Where(t => t != caster.TileId && AffectedUnits(caster, ability, t).Any()).ToList();
+            return inRange.Where(t => t != caster.TileId && (AffectedUnits(caster, ability, t).Any() || HitsObstacle(caster, ability, t))).ToList();
         }
 
         /// <summary>
@@ -759,7 +784,7 @@ namespace UntamedTactics
 
                 bool allowed = unit == caster ? self : IsEnemyOf(caster, unit) ? enemies : allies;
                 // Damage is for enemies and healing for friends, whatever the flags allow.
-                bool useful = (damages && IsEnemyOf(caster, unit)) || (heals && !IsEnemyOf(caster, unit));
+                bool useful = (damages && IsEnemyOf(caster, unit)) || (heals && !IsEnemyOf(caster, unit)) || HasOtherEffects(ability);
                 if (allowed && useful)
                 {
                     result.Add(unit);
@@ -806,10 +831,11 @@ namespace UntamedTactics
                 }
             }
 
-            results.Add(Event(TriggerType.OnAbilityResolve, caster.Id));
             Send(results);
+            ApplyAbilityEffects(caster, ability, targetTileId, affected);
+            Send(Event(TriggerType.OnAbilityResolve, caster.Id));
 
-            foreach (var unit in died)
+            foreach (var unit in died.Concat(affected.Where(u => u.Alive && u.Health <= 0)).Distinct().ToList())
             {
                 Kill(unit);
             }
@@ -894,12 +920,12 @@ namespace UntamedTactics
             SetHealth(target, Math.Max(0, target.Health - total), caster, damageType, crit, results);
         }
 
-        private void SetHealth(BattleUnit unit, int health, BattleUnit source, DamageType type, bool crit, List<Result> results)
+        private void SetHealth(BattleUnit unit, int health, BattleUnit source, DamageType type, bool crit, List<Result> results, DamageSourceType sourceType = DamageSourceType.Ability)
         {
             int previous = unit.Health;
             // The event first: the client shows the change against the maximum it knows, then
             // takes the new Health (the current health, which the portraits show).
-            results.Add(Event(TriggerType.OnUnitHealthUpdate, unit.Id, health, previous, (int) DamageSourceType.Ability, source.Id, (int) type, crit));
+            results.Add(Event(TriggerType.OnUnitHealthUpdate, unit.Id, health, previous, (int) sourceType, source?.Id ?? unit.Id, (int) type, crit));
             results.Add(Change(unit.Object, "CurrentHealth", health));
             results.Add(Change(unit.Object, UnitAttr.Health.ToString(), health));
         }
@@ -946,7 +972,13 @@ namespace UntamedTactics
             var all = Units;
             if (!all.Any(u => u.IsHero && u.Alive))
             {
-                return false;
+                // Heroes who escaped are off the board: the battle is won when they got away.
+                return EscapedHeroes > 0 && IsEscapeBattle ? true : false;
+            }
+
+            if (IsEscapeBattle)
+            {
+                return null;
             }
 
             var enemies = all.Where(u => !u.IsHero && u.OwnerId != HumanPlayer?.Id).ToList();

@@ -121,7 +121,7 @@ namespace UntamedTactics.Domain
                             {
                                 tiles[created.Id] = created.ValueOf<Coordinates>("Coordinates");
                             }
-                            else if (created.HasAttribute("TileId"))
+                            else if (created.Name == "Hero" || created.Name == "Minion")
                             {
                                 unitTiles[created.Id] = created.ValueOf<int>("TileId");
                                 unitOwners[created.Id] = created.ValueOf<int>(NestObject.ObjectAttributes.OwnerId.ToString());

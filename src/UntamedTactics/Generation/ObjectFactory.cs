@@ -4,6 +4,7 @@ using System.Linq;
 using Nest.Core.SaveLoad;
 using UntamedTactics.Domain;
 using UntamedTactics.Domain.Ability;
+using UntamedTactics.Overworld.Domain.GameDesign;
 using DesignAbility = UntamedTactics.Overworld.Domain.GameDesign.Battle.AbilityData;
 
 namespace UntamedTactics.Generation
@@ -44,7 +45,7 @@ namespace UntamedTactics.Generation
         /// client reads (CastRange also as Range and CAST_RANGE, EffectRange as AreaRange,
         /// Dimensions and EFFECT_DIMENSIONS, the pattern as Shape and TARGET_PATTERN, the damage
         /// keys as DamageMin/Max{Physical,Elemental,Mental}, Heal as HealingLow/High, the cost as
-        /// PowerCost, Power and Cost).
+        /// PowerCost, Power and Cost, the status effects as AppliedStatusEffects and StatusEffectsSelf).
         /// </summary>
         public static AbilityData CreateAbility(DesignAbility design)
         {
@@ -97,6 +98,9 @@ namespace UntamedTactics.Generation
             ability.UpdateValue(Attr.HealingHigh.ToString(), design.GetValue<int>(Attr.HealMax.ToString()));
             ability.UpdateValue(Attr.Push.ToString(), design.GetValue<int>(Attr.PushAmount.ToString()));
             ability.UpdateValue(Attr.Pull.ToString(), design.GetValue<int>(Attr.PullAmount.ToString()));
+
+            ability.UpdateValue("AppliedStatusEffects", design.ValueOf<List<StatusEffectInflict>>(Attr.StatusEffectsInflict.ToString()) ?? new List<StatusEffectInflict>());
+            ability.UpdateValue("StatusEffectsSelf", design.ValueOf<List<StatusEffectInflict>>(Attr.SelfStatusEffectsInflict.ToString()) ?? new List<StatusEffectInflict>());
 
             var tags = design.GetValue<object>(Attr.AbilityTags.ToString()) as IEnumerable<string>;
             ability.UpdateValue(Attr.Tags.ToString(), tags?.ToList() ?? new List<string>());

@@ -198,13 +198,89 @@ namespace UntamedTactics.Overworld.Domain
         }
 
         /// <summary>
-        /// Goes to the camp; a pending camp visit is used up.
+        /// Goes to the camp; a pending camp visit is used up. Arriving restocks the camp's vendors,
+        /// the tribute chest is filled for the run (until it is looted), and a quest waiting at a
+        /// camp building makes its encounter the current one.
         /// </summary>
         public void VisitCamp()
         {
             var party = RequireParty();
+            var arriving = party.Location != PartyLocation.Camp;
             party.Location = PartyLocation.Camp;
             party.CampVisitPending = false;
+
+            var camp = Camp;
+            if (arriving)
+            {
+                // The camp's vendors stock up for each visit; their wares then stay until the
+                // party leaves.
+                foreach (var building in AllBuildings ?? new List<Building>())
+                {
+                    if (building != null && building.HasVendor && building.Vendor != null)
+                    {
+                        building.Vendor.RefreshStock(LootController, 0, 0, 0, 0, 0);
+                    }
+                }
+            }
+
+            if (camp != null && !party.HasLootedTribute && (camp.TributeChest == null || camp.TributeChest.Count == 0))
+            {
+                camp.TributeChest = TributeLoot();
+            }
+
+            SelectCampQuestEncounter();
+        }
+
+        /// <summary>
+        /// The tribute of the run: the active chapter's rewards in a campaign, otherwise one
+        /// rune, gem, item or tome of the content pool.
+        /// </summary>
+        private List<LootItem> TributeLoot()
+        {
+            var names = ActiveSession.IsCampaign ? Campaign?.ActiveChapter?.Rewards ?? new List<string>() : new List<string>();
+            if (names.Count == 0)
+            {
+                var pool = (contentController.LootItemPool ?? new List<LootItem>())
+                    .Where(l => l is Rune || l is Gem || l is Item || l is Tome).ToList();
+                if (pool.Count > 0)
+                {
+                    names = new List<string> { pool[Nest.Core.Util.RNG.Range(0, pool.Count)].Name };
+                }
+            }
+
+            return names.Select(n => gameDataController.GetDefaultLoot(n)).Where(l => l != null).ToList();
+        }
+
+        /// <summary>
+        /// The open active quest that is played at a camp building, or null.
+        /// </summary>
+        private Quest CampQuest
+        {
+            get
+            {
+                var quest = ActiveQuest;
+                return quest != null && !quest.IsComplete && !string.IsNullOrEmpty(quest.BuildingName) ? quest : null;
+            }
+        }
+
+        /// <summary>
+        /// Makes the camp quest's encounter the current one (once); returns the quest or null.
+        /// </summary>
+        private Quest SelectCampQuestEncounter()
+        {
+            var quest = CampQuest;
+            var session = ActiveSession;
+            if (quest == null || string.IsNullOrEmpty(quest.EncounterName))
+            {
+                return null;
+            }
+
+            if (session.CurrentEncounter == null || session.CurrentEncounter.Name != quest.EncounterName)
+            {
+                session.CurrentEncounter = gameDataController.GetDefaultObjectEncounter(quest.EncounterName) as Encounter;
+            }
+
+            return quest;
         }
 
         public void VisitBattle()
@@ -425,7 +501,19 @@ namespace UntamedTactics.Overworld.Domain
         /// </summary>
         public void CompleteCampEncounter()
         {
-            throw new NotImplementedException();
+            // The encounter played is the quest's own, so completing the current encounter next
+            // completes the quest rather than an encounter left over from the map.
+            var quest = SelectCampQuestEncounter();
+            if (quest == null)
+            {
+                return;
+            }
+
+            var building = AllBuildings?.FirstOrDefault(b => b != null && b.Name == quest.BuildingName);
+            if (building != null)
+            {
+                building.Unlocked = true;
+            }
         }
 
         /// <summary>
@@ -1078,7 +1166,36 @@ namespace UntamedTactics.Overworld.Domain
         /// </summary>
         public void UnlockUpgrade(Upgrade upgrade)
         {
-            throw new NotImplementedException();
+            if (upgrade == null)
+            {
+                return;
+            }
+
+            var account = Account;
+            account?.Unlock(upgrade.Name);
+            contentController.LoadContent(upgrade.Name);
+
+            var progression = RequireProgression();
+            switch (upgrade.Effect)
+            {
+                case Upgrade.UpgradeEffect.AbilitySlot:
+                    progression.AbilitySlotBonus++;
+                    break;
+                case Upgrade.UpgradeEffect.RuneSlot:
+                    progression.RuneSlotBonus++;
+                    break;
+                case Upgrade.UpgradeEffect.UnlockContent:
+                    if (!string.IsNullOrEmpty(upgrade.UnlockId))
+                    {
+                        account?.Unlock(upgrade.UnlockId);
+                        contentController.LoadContent(upgrade.UnlockId);
+                    }
+
+                    break;
+            }
+
+            // RewardReroll needs no state: the unlocked node itself gives the reroll.
+            sessionController.SaveAccount();
         }
 
         #endregion

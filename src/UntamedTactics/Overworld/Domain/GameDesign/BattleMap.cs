@@ -33,6 +33,19 @@ namespace UntamedTactics.Overworld.Domain.GameDesign
             /// The minions of this layout (Unit is the minion card's name) and where they stand.
             /// </summary>
             public List<UnitSpawn> MinionSpawns = new List<UnitSpawn>();
+
+            /// <summary>
+            /// The obstacles (Unit is the obstacle card's name), interactables (the interactable
+            /// card's name) and pickups (the loot card's name) of this layout.
+            /// </summary>
+            public List<UnitSpawn> ObstacleSpawns = new List<UnitSpawn>();
+            public List<UnitSpawn> InteractableSpawns = new List<UnitSpawn>();
+            public List<UnitSpawn> PickupSpawns = new List<UnitSpawn>();
+
+            /// <summary>
+            /// The cells a hero escapes the battle from (Unit unused).
+            /// </summary>
+            public List<UnitSpawn> EscapeTiles = new List<UnitSpawn>();
         }
 
         /// <summary>

@@ -1,0 +1,168 @@
+using System.Collections.Generic;
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Host
+{
+    public static partial class Scenes
+    {
+        /// <summary>The battle's rules beyond the plain fight (issue 11): status icons on the units and in the details
+        /// panel, the obstacle, interactable and pickup prefabs, the Interact and Escape actions, and the looting screens
+        /// with their Loot*/SellLoot actions. Names: "Obstacle NAME", "Chest NAME", "Pickup NAME", "Card Escape",
+        /// "Card Interact"; the status icons are "Status NAME".</summary>
+        static void AddBattleRules(NestVisualizer nest, UTVisualizer ut, GameDesignDataCard design, CharacterUI characterUI)
+        {
+            foreach (var handler in new[] { ut.InformationVisualizer.StatusEffectHandler, ut.InformationVisualizer.StatusEffectHandlerSmallIconsLeft, ut.InformationVisualizer.StatusEffectHandlerSmallIconsRight })
+                StatusIconParts(handler, design);
+
+            characterUI.Tooltip = Add<Tooltip>("Tooltip", characterUI.transform);
+            characterUI.Tooltip.GameDesign = design;
+            characterUI.Tooltip.TooltipVisual = Obj("TooltipVisual", characterUI.Tooltip.transform, false);
+            CharacterScreen battleScreen = characterUI.CharacterScreen;
+            AddLootScreens(characterUI);
+            characterUI.CharacterScreen.UTVisualizer = ut;
+            if (battleScreen) battleScreen.UTVisualizer = ut;
+
+            Transform actions = nest.ActionHandlers[0].transform.parent;
+            var interact = Add<InteractAction>("InteractAction", actions);
+            interact.NestName = "InteractAction";
+            var escape = Add<EscapeAction>("EscapeAction", actions);
+            escape.NestName = "EscapeAction";
+            var item = Add<LootItemAction>("LootItemAction", actions);
+            item.NestName = "LootItemAction";
+            item.ItemLootingUI = characterUI.ItemLootingUI;
+            var gem = Add<LootGemAction>("LootGemAction", actions);
+            gem.NestName = "LootGemAction";
+            gem.GemLootingUI = characterUI.GemLootingUI;
+            var rune = Add<LootRuneAction>("LootRuneAction", actions);
+            rune.NestName = "LootRuneAction";
+            rune.RuneLootingUI = characterUI.RuneLootingUI;
+            var tome = Add<LootTomeAction>("LootTomeAction", actions);
+            tome.NestName = "LootTomeAction";
+            tome.TomeLootingUI = characterUI.TomeLootingUI;
+            var sell = Add<SellLootAction>("SellLootAction", actions);
+            sell.NestName = "SellLootAction";
+            sell.ItemLootingUI = characterUI.ItemLootingUI;
+            sell.GemLootingUI = characterUI.GemLootingUI;
+            sell.RuneLootingUI = characterUI.RuneLootingUI;
+            sell.TomeLootingUI = characterUI.TomeLootingUI;
+            nest.ActionHandlers.AddRange(new ActionVisualizer[] { interact, escape, item, gem, rune, tome, sell });
+
+            ut.Camera.gameObject.AddComponent<ScreenShake>();
+            var card = ut.AbilityHandler.AbilityObjectPrefab.GetComponent<AbilityObject>();
+            card.AbilityFrame = Add<Image>("CardFrame", card.transform);
+            card.AbilityFrame.gameObject.AddComponent<Coffee.UIEffects.UIShiny>();
+            // Set on the prefab, so a card dealt into the hand while the bottom bar is hidden has it too.
+            card.AbilityIcon = Add<Image>("CardIcon", card.transform);
+            card.Background = Add<Image>("CardBackground", card.transform);
+            card.PowerObject = Obj("CardPower", card.transform);
+            card.VisualObject = Obj("CardVisual", card.transform);
+            foreach (var tile in nest.ComponentPrefabs.OfType<TileVisualizer>())
+            {
+                tile.EscapeIndicator = Add<EscapeTileComponent>("EscapeIndicator", tile.transform);
+                tile.EscapeIndicator.escapeIndicator = Add<SpriteRenderer>("EscapeMarker", tile.EscapeIndicator.transform, false);
+                Text("EscapeMarkerText", tile.EscapeIndicator.escapeIndicator.transform, "Escape");
+            }
+            nest.ComponentPrefabs.Add(ObstaclePrefab(design));
+            nest.ComponentPrefabs.Add(InteractablePrefab(design));
+            nest.ComponentPrefabs.Add(PickupPrefab(design));
+            foreach (var prefab in nest.ComponentPrefabs.OfType<UnitVisualizer>())
+                prefab.StatusEffectHandler = StatusIconParts(Add<StatusEffectHandler>("UnitStatus", prefab.transform), design, true);
+        }
+
+        /// <summary>A status handler's entry prefab (an icon with its title) and the container the entries go in.</summary>
+        static StatusEffectHandler StatusIconParts(StatusEffectHandler handler, GameDesignDataCard design, bool inGame = false)
+        {
+            handler.GameDesign = design;
+            handler.Content = handler.gameObject.GetComponent<RectTransform>() ?? handler.gameObject.AddComponent<RectTransform>();
+            GameObject entry = Engine.NewPrefab("StatusEntry");
+            var icon = inGame ? entry.AddComponent<StatusEffectIconInGame>() : entry.AddComponent<StatusEffectIconUI>();
+            icon.GameDesignData = design;
+            icon.Background = Add<Image>("StatusBackground", entry.transform);
+            entry.AddComponent<StatusHover>();
+            icon.Icon = Add<Image>("StatusIcon", entry.transform);
+            icon.Frame = Add<Image>("StatusFrame", entry.transform);
+            icon.InfoObject = Obj("StatusInfo", entry.transform, false);
+            icon.InfoTitle = Text("StatusTitle", entry.transform);
+            icon.InfoDescription = Text("StatusDescription", icon.InfoObject.transform);
+            entry.AddComponent<BattleRulesLabel>();
+            handler.StatusEffectItemPrefab = entry;
+            return handler;
+        }
+
+        static NestObjectVisualizer ObstaclePrefab(GameDesignDataCard design)
+        {
+            GameObject go = Engine.NewPrefab("Obstacle");
+            var obstacle = go.AddComponent<ObstacleVisualizer>();
+            obstacle.NestName = "Obstacle";
+            obstacle.GameDesign = design;
+            obstacle.HealthBarUI = Obj("HealthBar", go.transform);
+            obstacle.Healthtext = Text("ObstacleHealth", obstacle.HealthBarUI.transform);
+            obstacle.DamagePopupPrefab = DamagePopupPrefab();
+            GameObject visual = Engine.NewPrefab("ObstacleVisual");
+            visual.AddComponent<Animator>();
+            visual.AddComponent<ObjectVisualHandler>();
+            foreach (var card in Content.AllOf<ObstacleDataCard>().Where(c => c.VisualPrefabs == null || c.VisualPrefabs.Length == 0))
+                card.VisualPrefabs = new[] { visual };
+            go.AddComponent<BattleRulesLabel>();
+            return obstacle;
+        }
+
+        static NestObjectVisualizer InteractablePrefab(GameDesignDataCard design)
+        {
+            GameObject go = Engine.NewPrefab("Interactable");
+            var interactable = go.AddComponent<InteractableVisualizer>();
+            interactable.NestName = "Interactable";
+            interactable.GameDesign = design;
+            interactable.LootChestSO = Content.AllOf<InteractableDataCard>().ToArray();
+            GameObject chestVisual = Engine.NewPrefab("ChestVisual");
+            chestVisual.AddComponent<Animator>();
+            chestVisual.AddComponent<ObjectVisualHandler>();
+            chestVisual.AddComponent<InteractableVisual>().IdVisual = "Chest";
+            foreach (var card in interactable.LootChestSO.Where(c => c.VisualPrefab == null || c.VisualPrefab.GetComponent<InteractableVisual>() == null))
+                card.VisualPrefab = chestVisual;
+            go.AddComponent<BattleRulesLabel>();
+            return interactable;
+        }
+
+        static NestObjectVisualizer PickupPrefab(GameDesignDataCard design)
+        {
+            GameObject go = Engine.NewPrefab("Pickup");
+            go.AddComponent<AudioSource>();
+            var pickup = go.AddComponent<PickupVisualizer>();
+            pickup.NestName = "Pickup";
+            pickup.LootUI = Add<LootPreview>("LootPreview", go.transform);
+            GameObject row = Engine.NewPrefab("LootRow");
+            var rowItem = row.AddComponent<LootPreviewItem>();
+            rowItem.GameDesign = design;
+            rowItem.LootItemText = Text("LootRowText", row.transform);
+            pickup.LootUI.LootPreviewItemPrefab = row;
+            go.AddComponent<BattleRulesLabel>();
+            return pickup;
+        }
+    }
+
+    /// <summary>A status icon's hover, as the entry prefab's event trigger wires it: it expands to its details and shrinks back.</summary>
+    public class StatusHover : MonoBehaviour, UnityEngine.EventSystems.IPointerEnterHandler, UnityEngine.EventSystems.IPointerExitHandler
+    {
+        public void OnPointerEnter(UnityEngine.EventSystems.PointerEventData eventData) => GetComponent<StatusEffectIconUI>().Expand();
+        public void OnPointerExit(UnityEngine.EventSystems.PointerEventData eventData) => GetComponent<StatusEffectIconUI>().Shrink();
+    }
+
+    /// <summary>Host-side: names the obstacles, chests, pickups and status entries after what they show.</summary>
+    public class BattleRulesLabel : MonoBehaviour
+    {
+        void LateUpdate()
+        {
+            string label = null;
+            if (GetComponent<ObstacleVisualizer>() is ObstacleVisualizer o && o.Data != null) label = "Obstacle " + o.Value<string>("ObstacleId");
+            else if (GetComponent<InteractableVisualizer>() is InteractableVisualizer i && i.Data != null) label = "Chest " + i.Value<string>("interactableid");
+            else if (GetComponent<PickupVisualizer>() is PickupVisualizer p && p.Data != null) label = "Pickup " + (p.Loot?.FirstOrDefault()?.Name ?? "");
+            else if (GetComponent<StatusEffectIconUI>() is StatusEffectIconUI s && s.StatsEffectData != null)
+                label = "Status " + s.StatsEffectData.Name + (GetComponentInParent<UnitVisualizer>() is UnitVisualizer u && u.Data != null ? " " + u.UnitId : "");
+            if (label != null && name != label) name = label;
+        }
+    }
+}
