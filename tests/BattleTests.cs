@@ -28,15 +28,7 @@ public class BattleTests : Fresh, System.IDisposable
 
     string Cell(MainGameFlow.BattleUnit unit) => $"{Flow.TileById(unit.TileId).X},{Flow.TileById(unit.TileId).Y}";
 
-    void StartBattle(string encounter = "BattleMeadow")
-    {
-        Runner.Start();
-        Session.StartNewSession();
-        Session.Account.Progression.CompletedTutorial = true; // the first chapter's battle tutorial is seen
-        Session.SelectEncounter((Session.GetDataCard(encounter) as BattleEncounterDataCard).Encounter);
-        SceneLoader.Instance.LoadLevel(Level.Battle);
-        Send("wait 3");
-    }
+    void StartBattle(string encounter = "BattleMeadow") => StartFight(encounter);
 
     /// <summary>Ends the heroes' turns until it is a hero's turn of the next round (the enemies act between).</summary>
     void EndRound()

@@ -120,10 +120,8 @@ public class DialogueTests : Fresh
     [Fact]
     public void ThePadsDialogueActionsPickAChoiceFromTheMap()
     {
-        Runner.Start();
-        Send("wait 2", "click Play", "wait 3", "click Campaign", "click StartCampaign", "wait 1", "click PortraitGreycoat",
-            "click PortraitTamsin", "click PortraitMarlowe", "click Ready", "wait 2", "click TutorialSkip", "wait 3",
-            "click Stranglevine Ridge", "wait 3", "click Lookout", "wait 6");
+        StartRun();
+        Send("click Stranglevine Ridge", "wait 3", "click Lookout", "wait 6");
         Assert.Equal("Dialogue", PersistentInputManager.s_playerInput.currentActionMap.name);
 
         string shown = Send("key Dialogue Option Down", "key Select_Dialogue", "wait 3", "show");

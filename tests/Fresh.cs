@@ -53,6 +53,16 @@ public abstract class Fresh : IDisposable
         return Output.ToString();
     }
 
+    /// <summary>Title → Play → the first chapter → Greycoat, Tamsin, Marlowe → Ready → the map's first-visit tutorial
+    /// skipped: the world map as typed. Returns what `show` prints there.</summary>
+    protected string StartRun()
+    {
+        Runner.Start();
+        Send("wait 2", "click Play", "wait 3", "click Campaign", "click StartCampaign", "wait 1",
+            "click PortraitGreycoat", "click PortraitTamsin", "click PortraitMarlowe", "click Ready", "wait 3");
+        return Send("click TutorialSkip", "wait 3", "show");
+    }
+
     /// <summary>A started run with the battle encounter selected (as the world map selects it) and the Battle scene
     /// loaded, as BattleTests starts its fights.</summary>
     protected void StartFight(string encounter)

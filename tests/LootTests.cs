@@ -12,14 +12,6 @@ public class LootTests : Fresh
     static UntamedTactics.Overworld.Domain.GameDesign.Battle.Hero Hero(int i) => Session.CurrentSession.Party.Heroes[i];
     static bool Active(string name) => Engine.SceneObjects.Any(g => g.name == name && g.activeInHierarchy);
 
-    /// <summary>Title → Play → campaign chapter → Greycoat, Tamsin, Marlowe → Ready: the world map with its character UI.</summary>
-    void StartRun()
-    {
-        Runner.Start();
-        Send("wait 2", "click Play", "wait 3", "click Campaign", "click StartCampaign", "wait 1",
-            "click PortraitGreycoat", "click PortraitTamsin", "click PortraitMarlowe", "click Ready", "wait 2", "click TutorialSkip");
-    }
-
     /// <summary>Opens the loot as the game's callers (rewards, dialogue, chest) do.</summary>
     string Loot(string card)
     {

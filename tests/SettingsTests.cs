@@ -219,10 +219,8 @@ public class SettingsTests : Fresh
     [Fact]
     public void QuitRunAndExitGameWorkInEachPauseMenu()
     {
-        Runner.Start();
-        Send("wait 2", "click Play", "wait 3", "click Campaign", "click StartCampaign", "wait 1", "click PortraitGreycoat",
-            "click PortraitTamsin", "click PortraitMarlowe", "click Ready", "wait 2", "click TutorialSkip", "wait 3",
-            "key Menu Toggle", "click QuitRun", "wait 3");
+        StartRun();
+        Send("key Menu Toggle", "click QuitRun", "wait 3");
         Assert.True(SceneLoader.Instance.IsCurrentLevel(Level.Run));
         Send("wait 0.5", "key Menu Toggle", "click ExitGame");
         Assert.True(Engine.QuitRequested);

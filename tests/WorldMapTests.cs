@@ -9,15 +9,6 @@ public class WorldMapTests : Fresh
 {
     static SessionController Session => Content.Get<SessionController>("SessionController");
 
-    /// <summary>Title → Play → campaign → party → Ready → the map's first-visit tutorial closed: the map as typed.</summary>
-    string StartRun()
-    {
-        Runner.Start();
-        Send("wait 2", "click Play", "wait 3", "click Campaign", "click StartCampaign", "wait 1",
-            "click PortraitGreycoat", "click PortraitTamsin", "click PortraitMarlowe", "click Ready", "wait 3");
-        return Send("click TutorialSkip", "wait 3", "show");
-    }
-
     string PlayLookout() => Send("click Lookout", "wait 3", "click 1", "wait 3", "show");
 
     [Fact]
