@@ -70,6 +70,8 @@ namespace Host
             nest.ComponentPrefabs.Add(PickupPrefab(design));
             foreach (var prefab in nest.ComponentPrefabs.OfType<UnitVisualizer>())
                 prefab.StatusEffectHandler = StatusIconParts(Add<StatusEffectHandler>("UnitStatus", prefab.transform), design, true);
+            AddBattleParley(nest, ut, characterUI.transform.parent);
+            AddBattleSleep(nest);
         }
 
         /// <summary>A status handler's entry prefab (an icon with its title) and the container the entries go in.</summary>

@@ -10,7 +10,7 @@ namespace Host
     public static partial class Scenes
     {
         /// <summary>The Cinematic scene and the chapter cinematics (prefabs, as the chapter cards' CinematicIntro and
-        /// CinematicOutro would name them): the second chapter has an intro and an outro.</summary>
+        /// CinematicOutro would name them): the second chapter has an intro and an outro, the first an outro.</summary>
         static void RegisterCinematics()
         {
             Engine.RegisterScene("Cinematic", BuildCinematic);
@@ -19,6 +19,8 @@ namespace Host
                 new[] { "MarshArrivalVoice", "MerchantCourtVoice" }, new[] { "MarshTheme" });
             chapterTwo.CinematicOutro = CinematicPrefab("ChapterTwoOutro", new[] { "MarshVictoryFilm" },
                 new[] { "MarshVictoryVoice" }, new[] { "VictoryTheme" });
+            Content.Get<ChapterDataCard>("ChapterOne").CinematicOutro = CinematicPrefab("ChapterOneOutro",
+                new[] { "RidgeVictoryFilm" }, new[] { "RidgeVictoryVoice" }, new[] { "VictoryTheme" });
         }
 
         /// <summary>The persistent parts that show narration and achievements: the subtitle box of the narrator, the

@@ -249,6 +249,12 @@ namespace Host
             selection.Rune = rune;
             selection.parleyButton = parley;
             selection.ParleyPanel = parleyPanel;
+            selection.ParleyCardObjects = Enumerable.Range(1, 4).Select(i =>
+            {
+                var card = Add<ParleyCardObject>("ParleyCard" + i, parleyPanel.transform);
+                card.Name = card.gameObject.AddComponent<TextMeshProUGUI>();
+                return card;
+            }).ToArray();
             selection.SelectableCharacters = portraitsObject;
             selection.SelectionPortraits = portraits;
             selection.UnlockTextObject = unlockText;

@@ -128,6 +128,16 @@ public class UnitVisualizer : NestObjectVisualizer
         {
             OnTileIdUpdate(GetValue<int>("TileId"));
         }
+
+        // The reaction charges left (REACTIONS); the most it had is its maximum.
+        AddValueListener<int>("REACTIONS", OnReactionsUpdate);
+        OnReactionsUpdate(Value<int>("REACTIONS"));
+    }
+
+    private void OnReactionsUpdate(int reactions)
+    {
+        Reactions = reactions;
+        ReactionsMax = System.Math.Max(ReactionsMax, reactions);
     }
 
     protected override void OnRemove()
@@ -200,6 +210,11 @@ public class UnitVisualizer : NestObjectVisualizer
                 break;
             case "OnUnitTeleport":
                 isTeleporting = true;
+                break;
+            case "OnUnitReaction":
+                // The unit answers a blow with its reaction ([unit, attacker, reaction]).
+                TaskList.EnqueueTask(() => SpawnTextPopup(UTVisualizer.InformationVisualizer.localizedReactionTriggeredText ?? "", Color.yellow));
+                TaskList.EnqueueDelay(0.1f);
                 break;
             case "OnUnitStatusEffectsUpdate":
                 TaskList.EnqueueTask(() =>

@@ -90,6 +90,68 @@ public class BattleRulesTests : Fresh, System.IDisposable
         Assert.DoesNotContain("Card Shield Wall", after);
     }
 
+    [Fact]
+    public void TwoStrikesFillTheMeterAndAParleyWithTheRightCardBefriendsTheFawnling()
+    {
+        StartFight("BattleGlade"); // Greycoat (1,2) next to the Fawnling (2,3), a fearful animal; Marlowe (0,3), Tamsin (0,4)
+        Send("click Card Charge", "click Tile 2,3", "wait 3", "click End Turn", "wait 3");
+        string ready = Send("click Card Strike", "click Tile 2,3", "wait 4", "show");
+        Assert.Equal(MainGameFlow.ParleyMeterMax, Flow.ParleyMeter);
+        Assert.Contains("Card Parley", ready);
+        string cards = Send("click Card Parley", "click Tile 2,3", "wait 2", "show");
+        Assert.Contains("ParleyCard ParleyGentleWords: \"Gentle words\" [button]", cards);
+        string talk = Send("click ParleyCard ParleyGentleWords", "wait 2", "click Offer it a berry.", "wait 2", "show");
+        Assert.Contains("You Befriended the enemy!", talk);
+        var flow = Flow;
+        Send("click [continue]", "wait 4");
+        Assert.Equal(flow.Units.First(u => u.IsHero).OwnerId, flow.Units.First(u => u.CardName == "Fawnling").OwnerId);
+        Assert.Equal(0, flow.ParleyMeter);
+        Assert.True(flow.Ended && flow.Victory); // the only enemy was won over
+    }
+
+    [Fact]
+    public void TheFawnlingsBiteIsAnsweredByTheBittenHerosRiposte()
+    {
+        StartFight("BattleGlade");
+        Send("click End Turn", "wait 3", "click End Turn", "wait 3", "click End Turn", "wait 6");
+        var greycoat = Unit("Greycoat"); // the one in reach
+        Assert.True(greycoat.Health < greycoat.MaxHealth);
+        Assert.Equal("ReactionRiposte", greycoat.Object.ValueOf<string>("REACTION_ID"));
+        Assert.Equal(0, greycoat.Object.ValueOf<int>("REACTIONS"));
+        Assert.True(Unit("Fawnling").Health < 60);
+        Assert.Contains(Object.FindObjectsOfType<DamagePopup>(true), p => p.Text && p.Text.text == "Reaction triggered");
+    }
+
+    [Fact]
+    public void ASleeperIsOutOfTheTurnOrderUntilAHeroComesWithinItsNoiseRadius()
+    {
+        StartFight("BattleDen"); // Marlowe (0,3) first; a Thornling asleep at (4,1) with a noise radius of 3
+        var thornling = Unit("Thornling");
+        string asleep = Send("show");
+        Assert.Contains("SleepingText: \"Zz\"", asleep);
+        Assert.DoesNotContain("Portrait Thornling", asleep);
+        Flow.WakeSleepers();
+        Assert.DoesNotContain(thornling, Flow.TurnOrder());
+        string awake = Send("click Tile 2,2", "wait 3", "show");
+        Assert.False(MainGameFlow.IsAsleep(thornling));
+        Assert.DoesNotContain("SleepingText", awake);
+        Assert.Contains("Portrait Thornling", awake);
+        Assert.Contains(thornling, Flow.TurnOrder());
+    }
+
+    [Fact]
+    public void ChaosRaisedOnTheWorldMapWeakensTheHeroesBlowsInTheNextBattle()
+    {
+        StartRun();
+        Session.API.ChangeThreatLevel(60); // as the world map's encounters raise it
+        Assert.Contains("AlignmentPopup: \"+60 Chaos\"", Send("wait 1", "show"));
+        Session.SelectEncounter((Session.GetDataCard("BattleGlade") as BattleEncounterDataCard).Encounter);
+        SceneLoader.Instance.LoadLevel(Level.Battle);
+        Send("wait 3");
+        Assert.Equal(UntamedTactics.Domain.BattleStartBonus.DamageDown, Flow.StartBonus);
+        Assert.Equal(9, Flow.WithStartBonus(12));
+    }
+
     // ---- rules ----
 
     [Fact]
@@ -146,6 +208,41 @@ public class BattleRulesTests : Fresh, System.IDisposable
         Send("click Salvage", "click ConfirmSalvage", "wait 2");
         Assert.True(Session.API.GetGold() > gold);
         Assert.Contains("End Turn: \"End Turn\" [button]", Send("wait 1", "show"));
+    }
+
+    [Fact]
+    public void ParleyEffectsWinOverChaseOffOrConfuseTheAnimal()
+    {
+        StartFight("BattleRuins");
+        var greycoat = Unit("Greycoat");
+        Flow.ApplyParleyEffect(greycoat, Unit("Rammer"), "Charmed");
+        Assert.Equal(greycoat.OwnerId, Unit("Rammer").OwnerId);
+        Flow.ApplyParleyEffect(greycoat, Unit("Bogling"), "Confused");
+        Assert.True(MainGameFlow.IsStunned(Unit("Bogling")));
+        Flow.ApplyParleyEffect(greycoat, Unit("Bogling"), "Insulted");
+        Assert.True(Unit("Bogling").Alive && Unit("Bogling").OwnerId != greycoat.OwnerId);
+        Flow.ApplyParleyEffect(greycoat, Unit("Bogling"), "Chased Off");
+        Assert.False(Unit("Bogling").Alive);
+    }
+
+    [Fact]
+    public void AReactionNeedsReachAndACharge()
+    {
+        StartFight("BattleGlade");
+        MainGameFlow.BattleUnit marlowe = Unit("Marlowe"), fawnling = Unit("Fawnling");
+        Assert.False(Flow.CanReactTo(marlowe, fawnling)); // out of reach
+        var greycoat = Unit("Greycoat");
+        Assert.True(Flow.CanReactTo(greycoat, fawnling));
+        Flow.React(greycoat, fawnling);
+        Assert.True(fawnling.Health < 60);
+        Assert.False(Flow.CanReactTo(greycoat, fawnling));
+    }
+
+    [Fact]
+    public void TheLeadingSideOfTheMeterFromHalfwayGivesTheStartBonus()
+    {
+        var bonuses = new[] { (60, 10), (10, 60), (60, 70), (40, 0), (50, 50) }.Select(m => MainGameFlow.BonusFor(m.Item1, m.Item2).ToString());
+        Assert.Equal(new[] { "DamageUp", "DamageDown", "DamageDown", "None", "None" }, bonuses);
     }
 
     [Fact]

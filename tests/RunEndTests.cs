@@ -1,4 +1,3 @@
-using System.Linq;
 using Host;
 using UnityEngine;
 using Xunit;
@@ -8,6 +7,12 @@ public class RunEndTests : Fresh
 {
     static SessionController Session => Content.Get<SessionController>("SessionController");
 
+    /// <summary>Clicks the battle tutorials away (the first chapter shows them) until the scene is left.</summary>
+    void SkipTutorialsWhileIn(Level level)
+    {
+        for (int i = 0; i < 30 && SceneLoader.Instance.CurrentLevel == level; i++) Send("click TutorialSkip", "wait 1");
+    }
+
     [Fact]
     public void WinningTheBossBattleCompletesTheChapterAndTheRunAndTheHubStartsAFreshOne()
     {
@@ -16,12 +21,49 @@ public class RunEndTests : Fresh
             "click End", "wait 3", "click 1", "wait 3", "click RewardContinue", "wait 1", "click Boss", "wait 4");
         Assert.Equal(Level.Battle, SceneLoader.Instance.CurrentLevel);
         var run = Session.CurrentSession;
+        var chapter = Session.API.Campaign.ActiveChapter;
 
-        Find<GameHost>().GameAPI.WinBattle(); // as the debug menu's Win Battle does
-        string s1 = Send("wait 8", "show");
-        System.IO.File.AppendAllText("/tmp/whole-test.log", "AFTER WIN:\n" + s1 + "\nLEVEL " + SceneLoader.Instance.CurrentLevel);
-        string s2 = Send("press <Keyboard>/space", "press <Keyboard>/space", "wait 3", "show");
-        System.IO.File.AppendAllText("/tmp/whole-test.log", "AFTER CINE:\n" + s2 + "\nLEVEL " + SceneLoader.Instance.CurrentLevel);
-        Assert.True(run.IsComplete);
+        Find<GameHost>().GameAPI.WinBattle(); // as the battle's debug Win Battle does
+        SkipTutorialsWhileIn(Level.Battle);
+        string outro = Send("wait 1", "show");
+        Assert.True(run.IsComplete && run.IsWon && chapter.IsComplete);
+        Assert.Contains("VideoScreen: \"[film: RidgeVictoryFilm]\"", outro);
+
+        string hub = Send("press <Keyboard>/space", "press <Keyboard>/space", "wait 3", "show");
+        Assert.Equal(Level.Run, SceneLoader.Instance.CurrentLevel);
+        Assert.Contains("ChapterCompleteText: \"You've completed Chapter 1!\\nContinue Greycoat's quest in Chapter II: The Merchant King!\"", hub);
+        Assert.Contains("RunCompleteText: \"The run is over.\"", hub);
+        Assert.Contains("ScoreTitle: \"Victory\"", Send("click RunCompleteContinue", "wait 8", "show"));
+        Assert.NotSame(run, Session.CurrentSession);
+        Assert.False(Session.CurrentSession.IsComplete);
+
+        Restart();
+        Assert.DoesNotContain("Continue", Send("wait 2", "show"));
+    }
+
+    /// <summary>The boss completes its chapter even when a quest before it was left open, and a boss of an
+    /// adventure run completes no chapter.</summary>
+    [Fact]
+    public void TheLastBossCompletesTheCampaignChapterAndTheRun()
+    {
+        Runner.Start();
+        Send("wait 2");
+        Session.isCampaign = true;
+        Session.StartNewSession(0);
+        var chapter = Session.API.Campaign.ActiveChapter;
+        Session.API.CompleteAllRegions();
+        Session.SelectEncounter(Session.API.GenerateBossEncounter());
+        Session.CompleteCurrentEncounter();
+        Assert.True(chapter.IsComplete);
+        Assert.True(Session.CurrentSession.IsComplete && Session.CurrentSession.IsWon);
+
+        chapter.Reset();
+        Session.isCampaign = false;
+        Session.StartNewSession(999);
+        Session.API.CompleteAllRegions();
+        Session.SelectEncounter(Session.API.GenerateBossEncounter());
+        Session.CompleteCurrentEncounter();
+        Assert.True(Session.CurrentSession.IsComplete);
+        Assert.False(chapter.IsComplete);
     }
 }

@@ -625,7 +625,8 @@ namespace UntamedTactics
 
         /// <summary>
         /// The hero's board actions, unless stunned (the client blocks every card then): Interact
-        /// with the chests and shrines next to it, Escape when it stands on an escape tile.
+        /// with the chests and shrines next to it, Escape when it stands on an escape tile, Parley
+        /// once the meter is full.
         /// </summary>
         private List<PlayerAction> BoardActions(BattleUnit unit)
         {
@@ -649,6 +650,12 @@ namespace UntamedTactics
                 actions.Add(NewAction(unit, EscapeAction, escape, new List<int> { unit.TileId }, true));
             }
 
+            var parley = ParleyActionOf(unit);
+            if (parley != null)
+            {
+                actions.Add(parley);
+            }
+
             return actions;
         }
 
@@ -666,6 +673,10 @@ namespace UntamedTactics
             else if (action.ActionType == EscapeAction && IsEscapeTile(unit.TileId))
             {
                 Escape(unit);
+            }
+            else if (action.ActionType == ParleyAction)
+            {
+                AnswerParley(unit, action, payload);
             }
         }
 

@@ -212,7 +212,7 @@ namespace UntamedTactics
                 stats.Rounds = Round;
                 foreach (var unit in TurnOrder())
                 {
-                    if (!unit.Alive)
+                    if (!unit.Alive || IsWonOver(unit))
                     {
                         continue;
                     }
@@ -311,12 +311,20 @@ namespace UntamedTactics
                     continue;
                 }
 
-                created.Add(Created(AddUnit(CreateMinion(minion), tile).Object));
+                var unit = AddUnit(CreateMinion(minion), tile);
+                if (spawn.Sleeping)
+                {
+                    PutToSleep(unit, spawn.Noisiness);
+                }
+
+                created.Add(Created(unit.Object));
             }
 
             created.AddRange(CreateBoardObjects(layout));
             Send(created);
-            Send(Event(TriggerType.BattleStart, (int) BattleStartBonus.None));
+            Send(Units.Where(u => IsAsleep(u)).Select(u => Event(TriggerType.OnUnitSleeping, u.Id)).ToList());
+            StartBonus = BonusFor(API?.GetStealthLevel() ?? 0, API?.GetThreatLevel() ?? 0);
+            Send(Event(TriggerType.BattleStart, (int) StartBonus));
         }
 
         private BattleUnit AddUnit(BattleUnit unit, BattleTile tile)
@@ -373,6 +381,7 @@ namespace UntamedTactics
             o.UpdateValue("MovedPoints", 0);
             o.UpdateValue(UnitAttr.PlayedState.ToString(), false);
             o.UpdateValue("AvailableAbilities", unit.Abilities.ToList());
+            SetReaction(unit, hero.ReactAbility);
             return unit;
         }
 
@@ -398,6 +407,7 @@ namespace UntamedTactics
             o.UpdateValue(UnitAttr.NOISINESS.ToString(), 0);
             o.UpdateValue(UnitAttr.INNATE_RUNE_IDS.ToString(), new List<string>());
             o.UpdateValue("movable", minion.IsMoveable);
+            SetReaction(unit, minion.ReactAbility);
             return unit;
         }
 
@@ -417,12 +427,14 @@ namespace UntamedTactics
                 SetValue(unit.Object, "MovedPoints", 0);
             }
 
+            RefillReactions(unit);
             Send(Event(TriggerType.OnUnitTurnStart, unit.Id), Event(TriggerType.OnUnitTurn, unit.Id));
             TickStatusEffects(unit, true);
 
             var actor = ActorOf(unit);
             while (unit.Alive && CheckEnd() == null)
             {
+                WakeSleepers();
                 var actions = ActionsOf(unit);
                 var answer = Ask(actor, actions);
                 if (answer == null)
@@ -833,6 +845,7 @@ namespace UntamedTactics
 
             Send(results);
             ApplyAbilityEffects(caster, ability, targetTileId, affected);
+            TriggerReactions(caster, affected);
             Send(Event(TriggerType.OnAbilityResolve, caster.Id));
 
             foreach (var unit in died.Concat(affected.Where(u => u.Alive && u.Health <= 0)).Distinct().ToList())
@@ -910,6 +923,11 @@ namespace UntamedTactics
 
             if (caster.IsHero)
             {
+                total = WithStartBonus(total);
+            }
+
+            if (caster.IsHero)
+            {
                 stats.DamageDealt += total;
             }
             else
@@ -918,6 +936,10 @@ namespace UntamedTactics
             }
 
             SetHealth(target, Math.Max(0, target.Health - total), caster, damageType, crit, results);
+            if (caster.IsHero)
+            {
+                FillParleyMeter(total, results);
+            }
         }
 
         private void SetHealth(BattleUnit unit, int health, BattleUnit source, DamageType type, bool crit, List<Result> results, DamageSourceType sourceType = DamageSourceType.Ability)

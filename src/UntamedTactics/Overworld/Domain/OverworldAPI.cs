@@ -407,18 +407,30 @@ namespace UntamedTactics.Overworld.Domain
             }
 
             var boss = session.World?.LastBossEncounter;
-            if (boss != null && (ReferenceEquals(boss, encounter) || boss.Name == encounter.Name))
+            var lastBoss = boss != null && (ReferenceEquals(boss, encounter) || boss.Name == encounter.Name);
+            if (lastBoss)
             {
                 boss.IsComplete = true;
                 session.IsComplete = true;
             }
 
             var quest = QuestOf(encounter);
-            if (quest == null)
+            if (quest != null)
             {
-                return;
+                CompleteQuest(session, quest);
+                lastBoss |= quest.IsLastBoss;
             }
 
+            // The last boss ends the run and, in the campaign, its chapter, as the debug menu's
+            // Complete chapter does: the run hub then counts the chapter done.
+            if (lastBoss && session.IsCampaign)
+            {
+                Campaign?.ActiveChapter?.CompleteChapter();
+            }
+        }
+
+        private void CompleteQuest(Session session, Quest quest)
+        {
             quest.IsComplete = true;
             if (!string.IsNullOrEmpty(quest.ChoiceUnlock))
             {

@@ -26,6 +26,8 @@ namespace Nest.Core.Domain.Messages
         OnUnitTakeZeroDamage,
         OnUnitDeath,
         OnUnitSleeping,
+        OnUnitWakeUp,
+        OnUnitReaction,
         OnUnitSummoned,
         OnUnitTeleport,
         OnUnitPush,

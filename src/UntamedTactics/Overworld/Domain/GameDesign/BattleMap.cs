@@ -57,6 +57,13 @@ namespace UntamedTactics.Overworld.Domain.GameDesign
             public string Unit;
             public int X;
             public int Y;
+
+            /// <summary>
+            /// A minion that starts the battle asleep, and the radius (in tiles) within which a
+            /// foe wakes it (its NOISINESS).
+            /// </summary>
+            public bool Sleeping;
+            public int Noisiness;
         }
 
         /// <summary>
