@@ -72,6 +72,7 @@ namespace Host
                 prefab.StatusEffectHandler = StatusIconParts(Add<StatusEffectHandler>("UnitStatus", prefab.transform), design, true);
             AddBattleParley(nest, ut, characterUI.transform.parent);
             AddBattleSleep(nest);
+            AddCrashScreen(Object.FindObjectOfType<GameHost>(), characterUI.transform.parent, characterUI.SessionController);
         }
 
         /// <summary>A status handler's entry prefab (an icon with its title) and the container the entries go in.</summary>

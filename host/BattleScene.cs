@@ -16,7 +16,7 @@ namespace Host
         {
             SessionController session = Session;
             GameDesignDataCard design = session.GameDesignCard;
-            InputControllerManager(DefaultActionMap.BattleScene, false);
+            InputControllerManager battleInput = InputControllerManager(DefaultActionMap.BattleScene, false);
 
             var hostObject = Obj("GameHost");
             var host = hostObject.AddComponent<GameHost>();
@@ -24,6 +24,7 @@ namespace Host
             nest.CreateDebugLogFile = false;
             nest.TaskList = Add<TaskList>("TaskList", nest.transform);
             var ut = Add<UTVisualizer>("UTVisualizer");
+            (battleInput.MenuSettings = BuildPauseMenu()).UTVisualizer = ut;
             host.GGEVisualizer = nest;
             host.SessionController = session;
             host.UTVisualizer = ut;

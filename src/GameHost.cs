@@ -137,11 +137,13 @@ public class GameHost : MonoBehaviour
             return;
         }
 
-        // A game thread that has ended before the visualizer reports the game finished counts as a
-        // crash; the flag stops further checks.
-        if (!MainGameThread.IsAlive && !UTVisualizer.GameFinished)
+        // A game thread that has ended before the visualizer reports the game finished, and before
+        // the flow ended the fight (its FightEnd may still wait in the client's queue), counts as a
+        // crash: the crash screen shows, and the flag stops further checks.
+        if (!MainGameThread.IsAlive && !UTVisualizer.GameFinished && !ActiveGameFlow.Ended)
         {
             gameCrashed = true;
+            if (CrashHandler) CrashHandler.Show();
         }
     }
 

@@ -7,7 +7,8 @@ using Xunit;
 
 /// <summary>The battle's rules (issue 11) in the ruins (BattleRuins, an escape battle): Greycoat (1,2), Marlowe (1,3)
 /// and Tamsin (1,4), Marlowe first; the Rammer (2,1) butts, pushes and stuns, the Bogling (5,3) spits poison; a powder
-/// barrel at (2,3), a chest at (0,3), a fire flask to pick up at (0,4), the escape tile at (0,0).</summary>
+/// barrel at (2,3), a chest at (0,3), a fire flask to pick up at (0,4), the escape tile at (0,0). Parley, reactions,
+/// the start bonus and the crash screen in the glade (BattleGlade), sleepers in the den (BattleDen).</summary>
 public class BattleRulesTests : Fresh, System.IDisposable
 {
     void System.IDisposable.Dispose()
@@ -150,6 +151,18 @@ public class BattleRulesTests : Fresh, System.IDisposable
         Send("wait 3");
         Assert.Equal(UntamedTactics.Domain.BattleStartBonus.DamageDown, Flow.StartBonus);
         Assert.Equal(9, Flow.WithStartBonus(12));
+    }
+
+    [Fact]
+    public void WhenTheEngineStopsMidFightTheCrashScreenOffersARetry()
+    {
+        StartFight("BattleGlade");
+        var crashed = Find<GameHost>();
+        crashed.ActiveGame.Stop(); // the engine's thread ends before the fight did
+        Assert.Contains("Retry: \"Retry\" [button]", Send("wait 2", "show"));
+        Assert.Contains("End Turn: \"End Turn\" [button]", Send("click Retry", "wait 4", "show"));
+        Assert.NotSame(crashed, Find<GameHost>());
+        Assert.False(Flow.Ended);
     }
 
     // ---- rules ----
