@@ -41,19 +41,17 @@ public class KeyboundVisualComponent : MonoBehaviour {
     #region Unity Methods
 
     /// <summary>
-    /// Both prompts start hidden; each device switch then calls ShowVisual with the new device
-    /// state.
+    /// Both prompts start hidden; nothing is shown until ShowVisual is called with the current
+    /// device state.
     /// </summary>
     private void OnEnable()
     {
         ControllerVisual.SetActive(false);
         KeyboardVisual.SetActive(false);
-        PersistentInputManager.onControllerChange += ShowVisual;
     }
 
     private void OnDisable()
     {
-        PersistentInputManager.onControllerChange -= ShowVisual;
     }
 
     #endregion
