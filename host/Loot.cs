@@ -77,7 +77,8 @@ namespace Host
         /// <summary>A looting screen's root (the component, its Animator and AudioSource) and its panel, which the
         /// "IsOpened" animation shows and hides. The panel is built active, as in the scene, so its objects wake with the
         /// scene; the animation hides it on the first frame.</summary>
-        static T LootRoot<T>(string name, Transform parent, out Transform panel) where T : Component
+        static T LootRoot<T>(string name, Transform parent, CharacterScreen characterScreen, Tooltip tooltip, string helpCard,
+            out Transform panel) where T : Component
         {
             GameObject root = Obj(name, parent);
             root.AddComponent<Animator>();
@@ -85,6 +86,18 @@ namespace Host
             var screen = root.AddComponent<T>();
             panel = Obj(name + "Panel", root.transform).transform;
             root.AddComponent<OpenedPanel>().Panel = panel.gameObject;
+            // The four looting screens share these fields by name (they have no common base class).
+            GameObject[] heroes = HeroPanels(panel, out Image[] portraits);
+            var shared = new (string field, object value)[]
+            {
+                ("SessionController", Session), ("CharacterScreen", characterScreen), ("Tooltip", tooltip),
+                ("UIShake", panel.gameObject.AddComponent<UIShake>()),
+                ("NameText", Text("LootName", panel)), ("RarityText", Text("LootRarity", panel)),
+                ("EffectText", Text("LootEffect", panel)), ("FlavorText", Text("LootFlavor", panel)),
+                ("DescriptionText", Text("LootHelp", panel)), ("DescriptionLocalisationCard", Loc(helpCard)),
+                ("CharacterPanels", heroes), ("Portraits", portraits),
+            };
+            foreach (var (field, value) in shared) Engine.Assign(screen, field, value);
             return screen;
         }
 
@@ -119,19 +132,7 @@ namespace Host
 
         static ItemLootingUI BuildItemLooting(Transform parent, CharacterScreen screen, Tooltip tooltip)
         {
-            SessionController session = Session;
-            var ui = LootRoot<ItemLootingUI>("ItemLooting", parent, out Transform panel);
-            ui.SessionController = session;
-            ui.CharacterScreen = screen;
-            ui.Tooltip = tooltip;
-            ui.UIShake = panel.gameObject.AddComponent<UIShake>();
-            ui.NameText = Text("LootName", panel);
-            ui.RarityText = Text("LootRarity", panel);
-            ui.EffectText = Text("LootEffect", panel);
-            ui.FlavorText = Text("LootFlavor", panel);
-            ui.DescriptionText = Text("LootHelp", panel);
-            ui.DescriptionLocalisationCard = Loc("LootItemHelp");
-            ui.CharacterPanels = HeroPanels(panel, out ui.Portraits);
+            var ui = LootRoot<ItemLootingUI>("ItemLooting", parent, screen, tooltip, "LootItemHelp", out Transform panel);
             var slots = new AbilityItemLootingUIObject[HeroColumns][];
             for (int h = 0; h < HeroColumns; h++)
             {
@@ -140,7 +141,7 @@ namespace Host
                 {
                     Button button = Button($"Hero{h + 1}Item{s + 1}", ui.CharacterPanels[h].transform, "", null);
                     var slot = button.gameObject.AddComponent<AbilityItemLootingUIObject>();
-                    slot.GameDesign = session.GameDesignCard;
+                    slot.GameDesign = Session.GameDesignCard;
                     slot.ItemLootingUI = ui;
                     slot.Name = button.GetComponent<TextMeshProUGUI>();
                     slot.VisualObject = Obj("ItemVisual", button.transform);
@@ -172,27 +173,15 @@ namespace Host
 
         static GemLootingUI BuildGemLooting(Transform parent, CharacterScreen screen, Tooltip tooltip)
         {
-            SessionController session = Session;
-            var ui = LootRoot<GemLootingUI>("GemLooting", parent, out Transform panel);
-            ui.SessionController = session;
-            ui.CharacterScreen = screen;
-            ui.Tooltip = tooltip;
-            ui.UIShake = panel.gameObject.AddComponent<UIShake>();
+            var ui = LootRoot<GemLootingUI>("GemLooting", parent, screen, tooltip, "LootGemHelp", out Transform panel);
             ui.GemLootingUIObject = Obj("GemLootingContent", panel, false);
-            ui.NameText = Text("LootName", panel);
-            ui.RarityText = Text("LootRarity", panel);
-            ui.EffectText = Text("LootEffect", panel);
-            ui.FlavorText = Text("LootFlavor", panel);
             ui.UnlockedRecipeText = Text("RecipeUnlocked", panel, "New recipe unlocked!");
-            ui.DescriptionText = Text("LootHelp", panel);
-            ui.DescriptionLocalisationCard = Loc("LootGemHelp");
-            ui.CharacterPanels = HeroPanels(panel, out ui.Portraits);
             ui.CharacterAbilityParents = ui.CharacterPanels.Select((p, i) => Obj($"Hero{i + 1}Abilities", p.transform).transform).ToArray();
 
             // The prefab of one ability row, instantiated per ability; a label names each after its hero and ability.
             GameObject prefab = Obj("AbilityGemPrefab", Obj("GemPrefabs", panel.parent, false).transform);
             var row = prefab.AddComponent<AbilityGemUIObject>();
-            row.GameDesign = session.GameDesignCard;
+            row.GameDesign = Session.GameDesignCard;
             row.button = prefab.AddComponent<Button>();
             row.Name = prefab.AddComponent<TextMeshProUGUI>();
             row.GemImage = Add<Image>("GemSocket", prefab.transform);
@@ -230,21 +219,9 @@ namespace Host
 
         static RuneLootingUI BuildRuneLooting(Transform parent, CharacterScreen screen, Tooltip tooltip)
         {
-            SessionController session = Session;
-            var ui = LootRoot<RuneLootingUI>("RuneLooting", parent, out Transform panel);
-            ui.SessionController = session;
-            ui.CharacterScreen = screen;
-            ui.Tooltip = tooltip;
-            ui.UIShake = panel.gameObject.AddComponent<UIShake>();
-            ui.NameText = Text("LootName", panel);
-            ui.RarityText = Text("LootRarity", panel);
-            ui.EffectText = Text("LootEffect", panel);
-            ui.FlavorText = Text("LootFlavor", panel);
+            var ui = LootRoot<RuneLootingUI>("RuneLooting", parent, screen, tooltip, "LootRuneHelp", out Transform panel);
             ui.GoldValueText = Text("LootValue", panel);
             ui.UnlockedRecipeText = Text("RecipeUnlocked", panel, "New recipe unlocked!");
-            ui.DescriptionText = Text("LootHelp", panel);
-            ui.DescriptionLocalisationCard = Loc("LootRuneHelp");
-            ui.CharacterPanels = HeroPanels(panel, out ui.Portraits);
             var slots = new RuneLootUIObject[HeroColumns][];
             for (int h = 0; h < HeroColumns; h++)
             {
@@ -287,19 +264,7 @@ namespace Host
 
         static TomeLootingUI BuildTomeLooting(Transform parent, CharacterScreen screen, Tooltip tooltip)
         {
-            SessionController session = Session;
-            var ui = LootRoot<TomeLootingUI>("TomeLooting", parent, out Transform panel);
-            ui.SessionController = session;
-            ui.CharacterScreen = screen;
-            ui.Tooltip = tooltip;
-            ui.UIShake = panel.gameObject.AddComponent<UIShake>();
-            ui.NameText = Text("LootName", panel);
-            ui.RarityText = Text("LootRarity", panel);
-            ui.EffectText = Text("LootEffect", panel);
-            ui.FlavorText = Text("LootFlavor", panel);
-            ui.DescriptionText = Text("LootHelp", panel);
-            ui.DescriptionLocalisationCard = Loc("LootTomeHelp");
-            ui.CharacterPanels = HeroPanels(panel, out ui.Portraits);
+            var ui = LootRoot<TomeLootingUI>("TomeLooting", parent, screen, tooltip, "LootTomeHelp", out Transform panel);
             var stats = new TextMeshProUGUI[HeroColumns][];
             for (int h = 0; h < HeroColumns; h++)
             {
