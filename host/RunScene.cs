@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Dorrador.DialogueSystem.DataContainers;
 using System.Linq;
 using TMPro;
 using UnityEngine;
@@ -33,6 +34,10 @@ namespace Host
 
             run.Environment = Add<RunCycleEnvironment>("Environment", root);
             run.Environment.SessionController = session;
+            run.Environment.DialogueController = BuildDialogueUI(root);
+            run.Environment.DialogueCanvas = run.Environment.DialogueController.gameObject;
+            run.Environment.TutorialFirstTimeDialogue = Content.Get<DialogueContainer>("FirstMorning");
+            run.Environment.ChildrenMorningDialogue = new List<DialogueContainer> { Content.Get<DialogueContainer>("MorningTalk"), Content.Get<DialogueContainer>("RoadsideTale") };
 
             run.GreycoatCanvas = Obj("GreycoatCanvas", root);
             run.GreycoatVisual = Room("Greycoat", run.GreycoatCanvas.transform, run);

@@ -53,7 +53,7 @@ namespace Host
             map.FeedbackButtonObject = Obj("Feedback", root, false);
             map.SeaNormal = Obj("SeaNormal", root);
             map.SeaBoss = Obj("SeaBoss", root, false);
-            map.RandomRegionDialogues = Content.AllOf<Dorrador.DialogueSystem.DataContainers.DialogueContainer>().ToArray();
+            map.RandomRegionDialogues = new[] { "MorningTalk", "RoadsideTale" }.Select(Content.Get<Dorrador.DialogueSystem.DataContainers.DialogueContainer>).ToArray();
             map.FootstepsGround = new[] { Clip("Footstep") };
             map.MusicMapHumblewood = new[] { Clip("HumblewoodMap") };
 

@@ -12,15 +12,13 @@ public class DialogueTests : Fresh
 
     DialogueController controller;
 
-    /// <summary>The title gives the persistent objects, a new run is started as the run selection starts it; the box
-    /// is built into the scene and the dialogue opened as the callers do (DialogueCanvas.SetActive, SetupDialogue).</summary>
+    /// <summary>From the title to the Run scene as typed, whose morning dialogue opens in the scene's dialogue box;
+    /// the dialogue under test is then opened in that box as the callers open it (SetupDialogue).</summary>
     string Open(string dialogue)
     {
         Runner.Start();
-        Send("wait 2");
-        Session.StartNewSession();
-        Engine.Build(() => controller = Scenes.BuildDialogueUI(null));
-        controller.gameObject.SetActive(true);
+        Send("wait 2", "click Play", "wait 3");
+        controller = Find<DialogueController>();
         controller.SetupDialogue(Content.Get<DialogueContainer>(dialogue));
         return Send("wait 1", "show");
     }
@@ -28,28 +26,51 @@ public class DialogueTests : Fresh
     static string Line(string shown, string name) =>
         shown.Split('\n').FirstOrDefault(l => l.StartsWith(name + ":")) ?? "";
 
+    /// <summary>A new account's first visit of the Run scene plays the tutorial morning: the line with its speaker,
+    /// the choices as links; a choice advances and is recoloured when its node comes back; the end closes the box.</summary>
     [Fact]
-    public void ADialogueRunsFromItsEntryNodeAndAChoiceAdvancesItUntilItsEnd()
+    public void TheFirstMorningPlaysFromTheStartAndItsChoicesAdvanceItUntilItsEnd()
     {
-        string shown = Open("MorningTalk");
+        Runner.Start();
+        string shown = Send("wait 2", "click Play", "wait 3", "show");
+        controller = Find<DialogueController>();
+        string active = ColorManager.Instance.GetHexColor("linkActive");
+        string previously = ColorManager.Instance.GetHexColor("linkSelectedPreviously");
 
-        Assert.Contains("SpeakerName: \"Old Hermit\"", shown);
+        Assert.Contains("SpeakerName: \"Greycoat\"", shown);
         string text = Line(shown, "DialogueText");
-        Assert.Contains("Old Hermit</color> - ", text);
-        Assert.Contains("Morning, traveller.", text);
-        Assert.Contains("<link=\"purse\">1. Take the purse.</link>", text);
-        Assert.Contains("<link=\"leave\">4. Walk away.</link>", text);
-        Assert.False(controller.dialogueEnded);
+        Assert.Contains("Greycoat</color> - ", text);
+        Assert.Contains("You're awake at last.", text);
+        Assert.Contains($"<color=#{active}><link=\"camp\">1. Where am I?</link>", text);
+        Assert.Contains("<link=\"go\">2. Let's go.</link>", text);
 
-        shown = Send("click Take the purse.", "wait 1", "show");
-        Assert.Contains("Take it, and remember who gave it.", Line(shown, "DialogueText"));
-        Assert.Contains("Morning, traveller.", Line(shown, "DialogueHistory"));
-        Assert.Contains("Take the purse.", Line(shown, "DialogueHistory"));
+        shown = Send("click Where am I?", "wait 1", "show");
+        Assert.Contains("Every run starts and ends by this fire.", Line(shown, "DialogueText"));
+        Assert.Contains("Where am I?", Line(shown, "DialogueHistory"));
 
-        shown = Send("click [continue]", "wait 1", "show");
+        text = Line(Send("click [continue]", "wait 1", "show"), "DialogueText");
+        Assert.Contains($"<color=#{previously}><link=\"camp\">1. Where am I?", text);
+        Assert.Contains($"<color=#{active}><link=\"go\">2. Let's go.", text);
+
+        shown = Send("click Let's go.", "wait 1", "show");
         Assert.True(controller.dialogueEnded);
-        Assert.False(Find("DialogueCanvas").activeSelf);
         Assert.DoesNotContain("DialogueText", shown);
+        Assert.Contains("Campaign: \"Campaign\" [button]", shown);
+    }
+
+    /// <summary>Once the tutorial is completed (a new chapter-one session clears the flag again), the next morning
+    /// is one of the scene's regular dialogues.</summary>
+    [Fact]
+    public void AfterTheTutorialTheMorningIsARegularDialogue()
+    {
+        Runner.Start();
+        Send("wait 2", "click Play", "wait 3");
+        Session.Account.Progression.CompletedTutorial = true;
+        Find<RunCycleEnvironment>().ShowMorningDialogueSequence();
+
+        string text = Line(Send("wait 1", "show"), "DialogueText");
+
+        Assert.Matches("Morning, traveller\\.|I sold a ", text);
     }
 
     [Fact]
@@ -98,21 +119,6 @@ public class DialogueTests : Fresh
         text = Line(Send("wait 1", "show"), "DialogueText");
 
         Assert.Contains("<link=\"map\">2. [Gold 500] Buy the old map.</link>", text);
-    }
-
-    [Fact]
-    public void AChoiceTakenBeforeIsRecolouredOnTheNextVisit()
-    {
-        Open("MorningTalk");
-        string active = ColorManager.Instance.GetHexColor("linkActive");
-        string previously = ColorManager.Instance.GetHexColor("linkSelectedPreviously");
-        Assert.NotEqual(active, previously);
-
-        string text = Line(Send("click Ask about the road.", "wait 1", "click 1", "wait 1", "show"), "DialogueText");
-
-        Assert.Contains("Morning, traveller.", text);
-        Assert.Contains($"<color=#{previously}><link=\"road\">3. Ask about the road.", text);
-        Assert.Contains($"<color=#{active}><link=\"purse\">1. Take the purse.", text);
     }
 
     /// <summary>From the start to the Lookout's dialogue on the map: the pad's Down highlights a choice and Select
