@@ -17,9 +17,7 @@ namespace Host
             foreach (var handler in new[] { ut.InformationVisualizer.StatusEffectHandler, ut.InformationVisualizer.StatusEffectHandlerSmallIconsLeft, ut.InformationVisualizer.StatusEffectHandlerSmallIconsRight })
                 StatusIconParts(handler, design);
 
-            characterUI.Tooltip = Add<Tooltip>("Tooltip", characterUI.transform);
-            characterUI.Tooltip.GameDesign = design;
-            characterUI.Tooltip.TooltipVisual = Obj("TooltipVisual", characterUI.Tooltip.transform, false);
+            characterUI.Tooltip = BuildTooltip(characterUI.transform);
             CharacterScreen battleScreen = characterUI.CharacterScreen;
             AddLootScreens(characterUI);
             characterUI.CharacterScreen.UTVisualizer = ut;

@@ -30,13 +30,21 @@ namespace Host
             ui.DialogueController = Object.FindObjectsOfType<DialogueController>(true).FirstOrDefault() ?? BuildDialogueUI(parent);
             ui.DialogueCanvas = ui.DialogueController.gameObject;
 
-            var tooltip = Add<Tooltip>("Tooltip", ui.transform);
-            tooltip.GameDesign = session.GameDesignCard;
-            tooltip.TooltipVisual = Obj("TooltipVisual", tooltip.transform, false);
-            ui.Tooltip = tooltip;
+            ui.Tooltip = BuildTooltip(ui.transform);
             ui.ExperienceBar = BuildExperienceBar(ui.transform);
             AddLootScreens(ui);
             return ui;
+        }
+
+        /// <summary>The shared hover tooltip: its box (hidden until a hover shows it) with the title and the text.</summary>
+        static Tooltip BuildTooltip(Transform parent)
+        {
+            var tooltip = Add<Tooltip>("Tooltip", parent);
+            tooltip.GameDesign = Session.GameDesignCard;
+            tooltip.TooltipVisual = Obj("TooltipVisual", tooltip.transform, false);
+            tooltip.Title = Text("TooltipTitle", tooltip.TooltipVisual.transform);
+            tooltip.Description = Text("TooltipText", tooltip.TooltipVisual.transform);
+            return tooltip;
         }
 
         /// <summary>

@@ -239,6 +239,10 @@ namespace Host
             selection.CharacterDetails = detailsObject;
             selection.CharacterName = texts["HeroName"];
             selection.CharacterSubtitle = texts["HeroClass"];
+            // The hero's and the class's name are keyword links: hovering one shows its card in the tooltip.
+            selection.Tooltip = BuildTooltip(root);
+            texts["HeroName"].gameObject.AddComponent<HoverTextLinks>().CharacterSelection = selection;
+            texts["HeroClass"].gameObject.AddComponent<HoverTextLinks>().CharacterSelection = selection;
             selection.Description = texts["KitDescription"];
             selection.HealthText = texts["Health"];
             selection.AttackText = texts["Attack"];

@@ -198,17 +198,17 @@ public class AbilityDataCard : DataCard
                 CastRange);
             ability.UpdateValue(Attr.EffectRange.ToString(),
                 EffectRange);
-            ability.UpdateValue(Attr.DamagePhysicalMin.ToString(),
+            ability.UpdateValue(Attr.DamageMinPhysical.ToString(),
                 (int) DamagePhysical.x);
-            ability.UpdateValue(Attr.DamagePhysicalMax.ToString(),
+            ability.UpdateValue(Attr.DamageMaxPhysical.ToString(),
                 (int) DamagePhysical.y);
-            ability.UpdateValue(Attr.DamageElementalMin.ToString(),
+            ability.UpdateValue(Attr.DamageMinElemental.ToString(),
                 (int) DamageElemental.x);
-            ability.UpdateValue(Attr.DamageElementalMax.ToString(),
+            ability.UpdateValue(Attr.DamageMaxElemental.ToString(),
                 (int) DamageElemental.y);
-            ability.UpdateValue(Attr.DamageMentalMin.ToString(),
+            ability.UpdateValue(Attr.DamageMinMental.ToString(),
                 (int) DamageMental.x);
-            ability.UpdateValue(Attr.DamageMentalMax.ToString(),
+            ability.UpdateValue(Attr.DamageMaxMental.ToString(),
                 (int) DamageMental.y);
             ability.UpdateValue(Attr.HealMin.ToString(),
                 (int) Heal.x);

@@ -121,6 +121,21 @@ public class DialogueTests : Fresh
         Assert.Contains("<link=\"map\">2. [Gold 500] Buy the old map.</link>", text);
     }
 
+    /// <summary>In the party selection, the pointer over a keyword link (the hero's or the class's name) shows that
+    /// card in the tooltip; leaving the text hides it.</summary>
+    [Fact]
+    public void AKeywordLinkUnderThePointerShowsItsTooltip()
+    {
+        Runner.Start();
+        Send("wait 2", "click Play", "wait 3", "click Let's go.", "click Campaign", "click StartCampaign", "wait 1", "click PortraitGreycoat");
+
+        string shown = Send("hover Greycoat", "wait 1", "show");
+        Assert.Contains("TooltipTitle: \"Greycoat\"", shown);
+        Assert.Contains("TooltipText: \"A tired wanderer in a grey coat.\"", shown);
+
+        Assert.DoesNotContain("Tooltip", Send("hover PortraitTamsin", "wait 1", "show"));
+    }
+
     /// <summary>From the start to the Lookout's dialogue on the map: the pad's Down highlights a choice and Select
     /// takes it; the controller is on the Dialogue map while the dialogue runs, and leaves it when it ends.</summary>
     [Fact]

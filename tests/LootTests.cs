@@ -122,6 +122,7 @@ public class LootTests : Fresh
         Assert.Contains("Party1Attack: \"<color=white>6</color>\"", party);
         Assert.Contains("Party1CriticalChance: \"<color=white>5</color>\"", party);
         Assert.Contains("Party2Ability1: \"Mend\"", party);
+        Assert.Contains("Party1Ability1Description: \"Hit an adjacent foe for <color=#F5911DFF>4-6  <sprite=2 tint => </color> damage.", party);
         Assert.Contains("Party1Rune1: \"<color=#FFFFFFFF>Rune of Vigor</color>\"", party);
         Assert.Contains("Party1Reaction: \"Riposte\"", party);
         Assert.Contains("Party3Item1: \"Healing Draught\"", party);

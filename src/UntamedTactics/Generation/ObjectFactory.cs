@@ -90,8 +90,8 @@ namespace UntamedTactics.Generation
 
             foreach (var kind in new[] { "Physical", "Elemental", "Mental" })
             {
-                ability.UpdateValue("DamageMin" + kind, design.GetValue<int>("Damage" + kind + "Min"));
-                ability.UpdateValue("DamageMax" + kind, design.GetValue<int>("Damage" + kind + "Max"));
+                ability.UpdateValue("DamageMin" + kind, design.GetValue<int>("DamageMin" + kind));
+                ability.UpdateValue("DamageMax" + kind, design.GetValue<int>("DamageMax" + kind));
             }
 
             ability.UpdateValue(Attr.HealingLow.ToString(), design.GetValue<int>(Attr.HealMin.ToString()));
