@@ -173,6 +173,8 @@ namespace Host
                 if (tmp != null && tmp.enabled && !string.IsNullOrEmpty(tmp.text)) parts.Add($"\"{tmp.text.Replace("\n", "\\n")}\"");
                 Text legacy = go.GetComponent<Text>();
                 if (legacy != null && legacy.enabled && !string.IsNullOrEmpty(legacy.text)) parts.Add($"\"{legacy.text}\"");
+                Image image = go.GetComponent<Image>();
+                if (image != null && image.enabled && image.sprite != null && !string.IsNullOrEmpty(image.sprite.name)) parts.Add($"[image {image.sprite.name}]");
                 Button button = go.GetComponent<Button>();
                 if (button != null) parts.Add(button.interactable ? "[button]" : "[button, disabled]");
                 Toggle toggle = go.GetComponent<Toggle>();

@@ -41,17 +41,20 @@ public class KeyboundVisualComponent : MonoBehaviour {
     #region Unity Methods
 
     /// <summary>
-    /// Both prompts start hidden; nothing is shown until ShowVisual is called with the current
-    /// device state.
+    /// Both prompts start hidden; ShowVisual then shows the one for the current device state, and
+    /// again at each device switch.
     /// </summary>
     private void OnEnable()
     {
         ControllerVisual.SetActive(false);
         KeyboardVisual.SetActive(false);
+        PersistentInputManager.onControllerChange += ShowVisual;
+        ShowVisual();
     }
 
     private void OnDisable()
     {
+        PersistentInputManager.onControllerChange -= ShowVisual;
     }
 
     #endregion

@@ -159,6 +159,13 @@ public class SettingsTests : Fresh
         Send("press <Keyboard>/k", "wait 0.3");
         Assert.False(PersistentInputManager.IsControllerActive);
         Assert.True(Active("KeyboardEventSystem"));
+
+        // The options panel's Back prompt shows the pad's button while the pad is in use.
+        Send("click Settings", "wait 0.3");
+        Assert.False(Active("PadPrompt"));
+        Send("press <Gamepad>/buttonSouth", "wait 0.3");
+        Assert.True(Active("PadPrompt"));
+        Assert.False(Active("KeyPrompt"));
     }
 
     [Fact]
