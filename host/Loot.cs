@@ -450,11 +450,11 @@ namespace Host
             }
             screen.CharacterScreenObject = Obj("PartyScreen", screen.transform);
             Button("CloseParty", screen.CharacterScreenObject.transform, "Close", screen.CloseCharacterScreen);
-            screen.CharacterDetails = Enumerable.Range(1, HeroColumns).Select(i => HeroColumn($"Party{i}", screen.CharacterScreenObject.transform, tooltip)).ToArray();
+            screen.CharacterDetails = Enumerable.Range(1, HeroColumns).Select(i => HeroColumn($"Party{i}", screen.CharacterScreenObject.transform, tooltip, screen)).ToArray();
             return screen;
         }
 
-        static CharacterDetails HeroColumn(string prefix, Transform parent, Tooltip tooltip)
+        static CharacterDetails HeroColumn(string prefix, Transform parent, Tooltip tooltip, CharacterScreen screen)
         {
             GameObject column = Obj(prefix + "Column", parent);
             var details = column.AddComponent<CharacterDetails>();
@@ -475,7 +475,11 @@ namespace Host
             details.Runes = Enumerable.Range(1, RuneSlots).Select(i => RuneCard($"{prefix}Rune{i}", column.transform, tooltip)).ToArray();
             details.AbilitiesItems = Enumerable.Range(1, ItemSlots).Select(i => AbilityCard($"{prefix}Item{i}", column.transform, tooltip)).ToArray();
             details.Reaction = new[] { AbilityCard(prefix + "Reaction", column.transform, tooltip) };
-            details.ParleyPanel = Obj(prefix + "ParleyCards", column.transform);
+            // The open parley cards put the pad on the UI map and keep the party screen's Cancel from closing it;
+            // Cancel closes the cards instead.
+            details.ParleyPanel = Obj(prefix + "ParleyCards", column.transform, false);
+            details.ParleyPanel.AddComponent<UiActiveCheckComponent>();
+            details.ParleyPanel.AddComponent<CloseParleyScreenTrigger>().characterScreen = screen;
             details.Parleybutton = Button(prefix + "Parley", column.transform, "Parley cards", details.ToggleParleyPanel);
             details.ParleyCardObjects = Enumerable.Range(1, 4).Select(i =>
             {

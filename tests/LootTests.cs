@@ -127,6 +127,11 @@ public class LootTests : Fresh
         Assert.Contains("Party1Reaction: \"Riposte\"", party);
         Assert.Contains("Party3Item1: \"Healing Draught\"", party);
         Assert.Contains("Party1Ability5: \"<color=#C04040FF>Locked</color>\"", party);
+        // The parley cards take the pad's Cancel while they show, so it closes them and not the screen.
+        Assert.Contains("Party1ParleyCard1: \"Gentle words\"", Send("click Party1Parley", "wait 0.5", "show"));
+        Send("key Cancel", "wait 0.5");
+        Assert.False(Active("Party1ParleyCards"));
+        Assert.True(Active("PartyScreen"));
         Send("key Character Screen Toggle");
         Assert.False(Active("PartyScreen"));
     }
