@@ -10,8 +10,9 @@ namespace Host
     {
         /// <summary>The battle's rules beyond the plain fight (issue 11): status icons on the units and in the details
         /// panel, the obstacle, interactable and pickup prefabs, the Interact and Escape actions, and the looting screens
-        /// with their Loot*/SellLoot actions. Names: "Obstacle NAME", "Chest NAME", "Pickup NAME", "Card Escape",
-        /// "Card Interact"; the status icons are "Status NAME".</summary>
+        /// with their Loot*/SellLoot actions, and the reward popup that offers gold, artefacts and wisdom
+        /// (LootResourceAction; "RewardContinue" takes it). Names: "Obstacle NAME", "Chest NAME", "Pickup NAME",
+        /// "Card Escape", "Card Interact"; the status icons are "Status NAME".</summary>
         static void AddBattleRules(NestVisualizer nest, UTVisualizer ut, GameDesignDataCard design, CharacterUI characterUI)
         {
             foreach (var handler in new[] { ut.InformationVisualizer.StatusEffectHandler, ut.InformationVisualizer.StatusEffectHandlerSmallIconsLeft, ut.InformationVisualizer.StatusEffectHandlerSmallIconsRight })
@@ -46,7 +47,11 @@ namespace Host
             sell.GemLootingUI = characterUI.GemLootingUI;
             sell.RuneLootingUI = characterUI.RuneLootingUI;
             sell.TomeLootingUI = characterUI.TomeLootingUI;
-            nest.ActionHandlers.AddRange(new ActionVisualizer[] { interact, escape, item, gem, rune, tome, sell });
+            var resource = Add<LootResourceAction>("LootResourceAction", actions);
+            resource.NestName = "LootResourceAction";
+            resource.RewardUI = RewardPopup(characterUI.transform.parent, design);
+            resource.RewardUI.InBattle = true;
+            nest.ActionHandlers.AddRange(new ActionVisualizer[] { interact, escape, item, gem, rune, tome, sell, resource });
 
             ut.Camera.gameObject.AddComponent<ScreenShake>();
             var card = ut.AbilityHandler.AbilityObjectPrefab.GetComponent<AbilityObject>();

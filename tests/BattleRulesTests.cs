@@ -7,8 +7,9 @@ using Xunit;
 
 /// <summary>The battle's rules (issue 11) in the ruins (BattleRuins, an escape battle): Greycoat (1,2), Marlowe (1,3)
 /// and Tamsin (1,4), Marlowe first; the Rammer (2,1) butts, pushes and stuns, the Bogling (5,3) spits poison; a powder
-/// barrel at (2,3), a chest at (0,3), a fire flask to pick up at (0,4), the escape tile at (0,0). Parley, reactions,
-/// the start bonus and the crash screen in the glade (BattleGlade), sleepers in the den (BattleDen).</summary>
+/// barrel at (2,3), a chest at (0,3) with a potion and a pouch of gold, a fire flask to pick up at (0,4), the escape tile
+/// at (0,0). Parley, reactions, the start bonus and the crash screen in the glade (BattleGlade), sleepers in the den
+/// (BattleDen).</summary>
 public class BattleRulesTests : Fresh, System.IDisposable
 {
     void System.IDisposable.Dispose()
@@ -56,15 +57,19 @@ public class BattleRulesTests : Fresh, System.IDisposable
     }
 
     [Fact]
-    public void TheChestIsOpenedAndSalvagedAndThePickupIsTaken()
+    public void TheChestsPotionIsSalvagedItsGoldTakenAndThePickupIsTaken()
     {
         StartFight("BattleRuins");
         int gold = Session.API.GetGold();
         string chest = Send("click Chest RuinChest", "wait 3", "show");
         Assert.Contains("LootName: \"Healing Draught\"", chest);
         int price = Object.FindObjectOfType<ItemLootingUI>().NewItem.SellPrice.Amount;
-        Send("click Salvage", "click ConfirmSalvage", "wait 3");
+        string pouch = Send("click Salvage", "click ConfirmSalvage", "wait 3", "show");
         Assert.Equal(gold + price, Session.API.GetGold());
+        int amount = (Find<QuestRewardUI>().RewardLoot as UntamedTactics.Overworld.Domain.GameDesign.Loot.GoldLoot).Amount;
+        Assert.Contains($"RewardTitle: \"<color=#D79A29FF>{amount} Gold</color>\"", pouch);
+        Send("click RewardContinue", "wait 3");
+        Assert.Equal(gold + price + amount, Session.API.GetGold());
         Assert.Null(Find("Chest RuinChest"));
 
         string pickup = Send("click Tile 0,4", "wait 3", "show");
