@@ -21,8 +21,8 @@ namespace Host
         public static bool Ended { get; private set; }
 
         /// <summary>Loads the content, registers the scenes, loads the first one and runs its first frame. A test may
-        /// change the loaded content before the first scene is built.</summary>
-        public static void Start(Action configure = null)
+        /// change the loaded content before the first scene is built; a scene name starts in that scene instead.</summary>
+        public static void Start(Action configure = null, string scene = null)
         {
             Ended = false;
             hovered = null;
@@ -32,7 +32,7 @@ namespace Host
             Content.LoadFolder(Path.Combine(AppContext.BaseDirectory, "content"));
             Scenes.RegisterAll();
             configure?.Invoke();
-            Engine.LoadScene(Scenes.First);
+            Engine.LoadScene(scene ?? Scenes.First);
             Engine.Run(SettleTime);
         }
 
@@ -184,6 +184,8 @@ namespace Host
                 TMP_Dropdown dropdown = go.GetComponent<TMP_Dropdown>();
                 if (dropdown != null)
                     parts.Add($"[dropdown {string.Join(" | ", dropdown.options.Select((o, i) => i == dropdown.value ? $"*{o.text}" : o.text))}]");
+                Animator animator = go.GetComponent<Animator>();
+                if (animator != null && animator.Parameters.Any()) parts.Add($"[animator {string.Join(", ", animator.Parameters)}]");
                 if (parts.Count > 0) output.WriteLine($"{go.name}: {string.Join(" ", parts)}");
             }
         }

@@ -29,6 +29,7 @@ namespace Host
             Engine.RegisterScene("Camp", BuildCamp);
             Engine.RegisterScene("LoadingScreen", () => { });
             RegisterCinematics();
+            RegisterDevScenes();
         }
 
         static SessionController Session => Content.Get<SessionController>("SessionController");

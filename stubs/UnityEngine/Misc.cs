@@ -24,7 +24,7 @@ namespace UnityEngine
     [Serializable]
     public class AnimationCurve
     {
-        private readonly Keyframe[] keys;
+        [SerializeField] private Keyframe[] keys;
 
         public AnimationCurve(params Keyframe[] keys)
         {

@@ -305,6 +305,9 @@ namespace UnityEngine
         Dictionary<string, float> Floats => floats ?? (floats = new Dictionary<string, float>());
         HashSet<string> Triggers => triggers ?? (triggers = new HashSet<string>());
 
+        /// <summary>Stand-in only: the triggers set and not reset, then the bools as set ("IsDead on"), for a host to print.</summary>
+        public IEnumerable<string> Parameters => Triggers.Concat(Bools.Select(b => b.Key + (b.Value ? " on" : " off")));
+
         public void SetTrigger(string name) => Triggers.Add(name);
         public void ResetTrigger(string name) => Triggers.Remove(name);
         public void SetBool(string name, bool value) => Bools[name] = value;
