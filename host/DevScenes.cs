@@ -80,13 +80,13 @@ namespace Host
             Button("Previous", root, "<", browser.Previous);
             Button("Next", root, ">", browser.Next);
 
-            browser.ScaleMainSlider = EffectSlider("ScaleMain", root, 0.1f, 3, 1, browser.UpdateScaleMain);
+            browser.ScaleMainSlider = Slider("ScaleMain", root, 0.1f, 3, false, browser.UpdateScaleMain);
             browser.ScaleMainValue = Text("ScaleMainValue", root);
             browser.ProjectileSpeedPanel = Obj("ProjectileSpeedPanel", root);
-            browser.SpeedSlider = EffectSlider("Speed", browser.ProjectileSpeedPanel.transform, 1, 30, 10, browser.UpdateSpeed);
+            browser.SpeedSlider = Slider("Speed", browser.ProjectileSpeedPanel.transform, 1, 30, false, browser.UpdateSpeed);
             browser.SpeedValue = Text("SpeedValue", browser.ProjectileSpeedPanel.transform);
             browser.SplashScalePanel = Obj("SplashScalePanel", root);
-            browser.ScaleSplashSlider = EffectSlider("ScaleSplash", browser.SplashScalePanel.transform, 0.1f, 3, 1, browser.UpdateScaleSplash);
+            browser.ScaleSplashSlider = Slider("ScaleSplash", browser.SplashScalePanel.transform, 0.1f, 3, false, browser.UpdateScaleSplash);
             browser.ScaleSplashValue = Text("ScaleSplashValue", browser.SplashScalePanel.transform);
         }
 
@@ -106,16 +106,6 @@ namespace Host
             GameObject go = Button(name, parent, label, onClick).gameObject;
             go.AddComponent<Image>();
             return go;
-        }
-
-        static Slider EffectSlider(string name, Transform parent, float min, float max, float value, System.Action changed)
-        {
-            var slider = Add<Slider>(name, parent);
-            slider.minValue = min;
-            slider.maxValue = max;
-            slider.value = value;
-            slider.onValueChanged.AddListener(_ => changed());
-            return slider;
         }
     }
 }
