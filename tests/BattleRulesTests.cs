@@ -119,8 +119,9 @@ public class BattleRulesTests : Fresh, System.IDisposable
     public void TheFawnlingsBiteIsAnsweredByTheBittenHerosRiposte()
     {
         StartFight("BattleGlade");
-        Send("click End Turn", "wait 3", "click End Turn", "wait 3", "click End Turn", "wait 6");
         var greycoat = Unit("Greycoat"); // the one in reach
+        greycoat.Object.UpdateValue("Dodge", 0); // its 5% dodge would leave it unbitten
+        Send("click End Turn", "wait 3", "click End Turn", "wait 3", "click End Turn", "wait 6");
         Assert.True(greycoat.Health < greycoat.MaxHealth);
         Assert.Equal("ReactionRiposte", greycoat.Object.ValueOf<string>("REACTION_ID"));
         Assert.Equal(0, greycoat.Object.ValueOf<int>("REACTIONS"));

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Host;
 using UnityEngine;
@@ -58,9 +59,12 @@ public class CampTests : Fresh
     [Fact]
     public void TheTributeChestIsLootedOnceARun()
     {
-        ToTheCamp();
+        ToTheMap();
+        // The chapter's reward is the tribute; without one the chest draws from the whole loot pool.
+        Session.API.Campaign.ActiveChapter.Rewards = new List<string> { "GemOfMight" };
+        Send("click GoToCamp", "wait 4", "click TutorialNext", "wait 1");
         var chest = Session.API.Camp.TributeChest;
-        Assert.Single(chest);
+        Assert.Equal("GemOfMight", Assert.Single(chest).Name);
         string loot = Send("click Tribute Chest", "wait 1", "show");
         Assert.Contains($"LootName: \"{chest[0].DisplayName}\"", loot);
         Assert.DoesNotContain("Tribute Chest: ", loot);
