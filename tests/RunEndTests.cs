@@ -1,3 +1,4 @@
+using System.Linq;
 using Host;
 using UnityEngine;
 using Xunit;
@@ -7,14 +8,38 @@ public class RunEndTests : Fresh
 {
     static SessionController Session => Content.Get<SessionController>("SessionController");
 
-    /// <summary>Clicks the battle tutorials away (the first chapter shows them) until the scene is left.</summary>
-    void SkipTutorialsWhileIn(Level level)
+    static bool Active(string name) => Find(name) && Find(name).activeInHierarchy;
+
+    /// <summary>Runs the game while the scene is still the battle, in half seconds.</summary>
+    void WaitInBattle(float seconds)
     {
-        for (int i = 0; i < 30 && SceneLoader.Instance.CurrentLevel == level; i++) Send("click TutorialSkip", "wait 1");
+        for (float t = 0; t < seconds && SceneLoader.Instance.CurrentLevel == Level.Battle; t += 0.5f) Send("wait 0.5");
+    }
+
+    /// <summary>Fights the battle by typed cards until the scene is left: each hero plays its playable cards on a
+    /// target and ends its turn; the first chapter's battle tutorials are clicked away.</summary>
+    void FightUntilTheBattleIsLeft()
+    {
+        var flow = Find<GameHost>().ActiveGameFlow;
+        for (int i = 0; i < 80 && SceneLoader.Instance.CurrentLevel == Level.Battle; i++)
+        {
+            if (Active("TutorialSkip")) Send("click TutorialSkip");
+            else if (Active("End Turn") && !flow.Ended)
+            {
+                foreach (var card in Find<AbilityHandler>().abilities.Where(c => c && c.Callback != null && c.IsPlayable && c.AvailableTargets.Count > 0).ToList())
+                {
+                    var target = flow.TileById(card.AvailableTargets.Last());
+                    Send("click " + card.name, $"click Tile {target.X},{target.Y}");
+                    WaitInBattle(2);
+                }
+                Send("click End Turn");
+            }
+            WaitInBattle(1);
+        }
     }
 
     [Fact]
-    public void WinningTheBossBattleCompletesTheChapterAndTheRunAndTheHubStartsAFreshOne()
+    public void FightingTheBossToVictoryCompletesTheChapterAndTheRunAndTheHubStartsAFreshOne()
     {
         StartRun();
         Send("click Lookout", "wait 3", "click 1", "wait 3", "click Crossroads", "wait 3", "click CloseVendor", "wait 3",
@@ -23,9 +48,8 @@ public class RunEndTests : Fresh
         var run = Session.CurrentSession;
         var chapter = Session.API.Campaign.ActiveChapter;
 
-        Find<GameHost>().GameAPI.WinBattle(); // as the battle's debug Win Battle does
-        SkipTutorialsWhileIn(Level.Battle);
-        string outro = Send("wait 1", "show");
+        FightUntilTheBattleIsLeft();
+        string outro = Send("wait 2", "show");
         Assert.True(run.IsComplete && run.IsWon && chapter.IsComplete);
         Assert.Contains("VideoScreen: \"[film: RidgeVictoryFilm]\"", outro);
 
