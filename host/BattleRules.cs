@@ -71,11 +71,53 @@ namespace Host
             nest.ComponentPrefabs.Add(ObstaclePrefab(design));
             nest.ComponentPrefabs.Add(InteractablePrefab(design));
             nest.ComponentPrefabs.Add(PickupPrefab(design));
+            GameObject unitVisual = Engine.NewPrefab("UnitVisual");
+            unitVisual.AddComponent<ObjectVisualHandler>().CharacterAnimator = unitVisual.AddComponent<Animator>();
+            foreach (var unitCard in Content.AllOf<UnitDataCard>().Where(c => c.VisualPrefab == null))
+                unitCard.VisualPrefab = unitVisual;
             foreach (var prefab in nest.ComponentPrefabs.OfType<UnitVisualizer>())
                 prefab.StatusEffectHandler = StatusIconParts(Add<StatusEffectHandler>("UnitStatus", prefab.transform), design, true);
+            DetailPanels(ut.InformationVisualizer, ut.TileInformationVisualizer, characterUI.Tooltip);
             AddBattleParley(nest, ut, characterUI.transform.parent);
             AddBattleSleep(nest);
             AddCrashScreen(Object.FindObjectOfType<GameHost>(), characterUI.transform.parent, characterUI.SessionController);
+        }
+
+        /// <summary>The panels a hovered tile fills (its unit's name, health and status icons; the tile's cell, type and
+        /// effect) and the unit details panel that "key Unit Details" opens over the hovered unit (its stats, coloured by
+        /// its buffs and debuffs, and its status effects), and the boss bars of the bosses and elites.</summary>
+        static void DetailPanels(InformationVisualizer info, TileInformationVisualizer tiles, Tooltip tooltip)
+        {
+            info.Tooltip = tooltip;
+            info.HoverVisualObject = Obj("UnitHover", info.transform);
+            info.CharacterName = Text("HoverName", info.HoverVisualObject.transform);
+            info.CharacterClass = Text("HoverClass", info.HoverVisualObject.transform);
+            info.Healthtext = Text("HoverHealth", info.HoverVisualObject.transform);
+            // Built shown, so that their parts wake; InformationVisualizer.Start hides both.
+            info.VisualExpand = Obj("UnitDetails", info.transform);
+            Transform details = info.VisualExpand.transform;
+            info.CharacterNameExpand = Text("DetailsName", details);
+            info.HealthtextExpand = Text("DetailsHealth", details);
+            info.AttackText = Text("DetailsAttack", details);
+            info.DefenseText = Text("DetailsDefense", details);
+            info.SpeedText = Text("DetailsSpeed", details);
+            info.MoveText = Text("DetailsMove", details);
+            info.DodgeText = Text("DetailsDodge", details);
+            info.StatusEffectBox = Obj("DetailsStatus", details);
+            info.StatusEffectHandler.transform.SetParent(info.StatusEffectBox.transform, false);
+            info.Runes = new RuneObjectUI[0];
+            info.ReactionBoxExpand = Obj("DetailsReactionBox", details, false);
+            info.Reaction = AbilityCard("DetailsReaction", info.ReactionBoxExpand.transform, tooltip);
+
+            info.HealthbarObjectBoss = Obj("BossBar", info.transform, false);
+            info.BossNameText = Text("BossName", info.HealthbarObjectBoss.transform);
+            info.HealthbarObjectBoss2 = Obj("BossBar2", info.transform, false);
+            info.BossNameText2 = Text("BossName2", info.HealthbarObjectBoss2.transform);
+
+            tiles.GridPos = Text("TileCell", tiles.transform);
+            tiles.Visual = Obj("TileInfo", tiles.transform, false);
+            tiles.TileTypeTitle = Text("TileTypeTitle", tiles.Visual.transform);
+            tiles.TileType = Text("TileEffect", tiles.Visual.transform);
         }
 
         /// <summary>A status handler's entry prefab (an icon with its title) and the container the entries go in.</summary>

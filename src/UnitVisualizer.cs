@@ -247,7 +247,13 @@ public class UnitVisualizer : NestObjectVisualizer
 
         if (!HasSpawnedVisually && UnitDataCard.VisualPrefab != null)
         {
-            SetupCharacterBody(UnitDataCard.VisualPrefab);
+            // The body spawns once the unit's setup has read its values (its health, the elite
+            // flag), which the minion's body reads for the boss bar.
+            GameObject prefab = UnitDataCard.VisualPrefab;
+            TaskList.EnqueueTask(() =>
+            {
+                if (!HasSpawnedVisually) SetupCharacterBody(prefab);
+            });
         }
     }
 
@@ -491,12 +497,20 @@ public class UnitVisualizer : NestObjectVisualizer
     {
     }
 
+    /// <summary>
+    /// Hovering the unit (or its tile) shows its name, health and status effects in the hover
+    /// panel, which the Unit Details key expands; minions add their radius preview.
+    /// </summary>
     public virtual void OnMouseEnter()
     {
+        if (!HasSpawnedVisually) return;
+
+        InformationVisualizer.SetupRightHoverInformation(this);
     }
 
     public virtual void OnMouseExit()
     {
+        InformationVisualizer.CloseCharacterInformation();
     }
 
     /// <summary>
@@ -879,6 +893,10 @@ public class UnitVisualizer : NestObjectVisualizer
         }
 
         yield return new WaitForSeconds(0.3f / animationSpeed);
+
+        // What the ability summoned appears once it is cast.
+        UTVisualizer.TurnHandler.SummonedUnits.ForEach(u => u.DoUnitSummon());
+        UTVisualizer.TurnHandler.SummonedObstacles.ForEach(o => o.DoUnitSummon());
     }
 
     public virtual void OnUnitDeath(TriggerData data)

@@ -171,6 +171,50 @@ public class BattleRulesTests : Fresh, System.IDisposable
         Assert.False(Flow.Ended);
     }
 
+    [Fact]
+    public void TheBattleTutorialFollowsTheGameEventsAndIsDoneOnceTheFirstBattleEnds()
+    {
+        System.Environment.SetEnvironmentVariable("GAME_DEBUG_BUILD", "1"); // for the pause menu's WinBattle
+        try
+        {
+            StartRun();
+            Assert.Contains("TutorialTitle: \"Moving your heroes\"", Send("click Lookout", "wait 3", "click 1", "wait 3", "click Bridge", "wait 4", "show"));
+            Assert.Contains("TutorialTitle: \"Power abilities\"", Send("click TutorialNext", "wait 2", "click End Turn", "wait 3", "show"));
+            Send("key Menu Toggle", "wait 1", "click WinBattle", "wait 8");
+            Assert.True(Session.Account.Progression.CompletedTutorial);
+            Assert.DoesNotContain("TutorialTitle", Send("key Menu Toggle", "wait 1", "click DebugBattle A sleeper in the den", "wait 4", "show"));
+        }
+        finally { System.Environment.SetEnvironmentVariable("GAME_DEBUG_BUILD", null); }
+    }
+
+    [Fact]
+    public void ABogTilePoisonsWhoStopsOnItTheDetailsShowItAndMendWashesItOff()
+    {
+        StartFight("BattleDen"); // a bog at (1,3)
+        Assert.Contains("TileTypeTitle: \"Bog Tile\"", Send("hover Tile 1,3", "wait 1", "show"));
+        var first = Flow.TurnOrder().First();
+        string details = Send("click Tile 1,3", "wait 3", "hover Tile 1,2", "hover Tile 1,3", "press <Keyboard>/tab", "wait 1", "show");
+        Assert.Contains($"DetailsName: \"{first.CardName}\"", details);
+        Assert.Contains("StatusTitle: \"Poison  3\"", details);
+        Assert.Contains("Poison", MainGameFlow.StatusEffectsOf(first).Select(e => e.Name));
+        for (int i = 0; i < 5 && !Find("Card Mend"); i++) Send("click End Turn", "wait 3");
+        Send("click Card Mend", "click Tile 1,3", "wait 3");
+        Assert.Empty(MainGameFlow.StatusEffectsOf(first));
+    }
+
+    [Fact]
+    public void TheWarlordCallsOneThornlingAndTheBossAndTheEliteHaveTheirBars()
+    {
+        StartFight("RidgeWarlord"); // the Warlord (a boss) and an elite Thornling
+        string shown = Send("show");
+        Assert.Contains("BossName: \"Warlord of the Ridge\"", shown);
+        Assert.Contains("BossName2: \"Thornling\"", shown);
+        for (int round = 1; round <= 2; round++)
+            for (int i = 0; i < 20 && Flow.Round == round; i++) Send("click End Turn", "wait 3");
+        Assert.Equal(2, Flow.Units.Count(u => u.CardName == "Thornling")); // its one charge is spent
+        Assert.Equal(2, Object.FindObjectsOfType<PortraitVisualizer>().Count(p => p.name == "Portrait Thornling"));
+    }
+
     // ---- rules ----
 
     [Fact]

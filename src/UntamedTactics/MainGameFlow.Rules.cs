@@ -101,20 +101,7 @@ namespace UntamedTactics
                     continue;
                 }
 
-                var o = new NestObject("Obstacle");
-                o.UpdateValue("ObstacleId", design.Name);
-                o.UpdateValue("Destructable", design.Destructible);
-                o.UpdateValue("Movable", design.Movable);
-                o.UpdateValue("movable", design.Movable);
-                o.UpdateValue("DisablesTile", design.DisablesTile);
-                o.UpdateValue("IsUntargetable", design.IsUntargetable);
-                o.UpdateValue("CurrentHealth", design.Health);
-                o.UpdateValue(UnitAttr.MaxHealth.ToString(), design.Health);
-                o.UpdateValue(UnitAttr.Health.ToString(), design.Health);
-                o.UpdateValue("AttackDamage", 1);
-                o.UpdateValue("PushDamageReduction", 0);
-                o.UpdateValue(UnitAttr.AbilityOnDestroy.ToString(), design.ValueOf<string>(UnitAttr.AbilityOnDestroy.ToString()) ?? "");
-                created.Add(Created(Place(new BoardObject { Object = o, CardName = design.Name }, tile).Object));
+                created.Add(Created(CreateObstacle(design, tile).Object));
             }
 
             foreach (var spawn in layout.InteractableSpawns ?? new List<BattleMap.UnitSpawn>())
@@ -170,6 +157,24 @@ namespace UntamedTactics
             }
 
             return created;
+        }
+
+        private BoardObject CreateObstacle(Obstacle design, BattleTile tile)
+        {
+            var o = new NestObject("Obstacle");
+            o.UpdateValue("ObstacleId", design.Name);
+            o.UpdateValue("Destructable", design.Destructible);
+            o.UpdateValue("Movable", design.Movable);
+            o.UpdateValue("movable", design.Movable);
+            o.UpdateValue("DisablesTile", design.DisablesTile);
+            o.UpdateValue("IsUntargetable", design.IsUntargetable);
+            o.UpdateValue("CurrentHealth", design.Health);
+            o.UpdateValue(UnitAttr.MaxHealth.ToString(), design.Health);
+            o.UpdateValue(UnitAttr.Health.ToString(), design.Health);
+            o.UpdateValue("AttackDamage", 1);
+            o.UpdateValue("PushDamageReduction", 0);
+            o.UpdateValue(UnitAttr.AbilityOnDestroy.ToString(), design.ValueOf<string>(UnitAttr.AbilityOnDestroy.ToString()) ?? "");
+            return Place(new BoardObject { Object = o, CardName = design.Name }, tile);
         }
 
         private BoardObject Place(BoardObject board, BattleTile tile)
@@ -721,10 +726,19 @@ namespace UntamedTactics
         }
 
         /// <summary>
-        /// A hero who stops on a pickup takes it: the pickup goes and its loot is offered.
+        /// A unit that stops on a tile with a status effect gets it (OnTileEffectApply); a hero who
+        /// stops on a pickup takes it: the pickup goes and its loot is offered.
         /// </summary>
         private void OnUnitEntersTile(BattleUnit unit, int tileId)
         {
+            var effect = TileById(tileId)?.Effect;
+            var card = string.IsNullOrEmpty(effect) ? null : DataController.GetDefaultBuff(effect);
+            if (card != null)
+            {
+                Send(Event(TriggerType.OnTileEffectApply, unit.Id, tileId));
+                ApplyStatusEffect(unit, card, 1);
+            }
+
             BoardObject pickup;
             lock (stateLock)
             {

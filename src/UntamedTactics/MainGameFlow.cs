@@ -83,6 +83,7 @@ namespace UntamedTactics
             public int X;
             public int Y;
             public string Type;
+            public string Effect;
             public bool IsHidden => Type == "Hidden";
         }
 
@@ -270,11 +271,11 @@ namespace UntamedTactics
             var created = new List<Result>();
             foreach (var data in map.Tiles ?? new List<BattleMap.TileData>())
             {
-                var tile = new BattleTile { X = data.X, Y = data.Y, Type = string.IsNullOrEmpty(data.Type) ? "Hidden" : data.Type };
+                var tile = new BattleTile { X = data.X, Y = data.Y, Type = string.IsNullOrEmpty(data.Type) ? "Hidden" : data.Type, Effect = data.StatusEffect ?? "" };
                 tile.Object = new NestObject("Tile");
                 tile.Object.UpdateValue("Coordinates", new Coordinates(data.X, data.Y));
                 tile.Object.UpdateValue("TILE_TYPE", tile.Type);
-                tile.Object.UpdateValue("tileEffectType", "");
+                tile.Object.UpdateValue("tileEffectType", tile.Effect);
                 tile.Object.UpdateValue("isobjectiverelevant", false);
                 lock (stateLock)
                 {
@@ -316,6 +317,8 @@ namespace UntamedTactics
                 {
                     PutToSleep(unit, spawn.Noisiness);
                 }
+
+                unit.Object.UpdateValue(UnitAttr.IS_ELITE.ToString(), spawn.Elite);
 
                 created.Add(Created(unit.Object));
             }
@@ -523,7 +526,7 @@ namespace UntamedTactics
             // A stunned unit plays no card.
             foreach (var ability in IsStunned(unit) ? new List<AbilityData>() : unit.Abilities)
             {
-                if (unit.UsedThisRound.Contains(ability.AbilityId) || Math.Max(0, ability.ValueOf<int>(Attr.PowerCost.ToString())) > power)
+                if (unit.UsedThisRound.Contains(ability.AbilityId) || Math.Max(0, ability.ValueOf<int>(Attr.PowerCost.ToString())) > power || HasNoChargesLeft(ability))
                 {
                     continue;
                 }
@@ -724,6 +727,11 @@ namespace UntamedTactics
         /// </summary>
         public List<int> AbilityTargets(BattleUnit caster, AbilityData ability)
         {
+            if (IsSummon(ability))
+            {
+                return SummonTargets(caster, ability);
+            }
+
             int range = ability.ValueOf<int>(Attr.CastRange.ToString());
             if (range == 0)
             {
@@ -812,6 +820,7 @@ namespace UntamedTactics
         {
             var results = new List<Result>();
             caster.UsedThisRound.Add(ability.AbilityId);
+            SpendCharge(ability);
             stats.AbilitiesUsed++;
             if (caster.IsHero)
             {
@@ -844,6 +853,11 @@ namespace UntamedTactics
             }
 
             Send(results);
+            if (IsSummon(ability))
+            {
+                Summon(caster, ability, targetTileId);
+            }
+
             ApplyAbilityEffects(caster, ability, targetTileId, affected);
             TriggerReactions(caster, affected);
             Send(Event(TriggerType.OnAbilityResolve, caster.Id));

@@ -64,6 +64,12 @@ namespace UntamedTactics.Overworld.Domain.GameDesign
             /// </summary>
             public bool Sleeping;
             public int Noisiness;
+
+            /// <summary>
+            /// An elite minion (IS_ELITE): it gets the boss bar, and an EliteEnemy battle is won
+            /// once the elites are down.
+            /// </summary>
+            public bool Elite;
         }
 
         /// <summary>
@@ -80,6 +86,12 @@ namespace UntamedTactics.Overworld.Domain.GameDesign
             /// tile.
             /// </summary>
             public string Type;
+
+            /// <summary>
+            /// The status effect card the tile puts on a unit that stops on it (its type's effect,
+            /// e.g. Poison on a bog tile), or empty for none.
+            /// </summary>
+            public string StatusEffect;
         }
 
         public int Width { get; set; }
