@@ -96,13 +96,9 @@ namespace Host
             // Built shown, so that their parts wake; InformationVisualizer.Start hides both.
             info.VisualExpand = Obj("UnitDetails", info.transform);
             Transform details = info.VisualExpand.transform;
-            info.CharacterNameExpand = Text("DetailsName", details);
-            info.HealthtextExpand = Text("DetailsHealth", details);
-            info.AttackText = Text("DetailsAttack", details);
-            info.DefenseText = Text("DetailsDefense", details);
-            info.SpeedText = Text("DetailsSpeed", details);
-            info.MoveText = Text("DetailsMove", details);
-            info.DodgeText = Text("DetailsDodge", details);
+            foreach (var (field, name) in new[] { ("CharacterNameExpand", "Name"), ("HealthtextExpand", "Health"), ("AttackText", "Attack"),
+                         ("DefenseText", "Defense"), ("SpeedText", "Speed"), ("MoveText", "Move"), ("DodgeText", "Dodge") })
+                Engine.Assign(info, field, Text("Details" + name, details));
             info.StatusEffectBox = Obj("DetailsStatus", details);
             info.StatusEffectHandler.transform.SetParent(info.StatusEffectBox.transform, false);
             info.Runes = new RuneObjectUI[0];
