@@ -51,6 +51,7 @@ namespace Host
             resource.NestName = "LootResourceAction";
             resource.RewardUI = RewardPopup(characterUI.transform.parent, design);
             resource.RewardUI.InBattle = true;
+            DebugLooting(Object.FindObjectsOfType<MenuSettings>(true).First(), characterUI, resource.RewardUI);
             nest.ActionHandlers.AddRange(new ActionVisualizer[] { interact, escape, item, gem, rune, tome, sell, resource });
 
             ut.Camera.gameObject.AddComponent<ScreenShake>();

@@ -54,6 +54,7 @@ namespace Host
             camp.RuneLootingUI = camp.Vendor.RuneLootingUI = hud.RuneLootingUI;
             camp.Vendor.TomeLootingUI = hud.TomeLootingUI;
             camp.Tooltip = hud.Tooltip;
+            DebugLooting(pause, hud, reward);
 
             var navigation = Add<CampNavigationController>("CampNavigation", root);
             Engine.Assign(navigation, "campController", camp);
