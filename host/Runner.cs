@@ -184,7 +184,8 @@ namespace Host
                 TMP_Dropdown dropdown = go.GetComponent<TMP_Dropdown>();
                 if (dropdown != null)
                     parts.Add($"[dropdown {string.Join(" | ", dropdown.options.Select((o, i) => i == dropdown.value ? $"*{o.text}" : o.text))}]");
-                Animator animator = go.GetComponent<Animator>();
+                // A unit model's animator (the one its ObjectVisualHandler drives): the parameters set on it.
+                Animator animator = go.GetComponent<ObjectVisualHandler>()?.CharacterAnimator;
                 if (animator != null && animator.Parameters.Any()) parts.Add($"[animator {string.Join(", ", animator.Parameters)}]");
                 if (parts.Count > 0) output.WriteLine($"{go.name}: {string.Join(" ", parts)}");
             }
