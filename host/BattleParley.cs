@@ -12,8 +12,7 @@ namespace Host
         /// BuildDialogueUI, which the parley dialogue and the start/end dialogues open).</summary>
         static void AddBattleParley(NestVisualizer nest, UTVisualizer ut, Transform ui)
         {
-            var parley = Add<ParleyAction>("ParleyAction", nest.ActionHandlers[0].transform.parent);
-            parley.NestName = "ParleyAction";
+            var parley = Handler<ParleyAction>(nest.ActionHandlers[0].transform.parent);
             parley.ParleyTextObject = Obj("ParleyHint", ui, false);
             parley.ParleyText = parley.ParleyTextObject.AddComponent<TextMeshProUGUI>();
             nest.ActionHandlers.Add(parley);

@@ -13,7 +13,7 @@ namespace Host
         /// with their Loot*/SellLoot actions, and the reward popup that offers gold, artefacts and wisdom
         /// (LootResourceAction; "RewardContinue" takes it). Names: "Obstacle NAME", "Chest NAME", "Pickup NAME",
         /// "Card Escape", "Card Interact"; the status icons are "Status NAME".</summary>
-        static void AddBattleRules(NestVisualizer nest, UTVisualizer ut, GameDesignDataCard design, CharacterUI characterUI)
+        static void AddBattleRules(NestVisualizer nest, UTVisualizer ut, GameDesignDataCard design, CharacterUI characterUI, MenuSettings pause)
         {
             foreach (var handler in new[] { ut.InformationVisualizer.StatusEffectHandler, ut.InformationVisualizer.StatusEffectHandlerSmallIconsLeft, ut.InformationVisualizer.StatusEffectHandlerSmallIconsRight })
                 StatusIconParts(handler, design);
@@ -25,33 +25,25 @@ namespace Host
             if (battleScreen) battleScreen.UTVisualizer = ut;
 
             Transform actions = nest.ActionHandlers[0].transform.parent;
-            var interact = Add<InteractAction>("InteractAction", actions);
-            interact.NestName = "InteractAction";
-            var escape = Add<EscapeAction>("EscapeAction", actions);
-            escape.NestName = "EscapeAction";
-            var item = Add<LootItemAction>("LootItemAction", actions);
-            item.NestName = "LootItemAction";
+            var interact = Handler<InteractAction>(actions);
+            var escape = Handler<EscapeAction>(actions);
+            var item = Handler<LootItemAction>(actions);
             item.ItemLootingUI = characterUI.ItemLootingUI;
-            var gem = Add<LootGemAction>("LootGemAction", actions);
-            gem.NestName = "LootGemAction";
+            var gem = Handler<LootGemAction>(actions);
             gem.GemLootingUI = characterUI.GemLootingUI;
-            var rune = Add<LootRuneAction>("LootRuneAction", actions);
-            rune.NestName = "LootRuneAction";
+            var rune = Handler<LootRuneAction>(actions);
             rune.RuneLootingUI = characterUI.RuneLootingUI;
-            var tome = Add<LootTomeAction>("LootTomeAction", actions);
-            tome.NestName = "LootTomeAction";
+            var tome = Handler<LootTomeAction>(actions);
             tome.TomeLootingUI = characterUI.TomeLootingUI;
-            var sell = Add<SellLootAction>("SellLootAction", actions);
-            sell.NestName = "SellLootAction";
+            var sell = Handler<SellLootAction>(actions);
             sell.ItemLootingUI = characterUI.ItemLootingUI;
             sell.GemLootingUI = characterUI.GemLootingUI;
             sell.RuneLootingUI = characterUI.RuneLootingUI;
             sell.TomeLootingUI = characterUI.TomeLootingUI;
-            var resource = Add<LootResourceAction>("LootResourceAction", actions);
-            resource.NestName = "LootResourceAction";
+            var resource = Handler<LootResourceAction>(actions);
             resource.RewardUI = RewardPopup(characterUI.transform.parent, design);
             resource.RewardUI.InBattle = true;
-            DebugLooting(Object.FindObjectsOfType<MenuSettings>(true).First(), characterUI, resource.RewardUI);
+            DebugLooting(pause, characterUI, resource.RewardUI);
             nest.ActionHandlers.AddRange(new ActionVisualizer[] { interact, escape, item, gem, rune, tome, sell, resource });
 
             ut.Camera.gameObject.AddComponent<ScreenShake>();

@@ -99,8 +99,7 @@ namespace Host
             };
 
             var actions = Obj("Actions", ui);
-            var activate = Add<ActivateAbility>("ActivateAbility", actions.transform);
-            activate.NestName = "ActivateAbility";
+            var activate = Handler<ActivateAbility>(actions.transform);
             activate.MoveAction = move;
             var endTurn = Add<EndTurn>("EndTurnAction", actions.transform);
             endTurn.NestName = "EndTurn";
@@ -147,7 +146,15 @@ namespace Host
 
             ut.DialogueController = characterUI.DialogueController;
             BattleTutorial(ut, ui);
-            AddBattleRules(nest, ut, design, characterUI);
+            AddBattleRules(nest, ut, design, characterUI, battleInput.MenuSettings);
+        }
+
+        /// <summary>An action handler of the battle, named after its type as the engine's actions are.</summary>
+        static T Handler<T>(Transform actions) where T : ActionVisualizer
+        {
+            var handler = Add<T>(typeof(T).Name, actions);
+            handler.NestName = typeof(T).Name;
+            return handler;
         }
 
         static StatusEffectHandler StatusIcons(string name, Transform parent, GameDesignDataCard design)
