@@ -10,18 +10,9 @@ using Xunit;
 /// barrel at (2,3), a chest at (0,3) with a potion and a pouch of gold, a fire flask to pick up at (0,4), the escape tile
 /// at (0,0). Parley, reactions, the start bonus and the crash screen in the glade (BattleGlade), sleepers in the den
 /// (BattleDen).</summary>
-public class BattleRulesTests : Fresh, System.IDisposable
+public class BattleRulesTests : Fresh
 {
-    void System.IDisposable.Dispose()
-    {
-        Find<GameHost>()?.ActiveGame?.Stop();
-        Dispose();
-    }
-
     static SessionController Session => Content.Get<SessionController>("SessionController");
-    MainGameFlow Flow => Find<GameHost>().ActiveGameFlow;
-    MainGameFlow.BattleUnit Unit(string name) => Flow.Units.First(u => u.CardName == name);
-    string Cell(MainGameFlow.BattleUnit unit) => $"{Flow.TileById(unit.TileId).X},{Flow.TileById(unit.TileId).Y}";
     static UntamedTactics.Overworld.Domain.GameDesign.DataObject Status(string name) => Content.Get<StatusEffectDataCard>(name).DataObject;
 
     [Fact]

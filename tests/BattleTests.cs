@@ -11,22 +11,9 @@ using Xunit;
 /// <summary>The battle (issue 10): a started run with a battle encounter selected (as the world map selects it),
 /// the Battle scene loaded, and the fight driven by typed commands. The party is the run's: Marlowe (speed 6),
 /// Greycoat and Tamsin (5) at (1,3), (1,2), (1,4); the meadow's Thornling (4,2) and Shellback (4,4).</summary>
-public class BattleTests : Fresh, System.IDisposable
+public class BattleTests : Fresh
 {
-    /// <summary>Stops a game thread still waiting for an answer, as leaving the scene does.</summary>
-    void System.IDisposable.Dispose()
-    {
-        Find<GameHost>()?.ActiveGame?.Stop();
-        Dispose();
-    }
-
     static SessionController Session => Content.Get<SessionController>("SessionController");
-
-    MainGameFlow Flow => Find<GameHost>().ActiveGameFlow;
-
-    MainGameFlow.BattleUnit Unit(string name) => Flow.Units.First(u => u.CardName == name);
-
-    string Cell(MainGameFlow.BattleUnit unit) => $"{Flow.TileById(unit.TileId).X},{Flow.TileById(unit.TileId).Y}";
 
     void StartBattle(string encounter = "BattleMeadow") => StartFight(encounter);
 

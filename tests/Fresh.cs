@@ -80,8 +80,15 @@ public abstract class Fresh : IDisposable
 
     protected static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>();
 
+    /// <summary>The fight's engine, and one of its units by card name and its cell ("x,y").</summary>
+    protected static UntamedTactics.MainGameFlow Flow => Find<GameHost>().ActiveGameFlow;
+    protected static UntamedTactics.MainGameFlow.BattleUnit Unit(string name) => Flow.Units.First(u => u.CardName == name);
+    protected static string Cell(UntamedTactics.MainGameFlow.BattleUnit unit) => $"{Flow.TileById(unit.TileId).X},{Flow.TileById(unit.TileId).Y}";
+
     public void Dispose()
     {
+        // Stops a game thread still waiting for an answer, as leaving the scene does.
+        Find<GameHost>()?.ActiveGame?.Stop();
         Engine.Reset();
         ClearGameStatics();
         try { Directory.Delete(DataDir, true); } catch (IOException) { }
