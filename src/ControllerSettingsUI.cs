@@ -56,8 +56,8 @@ public class ControllerSettingsUI : MonoBehaviour
 
     private void OnDisable()
     {
-        // Cancelling here fires OnCancel, which runs the same restore path as a finished rebind so
-        // input maps are not left disabled when the page closes.
+        // Cancelling here fires OnCancel, which turns input back on at once (the page is being switched
+        // off, so no coroutine can start on it) so input maps are not left disabled when the page closes.
         rebindingOperation?.Cancel();
     }
     public void RebindingKey(SettingsKeybind keybindObject, bool keyboard)
@@ -95,7 +95,7 @@ public class ControllerSettingsUI : MonoBehaviour
            .OnMatchWaitForAnother(0.1f)
            .OnCancel(Callback =>
             {
-                StartCoroutine(RebindCompleted(keybindObject, keyboard));
+                EnableInput(keybindObject);
                 Callback.Dispose();  
             })
            .OnComplete(Callback =>
@@ -110,7 +110,7 @@ public class ControllerSettingsUI : MonoBehaviour
 
     }
     /// <summary>
-    /// Runs on both completion and cancel; steps are ordered so the duplicate check sees the new
+    /// Runs on completion; steps are ordered so the duplicate check sees the new
     /// binding before inputs are re-enabled and the result is saved.
     /// </summary>
     IEnumerator RebindCompleted(SettingsKeybind keybindObject, bool KeyboardKey)
@@ -149,16 +149,8 @@ public class ControllerSettingsUI : MonoBehaviour
         // Check if its identical 
         yield return StartCoroutine(CheckForDuplicateInput(keybindObject.Action, KeyboardKey));
 
-        keybindObject.Action.Enable();
         keybindObject.RefreshKeybind();
-        KeyboundWindow.SetActive(false);
-        rebindingOperation = null;
-        PersistentInputManager.controllerInputActionsMap.Enable();
-        PersistentInputManager.KeyboardMouseInputActionsMap.Enable();
-        PersistentInputManager.s_playerInput.actions.Enable();
-        PersistentInputManager.s_playerInputKeyboard.actions.Enable();
-
-        PersistentInputManager.inputActionsEnabled = true;
+        EnableInput(keybindObject);
 
         // Saved after the duplicate has been cleared, so a cleared clashing key is written out
         // too.
@@ -170,6 +162,21 @@ public class ControllerSettingsUI : MonoBehaviour
         }
 
         StartCoroutine(TurnUIbackOnWithWait());
+    }
+    /// <summary>
+    /// Turns the action and every map back on after a rebind, finished or cancelled.
+    /// </summary>
+    void EnableInput(SettingsKeybind keybindObject)
+    {
+        keybindObject.Action.Enable();
+        KeyboundWindow.SetActive(false);
+        rebindingOperation = null;
+        PersistentInputManager.controllerInputActionsMap.Enable();
+        PersistentInputManager.KeyboardMouseInputActionsMap.Enable();
+        PersistentInputManager.s_playerInput.actions.Enable();
+        PersistentInputManager.s_playerInputKeyboard.actions.Enable();
+
+        PersistentInputManager.inputActionsEnabled = true;
     }
     /// <summary>
     /// The 0.1 second wait keeps the key press that finished the rebind from reaching the UI map

@@ -147,6 +147,18 @@ public class SettingsTests : Fresh
     }
 
     [Fact]
+    public void ClosingTheSettingsWhileARebindWaitsLeavesInputOnAndQuittingThenThrowsNothing()
+    {
+        StartAndOpen("ControlsTab");
+        Send("click Rebind End Turn", "click SettingsClose", "key Menu Toggle");
+        Assert.True(Active("SettingsPanel"));
+        string thrown = "";
+        Application.logMessageReceived += (message, stack, type) => thrown += type == LogType.Exception ? message : "";
+        Send("click ControlsTab", "click Rebind End Turn", "quit");
+        Assert.Equal("", thrown);
+    }
+
+    [Fact]
     public void APadButtonSwitchesToTheControllerAndGivesThePanelItsFirstSelection()
     {
         Runner.Start();
