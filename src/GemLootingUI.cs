@@ -179,6 +179,8 @@ public class GemLootingUI : MonoBehaviour
         // The vendor overload sets isPurchasing back to true after this returns, so the reset here
         // only holds for loot and battle openings.
         isPurchasing = false;
+        SellButton.gameObject.SetActive(true);
+        BackToVendorButton.gameObject.SetActive(false);
         GoldTextVendor.gameObject.SetActive(false);
         
         // The return value drives the recipe notice, so the text shows only when this call reports

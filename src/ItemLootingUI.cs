@@ -103,6 +103,7 @@ public class ItemLootingUI : MonoBehaviour
         // for looted items.
         isPurchasing = true;
         Vendor = vendor;
+        SellButton.SetActive(false);
         BackToVendorButton.SetActive(true);
     }
 
@@ -165,6 +166,7 @@ public class ItemLootingUI : MonoBehaviour
         // Loot defaults; the vendor overload of Initialize sets purchase mode again after this
         // call returns.
         isPurchasing = false;
+        SellButton.SetActive(true);
         BackToVendorButton.SetActive(false);
         GoldTextVendor.gameObject.SetActive(false);
 

@@ -208,6 +208,7 @@ public class RuneLootingUI : MonoBehaviour
         }
 
         isPurchasing = false;
+        SellButton.gameObject.SetActive(true);
 
         if (BackToVendorButton)
         {

@@ -163,6 +163,7 @@ public class TomeLootingUI : MonoBehaviour
 
         // Cleared here so the vendor overload can set it again after this call returns.
         isPurchasing = false;
+        SellButton.SetActive(true);
         
         BackToVendorButton.SetActive(false);
 

@@ -81,6 +81,19 @@ public class CampTests : Fresh
     }
 
     [Fact]
+    public void APurchaseOffersNoSalvageAndALaterLootNoWayBackToTheVendor()
+    {
+        ToTheCamp();
+        Assert.DoesNotContain("Salvage:", Send("click Merchant Dorian", "wait 1", "click Ware ItemHealingDraught", "wait 1", "show"));
+        Send("click BackToVendor", "wait 1", "click Ware GemOfMight", "wait 1", "click BackToVendor", "wait 1", "click CloseVendor", "wait 1");
+        var gem = Content.Get<LootItemDataCard>("GemOfMight").DataObject as LootItem;
+        CharacterUI.Instance.StartCoroutine(CharacterUI.Instance.Loot(new List<LootItem> { gem }));
+        string loot = Send("wait 1", "show");
+        Assert.Contains("Salvage:", loot);
+        Assert.DoesNotContain("BackToVendor", loot);
+    }
+
+    [Fact]
     public void TheMerchantSellsIntoTheLootingScreens()
     {
         ToTheCamp();
