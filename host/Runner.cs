@@ -88,10 +88,16 @@ namespace Host
 
         static void Pointer(string name, TextWriter output, Func<GameObject, bool> act)
         {
-            GameObject target = Engine.SceneObjects.FirstOrDefault(g => g.activeInHierarchy && g.name == name) ?? PointAtLink(name);
+            GameObject target = Engine.SceneObjects.FirstOrDefault(g => g.activeInHierarchy && g.name == name) ?? PointAtLink(name) ?? ByLabel(name);
             if (target == null) output.WriteLine($"nothing active is named '{name}'");
             else if (!act(target)) output.WriteLine($"'{name}' does not answer that");
         }
+
+        /// <summary>A control that shares its name with its siblings (the clones of a list's button prefab) goes by its
+        /// label: the first active control holding an active text that reads exactly the name.</summary>
+        static GameObject ByLabel(string name) => Engine.SceneObjects
+            .Where(g => g.activeInHierarchy && g.GetComponent<TMP_Text>() is TMP_Text text && text.enabled && text.text == name)
+            .Select(g => g.GetComponentInParent<Selectable>()).FirstOrDefault(s => s != null)?.gameObject;
 
         /// <summary>A rich-text link (a dialogue choice) has no object of its own: a name that matches a link's text in an
         /// active text, or for a numbered link ("1. Take it") its number or its text after the number, moves the pointer

@@ -7,6 +7,7 @@ public class DevToolsTests : Fresh
     public void AnimationTestingListsTheChosenRosterAndFiresTheAnimatorParameters()
     {
         Runner.Start(scene: "AnimationTesting");
+        Assert.Contains("Name: \"Marlowe\"", Send("click Marlowe", "show"));
         string shown = Send("click SC", "click CharacterButton(Clone)", "click Attack", "click Death", "click Death", "click WalkToggle", "show");
 
         Assert.Contains("Label: \"Thornling\"", shown);
