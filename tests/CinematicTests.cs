@@ -111,6 +111,17 @@ public class CinematicTests : Fresh
     }
 
     [Fact]
+    public void AnAchievementStaysCompleteAfterARestart()
+    {
+        Runner.Start();
+        Send("wait 2");
+        SessionController.AchievementsController.ProgressAchievement(AchievementType.MerchantDorian, 1);
+        Send("quit");
+        Restart();
+        Assert.True(SessionController.AchievementsController.GetAchievement("MerchantDorian").IsComplete);
+    }
+
+    [Fact]
     public void AnAchievementCompletesExactlyAtItsMaximumInTheStore()
     {
         Runner.Start(() => Content.Get<AchievementDataCard>("MetMerchant").MaxProgress = 3);

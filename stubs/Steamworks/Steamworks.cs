@@ -1,7 +1,10 @@
 // Stand-in for Steamworks.NET (the Steam storefront API): no Steam client runs on this machine, so SteamAPI.Init
-// fails and no DLC is installed unless a test's own call says otherwise; achievements and stats are kept in memory.
+// fails and no DLC is installed unless a test's own call says otherwise; achievements and stats are kept across starts,
+// as the storefront keeps them, in SteamUserStats.json in the save folder (Application.persistentDataPath).
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Text.Json;
 
 namespace Steamworks
 {
@@ -28,7 +31,7 @@ namespace Steamworks
         /// <summary>Stand-in only, for tests: pretend a Steam client runs, so that Init succeeds.</summary>
         public static void SetClientRunning(bool running) => clientRunning = running;
 
-        /// <summary>A fresh process: no client, no DLC, no achievements or stats.</summary>
+        /// <summary>A fresh process: no client, no DLC; achievements and stats are read again from the save folder.</summary>
         internal static void Reset()
         {
             clientRunning = false;
@@ -65,39 +68,65 @@ namespace Steamworks
         }
     }
 
-    /// <summary>Achievements and integer stats, kept in memory for the run (StoreStats has nothing to upload).</summary>
+    /// <summary>Achievements and integer stats, read from SteamUserStats.json in the save folder and written to it on each
+    /// change (StoreStats has nothing more to upload).</summary>
     public static class SteamUserStats
     {
-        static readonly HashSet<string> achieved = new HashSet<string>();
-        static readonly Dictionary<string, int> stats = new Dictionary<string, int>();
-
-        internal static void Reset()
+        class Kept
         {
-            achieved.Clear();
-            stats.Clear();
+            public HashSet<string> Achievements { get; set; } = new HashSet<string>();
+            public Dictionary<string, int> Stats { get; set; } = new Dictionary<string, int>();
         }
+
+        static Kept kept;
+        static string loadedFrom;
+
+        static string FilePath => Path.Combine(UnityEngine.Application.persistentDataPath, "SteamUserStats.json");
+
+        static Kept Data
+        {
+            get
+            {
+                string path = FilePath;
+                if (kept == null || loadedFrom != path)
+                {
+                    loadedFrom = path;
+                    kept = File.Exists(path) ? JsonSerializer.Deserialize<Kept>(File.ReadAllText(path)) ?? new Kept() : new Kept();
+                }
+                return kept;
+            }
+        }
+
+        static bool Save()
+        {
+            File.WriteAllText(FilePath, JsonSerializer.Serialize(Data));
+            return true;
+        }
+
+        /// <summary>A fresh process: what was kept is read again from the save folder.</summary>
+        internal static void Reset() => kept = null;
 
         public static bool SetAchievement(string pchName)
         {
-            achieved.Add(pchName);
-            return true;
+            Data.Achievements.Add(pchName);
+            return Save();
         }
 
         public static bool GetAchievement(string pchName, out bool pbAchieved)
         {
-            pbAchieved = achieved.Contains(pchName);
+            pbAchieved = Data.Achievements.Contains(pchName);
             return true;
         }
 
         public static bool SetStat(string pchName, int nData)
         {
-            stats[pchName] = nData;
-            return true;
+            Data.Stats[pchName] = nData;
+            return Save();
         }
 
         public static bool GetStat(string pchName, out int pData)
         {
-            stats.TryGetValue(pchName, out pData);
+            Data.Stats.TryGetValue(pchName, out pData);
             return true;
         }
 
@@ -106,9 +135,9 @@ namespace Steamworks
         /// <summary>Clears every stat, and the achievements too when asked.</summary>
         public static bool ResetAllStats(bool bAchievementsToo)
         {
-            stats.Clear();
-            if (bAchievementsToo) achieved.Clear();
-            return true;
+            Data.Stats.Clear();
+            if (bAchievementsToo) Data.Achievements.Clear();
+            return Save();
         }
     }
 }
