@@ -221,8 +221,9 @@ namespace UnityEngine.InputSystem
         }
 
         /// <summary>One press: started, performed, then canceled (the release, whose value is the default), stopping
-        /// early if a handler disables the action. PassThrough actions only perform.</summary>
-        internal void Trigger(object value)
+        /// early if a handler disables the action. PassThrough actions only perform. A held press (a stick pushed one
+        /// way) is released only after the next frame has run, so that the scripts' Update sees its value.</summary>
+        internal void Trigger(object value, bool hold = false)
         {
             if (!m_Enabled) return;
             if (actionType == InputActionType.PassThrough)
@@ -233,6 +234,13 @@ namespace UnityEngine.InputSystem
             m_InProgress = true;
             Raise(InputActionPhase.Started, value);
             if (m_InProgress && m_Enabled) Raise(InputActionPhase.Performed, value);
+            if (hold && m_InProgress && m_Enabled) InputSystem.heldActions.Add(this);
+            else Release();
+        }
+
+        /// <summary>The release of a press: canceled, unless a handler disabled the action meanwhile.</summary>
+        internal void Release()
+        {
             if (m_InProgress && m_Enabled)
             {
                 m_InProgress = false;

@@ -122,6 +122,17 @@ namespace UnityEngine.InputSystem
         internal static readonly List<InputActionRebindingExtensions.RebindingOperation> pendingRebinds =
             new List<InputActionRebindingExtensions.RebindingOperation>();
 
+        /// <summary>Typed stick directions held until the end of the next frame.</summary>
+        internal static readonly List<InputAction> heldActions = new List<InputAction>();
+
+        /// <summary>Stand-in entry point for the player loop, after each frame: lets go of the held stick directions.</summary>
+        public static void ReleaseHeld()
+        {
+            InputAction[] held = heldActions.ToArray();
+            heldActions.Clear();
+            foreach (InputAction action in held) action.Release();
+        }
+
         public static ReadOnlyArray<InputDevice> devices => new ReadOnlyArray<InputDevice>(attached.ToArray());
 
         public static event Action<InputDevice, InputDeviceChange> onDeviceChange;
@@ -153,7 +164,9 @@ namespace UnityEngine.InputSystem
         /// "&lt;Mouse&gt;/leftButton" and "&lt;Gamepad&gt;/buttonSouth" work too). The control (and, for a key,
         /// Keyboard.anyKey) reads as pressed this frame, and a pending interactive rebinding that does not exclude the
         /// path completes with it. Otherwise every enabled action with a binding whose effective path is that control
-        /// (its override, else its path) is performed, as a press of that key performs the actions bound to it.
+        /// (its override, else its path) is performed, as a press of that key performs the actions bound to it; a
+        /// stick's or d-pad's direction ("&lt;Gamepad&gt;/leftStick/right", "&lt;Gamepad&gt;/dpad/up") also performs the
+        /// actions bound to the whole stick or d-pad, with that direction as their Vector2 value.
         /// </summary>
         public static void TypeKey(string controlPath)
         {
@@ -179,6 +192,7 @@ namespace UnityEngine.InputSystem
                     rebound = true;
                 }
             if (rebound) return;
+            var (stick, direction) = Direction(path);
             foreach (InputAction action in enabledActions.ToArray())
             {
                 if (!action.enabled || action.bindingList == null) continue;
@@ -186,7 +200,21 @@ namespace UnityEngine.InputSystem
                 if (!ReferenceEquals(asset, null) && !Object.Alive(asset)) continue;
                 if (action.bindingList.Any(b => string.Equals(ControlPaths.Normalize(b.effectivePath), path, StringComparison.OrdinalIgnoreCase)))
                     action.Trigger(1f);
+                else if (direction != null && action.bindingList.Any(b => string.Equals(ControlPaths.Normalize(b.effectivePath), stick, StringComparison.OrdinalIgnoreCase)))
+                    action.Trigger(direction.Value, true);
             }
+        }
+
+        /// <summary>A stick's or d-pad's direction ("&lt;Gamepad&gt;/leftStick/right") as the whole control's value: the
+        /// control's path and the unit Vector2 that way; null for any other path.</summary>
+        static (string stick, Vector2? direction) Direction(string path)
+        {
+            int slash = path.LastIndexOf('/');
+            Vector2? direction = path.Substring(slash + 1).ToLowerInvariant() switch
+            {
+                "up" => new Vector2(0f, 1f), "down" => new Vector2(0f, -1f), "left" => new Vector2(-1f, 0f), "right" => new Vector2(1f, 0f), _ => (Vector2?)null,
+            };
+            return (path.Substring(0, slash), direction);
         }
 
         /// <summary>Stand-in entry point: moves the mouse pointer (Mouse.current.position).</summary>
@@ -228,6 +256,7 @@ namespace UnityEngine.InputSystem
             onDeviceChange = null;
             enabledActions.Clear();
             pendingRebinds.Clear();
+            heldActions.Clear();
         }
 
         static void RaiseDeviceChange(InputDevice device, InputDeviceChange change)

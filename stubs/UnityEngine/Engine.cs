@@ -132,6 +132,7 @@ namespace UnityEngine
                 if (b.started && b.isActiveAndEnabled) Lifecycle.Send(b, "LateUpdate");
             Coroutines.RunFrame(true);
             RunDestroys();
+            InputSystem.InputSystem.ReleaseHeld();
         }
 
         /// <summary>Runs frames until that much game time has passed.</summary>
