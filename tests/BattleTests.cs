@@ -22,8 +22,8 @@ public class BattleTests : Fresh
     {
         int round = Flow.Round;
         for (int i = 0; i < 20 && Flow.Round == round; i++) Send("click End Turn", "wait 3");
-        // The client shows the enemies' turns after the engine has moved on; the next hero's End Turn comes after.
-        for (int i = 0; i < 20 && !(Find("End Turn") && Find("End Turn").activeInHierarchy); i++) Send("wait 1");
+        // The client shows the enemies' turns after the engine has moved on; the next hero's End Turn and cards come after.
+        for (int i = 0; i < 20 && !(Find("End Turn") && Find("End Turn").activeInHierarchy && !(Find("AbilityCard(Clone)") is GameObject card && card.activeInHierarchy)); i++) Send("wait 1");
     }
 
     [Fact]
