@@ -243,11 +243,11 @@ public class DialogueController : MonoBehaviour
     /// <summary>
     /// Whether the party meets a choice's requirement (for example enough of an attribute).
     /// </summary>
-    /// <summary>
+    /// <remarks>
     /// No requirement is always met. "Gold" asks for that much gold; an attribute name asks for a
     /// hero of the party with at least that value; any other name is a campaign choice (an
     /// UnlockChoice event) made with that map id.
-    /// </summary>
+    /// </remarks>
     public bool HasSatisfiedRequirement(string requirement, int requirementValue)
     {
         if (string.IsNullOrEmpty(requirement))
@@ -283,10 +283,10 @@ public class DialogueController : MonoBehaviour
     /// <summary>
     /// Raises a random attribute of a hero and returns the text describing the gain.
     /// </summary>
-    /// <summary>
+    /// <remarks>
     /// The hero is named as a speaker is: PC1-PC3, "player", or its name. An unknown hero gains
     /// nothing and the text is empty.
-    /// </summary>
+    /// </remarks>
     public string IncreaseRandomHeroAttribute(string hero)
     {
         var heroes = SessionController.API.ActiveParty?.Heroes?.Where(h => h != null).ToList();

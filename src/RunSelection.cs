@@ -569,7 +569,7 @@ public class RunSelection : MonoBehaviour
         playerInteractedWithMirror = false;
 
         yield return ShowReward();
-        // The reward screen's onShow callback sets the flag that releases this wait, and the
+        // The reward screen's acceptRewardCallback sets the flag that releases this wait, and the
         // account is only saved once the reward is shown.
         yield return new WaitUntil(() => playerHasReceivedReward == true);
 

@@ -60,13 +60,13 @@ namespace UntamedTactics.Overworld.Domain.SaveState
         }
 
         /// <summary>
-        /// Ends the run, won or lost, and scores it.
-        /// </summary>
-        /// <summary>
         /// Whether the finished run was won.
         /// </summary>
         public bool IsWon { get; set; }
 
+        /// <summary>
+        /// Ends the run, won or lost, and scores it.
+        /// </summary>
         /// <remarks>
         /// The score: 10 a completed region, 5 a party level, 25 for a win.
         /// </remarks>
