@@ -89,6 +89,7 @@ namespace Host
             GameObject controllerEvents = Obj("ControllerEventSystem", inputObject.transform);
             input.ControllerSystem = controllerEvents.AddComponent<EventSystem>();
             input.ControllerEventSystemInput = controllerEvents.AddComponent<InputSystemUIInputModule>();
+            input.ControllerEventSystemInput.actionsAsset = input.ControllerInput.actions;
             Engine.Assign(input, "KeyboardEventSystems", keyboardEvents);
             Engine.Assign(input, "ControllerEventSystems", controllerEvents);
 

@@ -33,6 +33,15 @@ public class TitleTests : Fresh
     }
 
     [Fact]
+    public void OnThePadTheDPadWalksTheMenuRoundAndSouthPressesTheSelectedButton()
+    {
+        Runner.Start();
+        Send("wait 2", "press <Gamepad>/buttonSouth", "wait 0.3", "press <Gamepad>/dpad/up", "press <Gamepad>/leftStick/up");
+        Assert.DoesNotContain("CreditsText", Send("show"));
+        Assert.Contains("CreditsText", Send("press <Gamepad>/buttonSouth", "show"));
+    }
+
+    [Fact]
     public void SavedOptionsAreLoadedAndAppliedAtTheStart()
     {
         var saved = new OptionsData.Options

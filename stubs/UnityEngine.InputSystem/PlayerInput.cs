@@ -1,9 +1,11 @@
 // Stand-in for Unity's Input System package's PlayerInput component and its UI input module
 // (InputSystemUIInputModule): PlayerInput owns an action asset, keeps one current action map enabled and forwards
-// triggered actions to its actionEvents.
+// triggered actions to its actionEvents; the UI module moves and presses its event system's selection.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 
 namespace UnityEngine.InputSystem
 {
@@ -153,9 +155,57 @@ namespace UnityEngine.InputSystem
 
 namespace UnityEngine.InputSystem.UI
 {
-    /// <summary>The UI input module of the Input System. The scripts only toggle it (enabled off and on) to make it
-    /// pick up the new action map; UI events come from the host through the EventSystem stand-in.</summary>
-    public class InputSystemUIInputModule : MonoBehaviour
+    /// <summary>
+    /// The UI input module of the Input System, beside its EventSystem. While enabled and its event system is the current
+    /// one, the "UI/Navigate" action of its actions asset moves the selection along the selected Selectable's navigation
+    /// (the stronger axis of the value wins), and "UI/Submit" sends a submit to the selected object (a button's click).
+    /// The scripts toggle it (enabled off and on) to make it pick up the new action map. Pointer events come from the host.
+    /// </summary>
+    public class InputSystemUIInputModule : BaseInputModule
     {
+        /// <summary>The asset whose UI actions drive the module (the scene gives it the controller's asset).</summary>
+        public InputActionAsset actionsAsset;
+
+        [NonSerialized] InputAction m_Move;
+        [NonSerialized] InputAction m_Submit;
+
+        void OnEnable()
+        {
+            m_Move = actionsAsset != null ? actionsAsset.FindAction("UI/Navigate") : null;
+            m_Submit = actionsAsset != null ? actionsAsset.FindAction("UI/Submit") : null;
+            if (m_Move != null) m_Move.performed += Navigate;
+            if (m_Submit != null) m_Submit.performed += Submit;
+        }
+
+        void OnDisable()
+        {
+            if (m_Move != null) m_Move.performed -= Navigate;
+            if (m_Submit != null) m_Submit.performed -= Submit;
+        }
+
+        /// <summary>The selected object, while this module's event system is the current one.</summary>
+        GameObject Selected(out EventSystem system)
+        {
+            system = GetComponent<EventSystem>();
+            return system != null && system == EventSystem.current ? system.currentSelectedGameObject : null;
+        }
+
+        void Navigate(InputAction.CallbackContext context)
+        {
+            GameObject selected = Selected(out EventSystem system);
+            Selectable from = selected != null ? selected.GetComponent<Selectable>() : null;
+            if (from == null || !from.IsActive()) return;
+            Vector2 move = context.ReadValue<Vector2>();
+            Selectable to = Mathf.Abs(move.x) > Mathf.Abs(move.y)
+                ? (move.x > 0 ? from.FindSelectableOnRight() : from.FindSelectableOnLeft())
+                : (move.y > 0 ? from.FindSelectableOnUp() : from.FindSelectableOnDown());
+            if (to != null && to.IsActive()) system.SetSelectedGameObject(to.gameObject);
+        }
+
+        void Submit(InputAction.CallbackContext context)
+        {
+            GameObject selected = Selected(out EventSystem system);
+            if (selected != null) ExecuteEvents.Execute(selected, new BaseEventData(system), ExecuteEvents.submitHandler);
+        }
     }
 }
