@@ -125,7 +125,7 @@ namespace Host
             Button("Restart", end.DefeatScreen.transform, "Restart", end.RestartBattleButton);
             Button("Camp", end.DefeatScreen.transform, "Camp", end.QuitToCampButton);
             Button("Exit run", end.DefeatScreen.transform, "Exit run", end.ExitRunButton);
-            end.GameEndCTA = Obj("GameEndCTA", end.DefeatScreen.transform, false);
+            end.GameEndCTA = CTAButton("GameEndCTA", end.DefeatScreen.transform, "Wishlist on Steam", cta => cta.OpenSteamPage);
 
             // The character UI (its experience bar fills after a victory).
             var characterUI = Add<CharacterUI>("CharacterUI", ui, false);

@@ -62,6 +62,18 @@ namespace Host
             return button;
         }
 
+        /// <summary>A call-to-action button (its CTA hides it in the full version), calling the CTA member that fits; hidden
+        /// until the scene's script shows it.</summary>
+        static GameObject CTAButton(string name, Transform parent, string label, Func<CTA, UnityAction> member)
+        {
+            Button button = Button(name, parent, label, null);
+            var cta = button.gameObject.AddComponent<CTA>();
+            cta.SessionController = Session;
+            button.onClick.AddListener(member(cta));
+            button.gameObject.SetActive(false);
+            return button.gameObject;
+        }
+
         /// <summary>The objects that the first scene holds and that live across scenes: each keeps only its first copy.</summary>
         static void BuildPersistent()
         {

@@ -50,7 +50,7 @@ namespace Host
             map.LeaveRegionButton.gameObject.SetActive(false);
             map.MenuExitButton = Obj("MenuExit", root, false);
             map.MenuLeaveButton = Obj("MenuLeave", root, false);
-            map.FeedbackButtonObject = Obj("Feedback", root, false);
+            map.FeedbackButtonObject = CTAButton("Feedback", root, "Give Feedback", cta => cta.OpenFeedbackPage);
             map.SeaNormal = Obj("SeaNormal", root);
             map.SeaBoss = Obj("SeaBoss", root, false);
             map.RandomRegionDialogues = new[] { "MorningTalk", "RoadsideTale" }.Select(Content.Get<Dorrador.DialogueSystem.DataContainers.DialogueContainer>).ToArray();
