@@ -22,6 +22,9 @@ namespace Host
             info.ParleyMeter = Obj("ParleyMeter", info.transform);
             info.ParleyMeterImage = info.ParleyMeter.AddComponent<Image>();
             info.ParleyChargeText = Text("ParleyCharge", info.ParleyMeter.transform, "0/15");
+            var hover = info.ParleyMeter.AddComponent<UIHoverElement>();
+            hover.ParleyPopup = Obj("ParleyPopup", info.transform, false);
+            Text("ParleyPopupText", hover.ParleyPopup.transform, "Parley: fill the meter, then target an animal to have a mostly civil conversation.");
             info.ParleyReadyPopupObject = Add<DamagePopup>("ParleyReadyPopup", info.transform, false).gameObject;
             info.TextPopupPrefab = Add<DamagePopup>("ParleyGainPopup", info.transform, false).gameObject;
             foreach (var popup in new[] { info.ParleyReadyPopupObject, info.TextPopupPrefab })

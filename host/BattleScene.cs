@@ -127,6 +127,14 @@ namespace Host
             Button("Exit run", end.DefeatScreen.transform, "Exit run", end.ExitRunButton);
             end.GameEndCTA = CTAButton("GameEndCTA", end.DefeatScreen.transform, "Wishlist on Steam", cta => cta.OpenSteamPage);
 
+            // The counter that pops up what the party receives in battle (a salvage's gold).
+            var goldpopup = Add<Goldpopup>("Goldpopup", ui);
+            goldpopup.UTVisualizer = ut;
+            goldpopup.NewGold = Text("GoldpopupAmount", goldpopup.transform);
+            goldpopup.GoldStash = Text("GoldpopupStash", goldpopup.transform);
+            goldpopup.GoldText = Text("GoldpopupLabel", goldpopup.transform);
+            goldpopup.Duration = 1f;
+
             // The character UI (its experience bar fills after a victory).
             var characterUI = Add<CharacterUI>("CharacterUI", ui, false);
             characterUI.SessionController = session;
@@ -194,6 +202,7 @@ namespace Host
             unit.HealthBarUI = Obj("HealthBar", t);
             unit.Healthtext = Text("Health", unit.HealthBarUI.transform);
             unit.DamagePopupPrefab = DamagePopupPrefab();
+            unit.Canvas = Add<Canvas>("UnitCanvas", t); // where its popups show
             unit.gameObject.AddComponent<BattleLabel>();
         }
 
@@ -217,7 +226,8 @@ namespace Host
         {
             GameObject go = Engine.NewPrefab("DamagePopup");
             go.AddComponent<RectTransform>();
-            go.AddComponent<DamagePopup>();
+            go.AddComponent<DamagePopup>().Text = Text("DamagePopupText", go.transform);
+            go.AddComponent<DestroySelfTimer>().Timer = 1.5f;
             return go;
         }
 

@@ -27,7 +27,7 @@ namespace Host
             Engine.RegisterScene("Battle", BuildBattle);
             Engine.RegisterScene("WorldMap", BuildWorldMap);
             Engine.RegisterScene("Camp", BuildCamp);
-            Engine.RegisterScene("LoadingScreen", () => { });
+            Engine.RegisterScene("LoadingScreen", BuildLoadingScreen);
             RegisterCinematics();
             RegisterDevScenes();
         }
@@ -60,6 +60,20 @@ namespace Host
             button.gameObject.AddComponent<TextMeshProUGUI>().text = label;
             if (onClick != null) button.onClick.AddListener(onClick);
             return button;
+        }
+
+        /// <summary>The loading screen between two scenes: its TipsRepository shows one of its tips.</summary>
+        static void BuildLoadingScreen()
+        {
+            var tips = Add<TipsRepository>("LoadingTips");
+            tips.Tips = new[]
+            {
+                "Salvage the loot you have no slot for: it pays in gold.",
+                "Fill the parley meter, then talk an animal out of the fight.",
+                "A hero with a reaction ready answers the next blow.",
+            };
+            tips.TipText = Text("LoadingTip", tips.transform);
+            tips.TipText.gameObject.SetActive(false);
         }
 
         /// <summary>A call-to-action button (its CTA hides it in the full version), calling the CTA member that fits; hidden

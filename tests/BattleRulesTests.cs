@@ -57,6 +57,7 @@ public class BattleRulesTests : Fresh
         int price = Object.FindObjectOfType<ItemLootingUI>().NewItem.SellPrice.Amount;
         string pouch = Send("click Salvage", "click ConfirmSalvage", "wait 3", "show");
         Assert.Equal(gold + price, Session.API.GetGold());
+        Assert.Contains($"GoldpopupAmount: \"+{price}\"", pouch);
         int amount = (Find<QuestRewardUI>().RewardLoot as UntamedTactics.Overworld.Domain.GameDesign.Loot.GoldLoot).Amount;
         Assert.Contains($"RewardTitle: \"<color=#D79A29FF>{amount} Gold</color>\"", pouch);
         Send("click RewardContinue", "wait 3");
@@ -112,12 +113,14 @@ public class BattleRulesTests : Fresh
         StartFight("BattleGlade");
         var greycoat = Unit("Greycoat"); // the one in reach
         greycoat.Object.UpdateValue("Dodge", 0); // its 5% dodge would leave it unbitten
-        Send("click End Turn", "wait 3", "click End Turn", "wait 3", "click End Turn", "wait 6");
+        Send("click End Turn", "wait 3", "click End Turn", "wait 3", "click End Turn", "wait 4");
+        // The riposte's popup, read before its DestroySelfTimer removes it.
+        Assert.Contains(Object.FindObjectsOfType<DamagePopup>(true), p => p.Text && p.Text.text == "Reaction triggered");
+        Send("wait 2");
         Assert.True(greycoat.Health < greycoat.MaxHealth);
         Assert.Equal("ReactionRiposte", greycoat.Object.ValueOf<string>("REACTION_ID"));
         Assert.Equal(0, greycoat.Object.ValueOf<int>("REACTIONS"));
         Assert.True(Unit("Fawnling").Health < 60);
-        Assert.Contains(Object.FindObjectsOfType<DamagePopup>(true), p => p.Text && p.Text.text == "Reaction triggered");
     }
 
     [Fact]
