@@ -255,28 +255,6 @@ namespace Host
             return run;
         }
 
-        /// <summary>The older pause menu (SettingsMenu): sound and controls pages, restart (battle only) and the exits
-        /// to the title and to the Run scene.</summary>
-        public static SettingsMenu BuildSettingsMenu(Transform parent = null, CharacterUI characterUI = null, bool menuKey = false)
-        {
-            var pause = Add<SettingsMenu>("SettingsMenu", parent);
-            pause.SessionController = Session;
-            pause.CharacterUI = characterUI;
-            pause.MenuObject = Obj("PauseMenu", pause.transform, false);
-            Transform menu = pause.MenuObject.transform;
-            Button("PauseSound", menu, "Audio", pause.ToggleSoundMenu);
-            Button("PauseControls", menu, "Controls", pause.ToggleControlMenu);
-            pause.BattleMenuItems = new[] { Button("PauseRestart", menu, "Restart Battle", pause.ReloadScene).gameObject };
-            pause.ExitToMenuButton = Button("PauseExitRun", menu, "Quit Run", pause.ExitRun).gameObject;
-            pause.ExitToMainMenuButton = Button("PauseMainMenu", menu, "Main Menu", pause.ExitToMenu).gameObject;
-            Button("PauseExitGame", menu, "Exit Game", pause.ExitGame);
-            Button("PauseClose", menu, "Back", pause.ToggleMenu);
-            pause.SoundMenuObject = Obj("PauseSoundMenu", menu, false);
-            pause.ControlMenuObject = Obj("PauseControlsMenu", menu, false);
-            if (menuKey) WireMenuKey(pause.ToggleMenuCallback);
-            return pause;
-        }
-
         static void WireMenuKey(UnityAction<InputAction.CallbackContext> callback)
         {
             PlayerInput keyboard = Object.FindObjectsOfType<PersistentInputManager>().First().KeyboardMouseInput;

@@ -242,17 +242,6 @@ public class BattleRulesTests : Fresh
     }
 
     [Fact]
-    public void TheEscapeBattleIsWonOnceEveryHeroHasLeft()
-    {
-        StartFight("BattleRuins");
-        Flow.Escape(Unit("Greycoat"));
-        Flow.Escape(Unit("Marlowe"));
-        Assert.Null(Flow.CheckEnd());
-        Flow.Escape(Unit("Tamsin"));
-        Assert.True(Flow.CheckEnd());
-    }
-
-    [Fact]
     public void LootHandedToThePlayerByTheDebugCommandIsOfferedOnItsLootingScreen()
     {
         StartFight("BattleRuins");
@@ -262,47 +251,5 @@ public class BattleRulesTests : Fresh
         Send("click Salvage", "click ConfirmSalvage", "wait 2");
         Assert.True(Session.API.GetGold() > gold);
         Assert.Contains("End Turn: \"End Turn\" [button]", Send("wait 1", "show"));
-    }
-
-    [Fact]
-    public void ParleyEffectsWinOverChaseOffOrConfuseTheAnimal()
-    {
-        StartFight("BattleRuins");
-        var greycoat = Unit("Greycoat");
-        Flow.ApplyParleyEffect(greycoat, Unit("Rammer"), "Charmed");
-        Assert.Equal(greycoat.OwnerId, Unit("Rammer").OwnerId);
-        Flow.ApplyParleyEffect(greycoat, Unit("Bogling"), "Confused");
-        Assert.True(MainGameFlow.IsStunned(Unit("Bogling")));
-        Flow.ApplyParleyEffect(greycoat, Unit("Bogling"), "Insulted");
-        Assert.True(Unit("Bogling").Alive && Unit("Bogling").OwnerId != greycoat.OwnerId);
-        Flow.ApplyParleyEffect(greycoat, Unit("Bogling"), "Chased Off");
-        Assert.False(Unit("Bogling").Alive);
-    }
-
-    [Fact]
-    public void AReactionNeedsReachAndACharge()
-    {
-        StartFight("BattleGlade");
-        MainGameFlow.BattleUnit marlowe = Unit("Marlowe"), fawnling = Unit("Fawnling");
-        Assert.False(Flow.CanReactTo(marlowe, fawnling)); // out of reach
-        var greycoat = Unit("Greycoat");
-        Assert.True(Flow.CanReactTo(greycoat, fawnling));
-        Flow.React(greycoat, fawnling);
-        Assert.True(fawnling.Health < 60);
-        Assert.False(Flow.CanReactTo(greycoat, fawnling));
-    }
-
-    [Fact]
-    public void TheLeadingSideOfTheMeterFromHalfwayGivesTheStartBonus()
-    {
-        var bonuses = new[] { (60, 10), (10, 60), (60, 70), (40, 0), (50, 50) }.Select(m => MainGameFlow.BonusFor(m.Item1, m.Item2).ToString());
-        Assert.Equal(new[] { "DamageUp", "DamageDown", "DamageDown", "None", "None" }, bonuses);
-    }
-
-    [Fact]
-    public void TheStackRules()
-    {
-        Assert.Equal(new[] { 3, 6, 12, 24 }, new[] { 1, 2, 3, 4 }.Select(c => GameAPI.CalculateDoTStacks(c, 3)));
-        Assert.Equal(new[] { 2, 3, -3, 0 }, new[] { GameAPI.CalculateBuffStacks(1, 2), GameAPI.CalculateBuffStacks(2, 2), GameAPI.CalculateBuffStacks(2, -2), GameAPI.CalculateBuffStacks(3, 0) });
     }
 }

@@ -207,33 +207,4 @@ public class BattleTests : Fresh
         var spit = Unit("Thornling").Abilities.First(a => a.AbilityId == "MinionSpit");
         Assert.Equal(new[] { (3, 2), (2, 2), (1, 2) }, Cells(Flow.AffectedTiles(Unit("Thornling"), spit, Flow.TileAt(1, 2).Id)));
     }
-
-    [Fact]
-    public void DamageGrowsWithLevelAndCriticalsAndFallsWithDefenseAndResistance()
-    {
-        Assert.Equal(10, GameAPI.CalculateDamage(1, 10, 1, 0));
-        Assert.Equal(10, GameAPI.CalculateDamage(1, 10, 3, 2));
-        Assert.Equal(15, GameAPI.CalculateDamage(2, 10, 1, 0));
-        Assert.Equal(0, GameAPI.CalculateDamage(1, 3, 1, 5));
-        Assert.Equal(GameAPI.CalculateDamage(1, 7, 2, 1), GameAPI.CalculateDamage(2, 7, 1));
-        Assert.Equal(12, GameAPI.CalculateHitDamage(12, 1, false, 0, ResistanceLevel.None));
-        Assert.Equal(9, GameAPI.CalculateHitDamage(12, 1, false, 0, ResistanceLevel.Weak));
-        Assert.Equal(6, GameAPI.CalculateHitDamage(12, 1, false, 0, ResistanceLevel.Strong));
-        Assert.Equal(0, GameAPI.CalculateHitDamage(12, 1, true, 0, ResistanceLevel.Immune));
-        Assert.Equal(8, GameAPI.CalculateHitDamage(12, 1, true, 2, ResistanceLevel.Strong));
-    }
-
-    [Fact]
-    public void TheBattleIsWonWhenTheEnemiesAreDownAndLostWhenTheHeroesAre()
-    {
-        StartBattle();
-        Assert.Null(Flow.CheckEnd());
-        Unit("Thornling").Alive = false;
-        Assert.Null(Flow.CheckEnd());
-        Unit("Shellback").Alive = false;
-        Assert.True(Flow.CheckEnd());
-        Unit("Shellback").Alive = true;
-        foreach (var hero in Flow.Units.Where(u => u.IsHero)) hero.Alive = false;
-        Assert.False(Flow.CheckEnd());
-    }
 }

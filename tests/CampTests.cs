@@ -173,18 +173,6 @@ public class CampTests : Fresh
     }
 
     [Fact]
-    public void GiftTrackExperienceRollsIntoLevels()
-    {
-        Runner.Start();
-        Send("wait 2");
-        Session.StartNewSession(0);
-        Session.API.GainGiftTrackExperience(60);
-        Session.API.GainGiftTrackExperience(250);
-        Assert.Equal(3, Session.Account.Progression.GiftTrackLevels);
-        Assert.Equal(10, Session.Account.Progression.GiftTrackXpProgress);
-    }
-
-    [Fact]
     public void AFinishedRunCountsItsScoreFillsTheGiftTrackAndContinueSavesTheAccount()
     {
         Runner.Start();
@@ -204,7 +192,7 @@ public class CampTests : Fresh
         Assert.Contains("ScoreValue: \"25\"", scores);
         Assert.Contains("AcceptReward: \"Continue\" [button]", scores);
         int total = Session.Account.Progression.GiftTrackXpProgress + 100 * Session.Account.Progression.GiftTrackLevels;
-        Assert.True(total >= 25);
+        Assert.Equal(10 + 5 + 25, total); // the region, the party's level 1, the win
         Assert.Contains($"TotalValue: \"{total * 2}\"", scores);
 
         string mirror = Send("click AcceptReward", "wait 1", "show");

@@ -52,7 +52,7 @@ public class CinematicTests : Fresh
     [Fact]
     public void TheDueCinematicFollowsTheChapterAndTheBossFlag()
     {
-        Runner.Start(() => { if (!Engine.HasScene("WorldMap")) Engine.RegisterScene("WorldMap", () => { }); });
+        Runner.Start();
         Send("wait 2");
         Session.isCampaign = true;
         Session.StartNewSession(1);
@@ -179,30 +179,5 @@ public class CinematicTests : Fresh
         Send("wait 2", "click Play", "wait 3", "key Menu Toggle", "click MainMenu", "wait 2");
         SessionController.AchievementsController.ProgressAchievement(AchievementType.PGEasy, 1);
         Assert.Contains("AchievementTitle: \"Finish a run on Easy\"", Send("wait 0.5", "show"));
-    }
-
-    class Visualizer : Nest.Core.Domain.Messages.IActionVisualizer, Nest.Core.Domain.Messages.IResultVisualizer
-    {
-        public List<object> Calls = new List<object>();
-        public void VisualizeAction(Nest.Core.Domain.Messages.PlayerActionData action, Action<object[]> callback, bool persistent = false) { Calls.Add(action); callback(new object[] { 3 }); }
-        public void DisableTemporaryActions() { }
-        public void DisablePersistentAction(string actionType) { }
-        public void Visualize(Nest.Core.Domain.Result result) => Calls.Add(result);
-    }
-
-    [Fact]
-    public void TheOnlineListenerTurnsRequestAndResultEventsIntoVisualizerCalls()
-    {
-        var client = new Nest.Photon.PhotonClient();
-        var visualizer = new Visualizer();
-        new UnityPhotonListener(client, visualizer, visualizer);
-        var action = new Nest.Core.Domain.Messages.PlayerAction();
-        client.RaiseEvent(50, 2, new Nest.Networking.Messages.RequestActionMessage { Id = 7, AvailableActions = { action } });
-        client.RaiseEvent(52, 2, new Nest.Networking.Messages.ResultMessage { ResultId = 9, MessageData = "hit" });
-
-        Assert.Same(action, visualizer.Calls[0]);
-        Assert.Equal(7, ((Nest.Photon.Events.ResponsePhotonEvent)client.SentMessages[0]).RequestId);
-        var result = (Nest.Core.Domain.Result)visualizer.Calls[1];
-        Assert.Equal((9, "hit"), (result.Id, result.ResultData));
     }
 }

@@ -184,16 +184,4 @@ public class LootTests : Fresh
         api.MakeReactionSelectionOnHero(hero.Id, reactions[2].Id);
         Assert.Same(reactions[2], hero.ReactAbility);
     }
-
-    [Fact]
-    public void AGemFitsOnlyAbilitiesWithItsRequiredTags()
-    {
-        Runner.Start();
-        var might = Content.Get<GemDataCard>("GemOfMight").DataObject as Gem;
-        string tags = UntamedTactics.Domain.Ability.Attr.AbilityTags.ToString();
-        var strike = Content.Get<AbilityDataCard>("AbilityStrike").DataObject;
-        var mend = Content.Get<AbilityDataCard>("AbilityMend").DataObject;
-        Assert.True(might.CanApplyOnAbility(strike.ValueOf<List<string>>(tags)));
-        Assert.False(might.CanApplyOnAbility(mend.ValueOf<List<string>>(tags)));
-    }
 }

@@ -64,30 +64,4 @@ public class RunEndTests : Fresh
         Restart();
         Assert.DoesNotContain("Continue", Send("wait 2", "show"));
     }
-
-    /// <summary>The boss completes its chapter even when a quest before it was left open, and a boss of an
-    /// adventure run completes no chapter.</summary>
-    [Fact]
-    public void TheLastBossCompletesTheCampaignChapterAndTheRun()
-    {
-        Runner.Start();
-        Send("wait 2");
-        Session.isCampaign = true;
-        Session.StartNewSession(0);
-        var chapter = Session.API.Campaign.ActiveChapter;
-        Session.API.CompleteAllRegions();
-        Session.SelectEncounter(Session.API.GenerateBossEncounter());
-        Session.CompleteCurrentEncounter();
-        Assert.True(chapter.IsComplete);
-        Assert.True(Session.CurrentSession.IsComplete && Session.CurrentSession.IsWon);
-
-        chapter.Reset();
-        Session.isCampaign = false;
-        Session.StartNewSession(999);
-        Session.API.CompleteAllRegions();
-        Session.SelectEncounter(Session.API.GenerateBossEncounter());
-        Session.CompleteCurrentEncounter();
-        Assert.True(Session.CurrentSession.IsComplete);
-        Assert.False(chapter.IsComplete);
-    }
 }

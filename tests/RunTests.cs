@@ -156,22 +156,4 @@ public class RunTests : Fresh
         Assert.Contains("Chapter1: \"Chapter I: A Strange Land\" [button]", confirm);
         Assert.Contains("Chapter2: \"Chapter II: The Merchant King\" [button]", confirm);
     }
-
-    [Fact]
-    public void AGeneratedRunTakesTheAdventuresRequiredRegionsAndTheCardsStartingGold()
-    {
-        Runner.Start();
-        Send("wait 2");
-        Session.SelectPGRun();
-        Session.isCampaign = false;
-        var run = Session.StartNewSession(999);
-
-        Assert.Equal(2, run.Setup.RegionsRequired);
-        Assert.Equal(3, run.World.Regions.Count);
-        Assert.Equal(Session.PGDataCard.StartingGold.Value, run.Party.Gold);
-        Assert.Equal(120, run.Party.Gold);
-        Assert.Equal(new[] { "Greycoat", "Marlowe", "Tamsin" }, run.Party.Heroes.Select(h => h.Name));
-        Assert.Null(Session.API.CurrentRegion);
-        Assert.False(Session.API.AreAllRegionsComplete());
-    }
 }

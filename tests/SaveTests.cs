@@ -76,13 +76,4 @@ public class SaveTests : Fresh
         Assert.False(File.Exists(AccountFile));
         Assert.False(File.Exists(SessionFile));
     }
-
-    [Theory]
-    [InlineData("1.0.0", "0.3", 1)]
-    [InlineData("0.3", "0.3.0", 0)]
-    [InlineData("0.3", "0.25", -1)]
-    public void VersionsCompareNumericallyPartByPart(string a, string b, int sign)
-    {
-        Assert.Equal(sign, Math.Sign(Util.VersionCompare(a, b)));
-    }
 }

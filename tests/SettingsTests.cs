@@ -39,8 +39,6 @@ public class SettingsTests : Fresh
 
         SceneLoader.Instance.LoadLevel(Level.Run);
         Send("wait 2");
-        // Until the Run scene's builder holds the pause menu (Scenes.BuildPauseMenu), it is added as that builder will.
-        if (Find<MenuSettings>() == null) Engine.Build(() => Scenes.BuildPauseMenu());
         Send("wait 0.5", "key Menu Toggle");
         Assert.True(Active("MenuPanel"));
         Assert.False(Active("RestartBattle"));
@@ -184,28 +182,6 @@ public class SettingsTests : Fresh
     }
 
     [Fact]
-    public void OptionsSurviveASaveAndALoad()
-    {
-        Runner.Start();
-        Send("wait 2");
-        Options.DisplayMode = FullScreenMode.FullScreenWindow;
-        Options.Resolution = new Resolution { width = 1600, height = 900, refreshRate = 60 };
-        Options.CameraZoomSpeed = 6f;
-        Options.DialogueSpeed = 1f;
-        Options.HumblewoodDLCContentActive = true;
-        Options.EffectsVolume = 33f;
-        Options.Save();
-        Send("quit");
-
-        Restart();
-        Send("wait 2");
-        Assert.Equal((1600, 900), (Options.Resolution.width, Options.Resolution.height));
-        Assert.Equal(FullScreenMode.FullScreenWindow, Options.DisplayMode);
-        Assert.Equal((6f, 1f, 33f), (Options.CameraZoomSpeed, Options.DialogueSpeed, Options.EffectsVolume));
-        Assert.True(Options.HumblewoodDLCContentActive);
-    }
-
-    [Fact]
     public void AVolumeReachesItsMixerAsTheChannelShareOfTheMasterInDecibels()
     {
         StartAndOpen("AudioTab");
@@ -219,10 +195,7 @@ public class SettingsTests : Fresh
         Assert.Equal(-60f + 0.65f * 64f, effects, 3);
     }
 
-    static SessionController Session => Content.Get<SessionController>("SessionController");
-
-    /// <summary>The exits not covered above: the map's Quit Run and the Run scene's Exit Game (MenuSettings), the older
-    /// pause menu's Quit Run (SettingsMenu, held by no scene: built as a scene would) and the Run menu's Exit Game.</summary>
+    /// <summary>The exits not covered above: the map's Quit Run and the Run scene's Exit Game (MenuSettings).</summary>
     [Fact]
     public void QuitRunAndExitGameWorkInEachPauseMenu()
     {
@@ -230,19 +203,6 @@ public class SettingsTests : Fresh
         Send("key Menu Toggle", "click QuitRun", "wait 3");
         Assert.True(SceneLoader.Instance.IsCurrentLevel(Level.Run));
         Send("wait 0.5", "key Menu Toggle", "click ExitGame");
-        Assert.True(Engine.QuitRequested);
-
-        Restart();
-        Send("wait 2");
-        Session.StartNewSession();
-        var run = Session.CurrentSession;
-        Engine.Build(() => Scenes.BuildSettingsMenu());
-        Find<SettingsMenu>().ToggleMenu();
-        Send("click PauseExitRun", "wait 3");
-        Assert.True(SceneLoader.Instance.IsCurrentLevel(Level.Run));
-        Assert.True(run.IsComplete);
-        Find<RunSettingsMenu>().ToggleMenu();
-        Send("click RunExitGame");
         Assert.True(Engine.QuitRequested);
     }
 

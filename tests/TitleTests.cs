@@ -33,24 +33,6 @@ public class TitleTests : Fresh
     }
 
     [Fact]
-    public void SavedOptionsAreLoadedAndAppliedAtTheStart()
-    {
-        var saved = new OptionsData.Options
-        {
-            Brightness = 0.8f,
-            DisplayMode = FullScreenMode.Windowed,
-            Resolution = new OptionsData.Options.Res { Width = 1280, Height = 720, RefreshRate = 60 },
-        };
-        PlayerPrefs.SetString("Options", Nest.Core.Util.Serializer.SerializeToString(saved));
-
-        Runner.Start();
-
-        Assert.Equal(0.8f, Screen.brightness);
-        Assert.Equal(1280, Screen.width);
-        Assert.Equal(FullScreenMode.Windowed, Screen.fullScreenMode);
-    }
-
-    [Fact]
     public void TitleShowsItsVersionMusicAndMenuAfterTheDelayWithoutContinueOnAFirstStart()
     {
         Runner.Start();

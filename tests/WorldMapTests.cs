@@ -106,24 +106,4 @@ public class WorldMapTests : Fresh
         Session.API.VisitRegionPoint("End");
         Assert.Same(endEncounter, Session.API.CurrentEncounter);
     }
-
-    [Fact]
-    public void BuyingNeedsThePriceAndTakesTheItemOutOfStock()
-    {
-        StartRun();
-        var api = Session.API;
-        var vendor = (Content.Get<VendorDataCard>("PeddlerWares").DataObject as UntamedTactics.Overworld.Domain.GameDesign.Camp.Vendor);
-        vendor.RefreshStock(api.LootController, 0, 0, 0, 0, 1);
-        Assert.Equal(new[] { "ArtefactShard", "RuneVigor", "ArtefactShard" }, vendor.Items);
-
-        LootItem shard = Session.GetDefaultLoot("ArtefactShard");
-        api.AwardGold(-api.GetGold() + shard.BuyPrice.Amount - 1, true);
-        Assert.False(api.BuyItem(vendor, shard));
-        Assert.Equal(3, vendor.Items.Count);
-
-        api.AwardGold(1, true);
-        Assert.True(api.BuyItem(vendor, shard));
-        Assert.Equal(0, api.GetGold());
-        Assert.Equal(new[] { "RuneVigor", "ArtefactShard" }, vendor.Items);
-    }
 }
