@@ -54,6 +54,10 @@ public class CampTests : Fresh
         Send("click Leave Camp", "click ConfirmLeaveCamp", "wait 4");
         Assert.Equal(Level.WorldMap, SceneLoader.Instance.CurrentLevel);
         Assert.Contains("Hollow Marsh marker text: \"Can be entered\"", Send("show"));
+        // The marsh holds both of the chapter's region quests, the boss last.
+        string marsh = Send("click Hollow Marsh", "wait 3", "show");
+        Assert.Contains("Tollgate: \"A toll keeper, quest, can be chosen\"", marsh);
+        Assert.Contains("Court: \"The merchant king's hired warlord, quest", marsh);
     }
 
     [Fact]
