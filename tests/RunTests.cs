@@ -74,6 +74,10 @@ public class RunTests : Fresh
         Assert.Equal(adventure.Regions.Select(r => r.Name).OrderBy(n => n), run.World.Regions.Select(r => r.Name).OrderBy(n => n));
         Assert.Equal(PartyLocation.Overworld, run.Party.Location);
         Assert.True(Active("CharacterSelection"));
+
+        // A region the adventure offers beyond the campaign's has its map environment: entering it draws its path.
+        Send("click PortraitGreycoat", "click PortraitTamsin", "click PortraitMarlowe", "click Ready", "wait 3", "click TutorialSkip", "wait 3");
+        Assert.Contains("Lookout: \"", Send("click Fernwood Hollow", "wait 3", "show"));
     }
 
     [Fact]
