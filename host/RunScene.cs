@@ -37,7 +37,8 @@ namespace Host
             run.Environment.DialogueController = BuildDialogueUI(root);
             run.Environment.DialogueCanvas = run.Environment.DialogueController.gameObject;
             run.Environment.TutorialFirstTimeDialogue = Content.Get<DialogueContainer>("FirstMorning");
-            run.Environment.ChildrenMorningDialogue = new List<DialogueContainer> { Content.Get<DialogueContainer>("MorningTalk"), Content.Get<DialogueContainer>("RoadsideTale") };
+            // The hermit's purse (MorningTalk) is a map dialogue, where the run keeps its gold: the hub's session is replaced at Start.
+            run.Environment.ChildrenMorningDialogue = new List<DialogueContainer> { Content.Get<DialogueContainer>("RoadsideTale") };
 
             run.GreycoatCanvas = Obj("GreycoatCanvas", root);
             run.GreycoatVisual = Room("Greycoat", run.GreycoatCanvas.transform, run);

@@ -70,7 +70,7 @@ public class DialogueTests : Fresh
 
         string text = Line(Send("wait 1", "show"), "DialogueText");
 
-        Assert.Matches("Morning, traveller\\.|I sold a ", text);
+        Assert.Contains("I sold a ", text);
     }
 
     [Fact]
