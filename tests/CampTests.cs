@@ -58,6 +58,9 @@ public class CampTests : Fresh
         string marsh = Send("click Hollow Marsh", "wait 3", "show");
         Assert.Contains("Tollgate: \"A toll keeper, quest, can be chosen\"", marsh);
         Assert.Contains("Court: \"The merchant king's hired warlord, quest", marsh);
+        // Past the toll the stilt houses play the map's character event, Greycoat's.
+        Send("click Tollgate", "wait 5", "click 1", "wait 3");
+        Assert.Contains("I have slept in houses like these.", Send("click Stilts", "wait 5", "show"));
     }
 
     [Fact]
