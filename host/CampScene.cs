@@ -129,6 +129,9 @@ namespace Host
             var exit = Add<ExitCampInteractable>(name, parent);
             exit.CampController = camp;
             exit.Animator = exit.gameObject.AddComponent<Animator>();
+            // The throne room's exit is built inactive, so it is given what its first use shows (a scene holds it).
+            exit.AppearParticle = Obj(name + " particle", exit.transform, false);
+            Engine.Assign(exit, "controlerPreview", Obj(name + " pad hint", exit.transform, false));
             exit.ActiveMarker = Obj(name + " marker", exit.transform, false);
             Text(name + " marker text", exit.ActiveMarker.transform, "The party can leave");
             exit.InteractableName = Text(name + " name", exit.transform, name);

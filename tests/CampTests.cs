@@ -45,6 +45,11 @@ public class CampTests : Fresh
         Assert.DoesNotContain("Leave Camp marker text", camp);
 
         Assert.Contains("The toll keeper on the marsh road", Send("click Camp Cook", "wait 2", "show"));
+        // The chapter's next quest is set in the throne room, with the merchant.
+        string throne = Send("click 1", "wait 2", "show");
+        Assert.Contains("ThroneRoomText: \"The throne room\"", throne);
+        Assert.Contains("Merchant Dorian: \"Merchant Dorian, quest\"", throne);
+        Assert.Contains("My blades will hold the camp", Send("click Merchant Dorian", "wait 1", "show"));
         string after = Send("click 1", "wait 2", "show");
         Assert.Contains("QuestTitle: \"<color=#FFCE00FF>The toll road</color>\"", after);
         Assert.Contains("Camp Cook: \"Camp Cook\"", after);

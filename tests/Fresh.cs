@@ -36,6 +36,8 @@ public abstract class Fresh : IDisposable
                 else if (value is IEnumerable && !(value is string) && !(value is Array))
                     value.GetType().GetMethod("Clear", BindingFlags.Instance | BindingFlags.Public, null, Type.EmptyTypes, null)?.Invoke(value, null);
             }
+        // The overworld's event hub is one instance a process: a camp left without a scene load stays subscribed.
+        ((IDictionary)typeof(global::EventHandler).GetField("listeners", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(global::EventHandler.Instance)).Clear();
     }
 
     /// <summary>Starts the game from the title as the host does; the first start of a test runs no frame.</summary>

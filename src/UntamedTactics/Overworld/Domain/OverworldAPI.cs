@@ -177,7 +177,22 @@ namespace UntamedTactics.Overworld.Domain
             }
         }
 
-        public Encounter CurrentEncounter => ActiveSession?.CurrentEncounter;
+        /// <summary>
+        /// At the camp with no encounter current (the last camp quest just done), the next quest
+        /// waiting at a building makes its encounter the current one.
+        /// </summary>
+        public Encounter CurrentEncounter
+        {
+            get
+            {
+                if (ActiveSession?.CurrentEncounter == null && ActiveParty?.Location == PartyLocation.Camp)
+                {
+                    SelectCampQuestEncounter();
+                }
+
+                return ActiveSession?.CurrentEncounter;
+            }
+        }
 
         public Camp Camp => ActiveSession?.Camp;
 
