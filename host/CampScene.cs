@@ -376,7 +376,9 @@ namespace Host
             if (gift.Gift == null) return;
             name = "Gift" + gift.LevelText.text;
             string state = gift.isUnlocked ? "claimed" : gift.UnlockButton.interactable ? "can be claimed" : "locked";
-            GetComponent<TextMeshProUGUI>().text = $"{gift.Gift.DisplayName}: {state}";
+            // A nameless gift is the track's wisdom (RewardUIGift pays it as upgrades).
+            string title = gift.Gift.DisplayName == "" ? LocalizationHandler.Localize("Upgrades") : gift.Gift.DisplayName;
+            GetComponent<TextMeshProUGUI>().text = $"{title}: {state}";
         }
     }
 

@@ -118,6 +118,7 @@ public class CampTests : Fresh
         string gems = Send("click Arcane Forge", "wait 1", "click GemRecipes", "wait 1", "show");
         Assert.Contains("ForgeArtefacts: \"Artefacts Remaining: 4\"", gems);
         Assert.Contains("CraftCost: \"3\"", gems);
+        Assert.Contains("Gem of Mending</color> <color=grey>[Healing]</color>", gems);
 
         string crafted = Send("click Craft GemOfMending", "click ConfirmCraft", "wait 1", "show");
         Assert.Equal(1, Session.API.GetArtefacts());
@@ -171,17 +172,20 @@ public class CampTests : Fresh
         Session.Account.Progression.GiftTrackLevels = 2;
         string track = Send("click Gifts", "wait 1", "show");
         Assert.Contains("GiftLevel: \"Level 2\"", track);
-        Assert.Contains("Gift1: \"A gift of wisdom: can be claimed\" [button]", track);
-        Assert.Contains("Gift3: \"A gift of wisdom: locked\" [button, disabled]", track);
+        Assert.Contains("Gift1: \"Upgrades: can be claimed\" [button]", track);
+        Assert.Contains("Gift3: \"Upgrades: locked\" [button, disabled]", track);
 
-        string claimed = Send("click Gift1", "click Gift2", "wait 1", "show");
-        Assert.Equal(4, Session.API.GetUpgrades());
+        // The track's wisdom is paid as upgrades, not announced as loot to be found.
+        string claimed = Send("click Gift1", "wait 1", "show");
+        Assert.Contains("GiftPopupText: \"<color=green>2x Upgrades!</color>\"", claimed);
+        Send("click Gift2", "wait 1");
+        Assert.Equal(2, Session.API.GetUpgrades());
         Assert.Contains("Orrick", Session.Account.Progression.UnlockedContent);
         Assert.Equal(new[] { 1, 2 }, Session.Account.Progression.UnlockedGifts);
-        Assert.Contains("Gift1: \"A gift of wisdom: claimed\" [button, disabled]", claimed);
+        Assert.Contains("Gift1: \"Upgrades: claimed\" [button, disabled]", claimed);
 
         Send("click Gift1", "click GiftTrackExit", "click Gifts", "wait 1", "click Gift1");
-        Assert.Equal(4, Session.API.GetUpgrades());
+        Assert.Equal(2, Session.API.GetUpgrades());
     }
 
     [Fact]

@@ -38,6 +38,8 @@ namespace UntamedTactics.Overworld.Domain.GameDesign.Loot
         /// </summary>
         public enum GemCategory
         {
+            Damage,
+            Healing
         }
 
         /// <summary>

@@ -19,6 +19,9 @@ namespace UntamedTactics.Overworld.Domain.GameDesign.Loot
         /// </summary>
         public enum RuneCategory
         {
+            Offense,
+            Defense,
+            Utility
         }
     }
 }
