@@ -45,6 +45,11 @@ public class CampTests : Fresh
         Assert.DoesNotContain("Leave Camp marker text", camp);
 
         Assert.Contains("The toll keeper on the marsh road", Send("click Camp Cook", "wait 2", "show"));
+        // The chapter's next quest is set in the throne room, with the merchant.
+        string throne = Send("click 1", "wait 2", "show");
+        Assert.Contains("ThroneRoomText: \"The throne room\"", throne);
+        Assert.Contains("Merchant Dorian: \"Merchant Dorian, quest\"", throne);
+        Assert.Contains("My blades will hold the camp", Send("click Merchant Dorian", "wait 1", "show"));
         string after = Send("click 1", "wait 2", "show");
         Assert.Contains("QuestTitle: \"<color=#FFCE00FF>The toll road</color>\"", after);
         Assert.Contains("Camp Cook: \"Camp Cook\"", after);
@@ -54,6 +59,13 @@ public class CampTests : Fresh
         Send("click Leave Camp", "click ConfirmLeaveCamp", "wait 4");
         Assert.Equal(Level.WorldMap, SceneLoader.Instance.CurrentLevel);
         Assert.Contains("Hollow Marsh marker text: \"Can be entered\"", Send("show"));
+        // The marsh holds both of the chapter's region quests, the boss last.
+        string marsh = Send("click Hollow Marsh", "wait 3", "show");
+        Assert.Contains("Tollgate: \"A toll keeper, quest, can be chosen\"", marsh);
+        Assert.Contains("Court: \"The merchant king's hired warlord, quest", marsh);
+        // Past the toll the stilt houses play the map's character event, Greycoat's.
+        Send("click Tollgate", "wait 5", "click 1", "wait 3");
+        Assert.Contains("I have slept in houses like these.", Send("click Stilts", "wait 5", "show"));
     }
 
     [Fact]
@@ -119,6 +131,7 @@ public class CampTests : Fresh
         string gems = Send("click Arcane Forge", "wait 1", "click GemRecipes", "wait 1", "show");
         Assert.Contains("ForgeArtefacts: \"Artefacts Remaining: 4\"", gems);
         Assert.Contains("CraftCost: \"3\"", gems);
+        Assert.Contains("Gem of Mending</color> <color=grey>[Healing]</color>", gems);
 
         string crafted = Send("click Craft GemOfMending", "click ConfirmCraft", "wait 1", "show");
         Assert.Equal(1, Session.API.GetArtefacts());
@@ -172,17 +185,20 @@ public class CampTests : Fresh
         Session.Account.Progression.GiftTrackLevels = 2;
         string track = Send("click Gifts", "wait 1", "show");
         Assert.Contains("GiftLevel: \"Level 2\"", track);
-        Assert.Contains("Gift1: \"A gift of wisdom: can be claimed\" [button]", track);
-        Assert.Contains("Gift3: \"A gift of wisdom: locked\" [button, disabled]", track);
+        Assert.Contains("Gift1: \"Upgrades: can be claimed\" [button]", track);
+        Assert.Contains("Gift3: \"Upgrades: locked\" [button, disabled]", track);
 
-        string claimed = Send("click Gift1", "click Gift2", "wait 1", "show");
-        Assert.Equal(4, Session.API.GetUpgrades());
+        // The track's wisdom is paid as upgrades, not announced as loot to be found.
+        string claimed = Send("click Gift1", "wait 1", "show");
+        Assert.Contains("GiftPopupText: \"<color=green>2x Upgrades!</color>\"", claimed);
+        Send("click Gift2", "wait 1");
+        Assert.Equal(2, Session.API.GetUpgrades());
         Assert.Contains("Orrick", Session.Account.Progression.UnlockedContent);
         Assert.Equal(new[] { 1, 2 }, Session.Account.Progression.UnlockedGifts);
-        Assert.Contains("Gift1: \"A gift of wisdom: claimed\" [button, disabled]", claimed);
+        Assert.Contains("Gift1: \"Upgrades: claimed\" [button, disabled]", claimed);
 
         Send("click Gift1", "click GiftTrackExit", "click Gifts", "wait 1", "click Gift1");
-        Assert.Equal(4, Session.API.GetUpgrades());
+        Assert.Equal(2, Session.API.GetUpgrades());
     }
 
     [Fact]
