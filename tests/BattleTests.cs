@@ -74,6 +74,15 @@ public class BattleTests : Fresh
     }
 
     [Fact]
+    public void ChargeTakesItsCasterNextToTheFoeWithoutSpendingItsMove()
+    {
+        StartBattle();
+        Send("click Card Charge", "click Tile 4,4", "wait 3");
+        Assert.Equal("3,3", Cell(Unit("Marlowe")));
+        Assert.Equal(0, Unit("Marlowe").Object.ValueOf<int>("MovedPoints"));
+    }
+
+    [Fact]
     public void TheEnemiesMoveTowardTheHeroesAndUseTheirAbilities()
     {
         StartBattle();

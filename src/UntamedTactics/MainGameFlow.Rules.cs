@@ -317,6 +317,65 @@ namespace UntamedTactics
         }
 
         /// <summary>
+        /// Where the ability takes its caster before it lands: SwapsPositions trades the caster's
+        /// tile with the unit's on the target tile; MovesCaster walks it (without spending its move)
+        /// and TeleportsCaster sets it down at once, onto the target tile when that is free, else
+        /// onto the free tile next to the target nearest to it (it stays when already next to it).
+        /// </summary>
+        private void MoveCaster(BattleUnit caster, AbilityData ability, int targetTileId)
+        {
+            var other = UnitOnTile(targetTileId);
+            bool swaps = ability.ValueOf<bool>(Attr.SwapsPositions.ToString());
+            if (swaps && other != null && other != caster)
+            {
+                int from = caster.TileId;
+                Teleport(caster, targetTileId);
+                Teleport(other, from);
+                return;
+            }
+
+            bool teleports = swaps || ability.ValueOf<bool>(Attr.TeleportsCaster.ToString());
+            if (!teleports && !ability.ValueOf<bool>(Attr.MovesCaster.ToString()))
+            {
+                return;
+            }
+
+            var casterTile = TileById(caster.TileId);
+            var around = GameApi.GetSquareRange(targetTileId, 1);
+            int to = !IsBlocked(targetTileId) ? targetTileId
+                : around.Contains(caster.TileId) ? caster.TileId
+                : around.Where(t => !IsBlocked(t)).OrderBy(t => Distance(casterTile, TileById(t))).FirstOrDefault();
+            if (to == 0 || to == caster.TileId)
+            {
+                return;
+            }
+
+            if (teleports)
+            {
+                Teleport(caster, to);
+            }
+            else
+            {
+                MoveUnit(caster, to, false);
+            }
+        }
+
+        /// <summary>
+        /// Sets the unit down on the tile at once (OnUnitTeleport [unit, tile], then its TileId).
+        /// </summary>
+        private void Teleport(BattleUnit unit, int tileId)
+        {
+            var tile = TileById(tileId);
+            lock (stateLock)
+            {
+                unit.TileId = tileId;
+            }
+
+            Send(Event(TriggerType.OnUnitTeleport, unit.Id, tileId), Change(unit.Object, "TileId", tileId), Change(unit.Object, "Coordinates", new Coordinates(tile.X, tile.Y)));
+            OnUnitEntersTile(unit, tileId);
+        }
+
+        /// <summary>
         /// True when a hero's damaging ability aimed at the tile hits a destructible obstacle.
         /// </summary>
         private bool HitsObstacle(BattleUnit caster, AbilityData ability, int tileId)

@@ -688,7 +688,7 @@ namespace UntamedTactics
             return path;
         }
 
-        private void MoveUnit(BattleUnit unit, int tileId)
+        private void MoveUnit(BattleUnit unit, int tileId, bool spendsMove = true)
         {
             var path = WalkPath(unit, tileId);
             var tile = TileById(tileId);
@@ -707,7 +707,11 @@ namespace UntamedTactics
             results.Add(Change(unit.Object, "TileId", tileId));
             results.Add(Change(unit.Object, "Coordinates", new Coordinates(tile.X, tile.Y)));
             results.Add(Event(TriggerType.OnEntityMove, unit.Id, path.Cast<object>().ToArray()));
-            results.Add(Change(unit.Object, "MovedPoints", unit.Object.ValueOf<int>("MovedPoints") + path.Count));
+            if (spendsMove)
+            {
+                results.Add(Change(unit.Object, "MovedPoints", unit.Object.ValueOf<int>("MovedPoints") + path.Count));
+            }
+
             results.Add(Event(TriggerType.OnUnitEndMove, unit.Id));
             Send(results);
             OnUnitEntersTile(unit, tileId);
@@ -831,6 +835,7 @@ namespace UntamedTactics
             var affected = AffectedUnits(caster, ability, targetTileId);
             results.Add(Event(TriggerType.OnUnitUseAbility, caster.Id, ability, targetTileId));
             Send(results);
+            MoveCaster(caster, ability, targetTileId);
 
             results = new List<Result>();
             var died = new List<BattleUnit>();
