@@ -121,6 +121,18 @@ public class BattleRulesTests : Fresh
     }
 
     [Fact]
+    public void ADodgedBiteDrawsNoRiposte()
+    {
+        StartFight("BattleGlade");
+        var greycoat = Unit("Greycoat");
+        greycoat.Object.UpdateValue("Dodge", 100); // the Fawnling's bite always misses
+        Send("click End Turn", "wait 3", "click End Turn", "wait 3", "click End Turn", "wait 6");
+        Assert.Contains(Object.FindObjectsOfType<DamagePopup>(true), p => p.Text && p.Text.text == "Miss");
+        Assert.Equal(1, greycoat.Object.ValueOf<int>("REACTIONS"));
+        Assert.Equal(60, Unit("Fawnling").Health);
+    }
+
+    [Fact]
     public void ASleeperIsOutOfTheTurnOrderUntilAHeroComesWithinItsNoiseRadius()
     {
         StartFight("BattleDen"); // Marlowe (0,3) first; a Thornling asleep at (4,1) with a noise radius of 3

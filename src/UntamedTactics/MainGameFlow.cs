@@ -839,11 +839,15 @@ namespace UntamedTactics
 
             results = new List<Result>();
             var died = new List<BattleUnit>();
+            var hit = new List<BattleUnit>();
             foreach (var target in affected)
             {
                 if (IsEnemyOf(caster, target))
                 {
-                    Hit(caster, ability, target, results);
+                    if (Hit(caster, ability, target, results))
+                    {
+                        hit.Add(target);
+                    }
                 }
                 else
                 {
@@ -864,7 +868,7 @@ namespace UntamedTactics
             }
 
             ApplyAbilityEffects(caster, ability, targetTileId, affected);
-            TriggerReactions(caster, affected);
+            TriggerReactions(caster, hit);
             Send(Event(TriggerType.OnAbilityResolve, caster.Id));
 
             foreach (var unit in died.Concat(affected.Where(u => u.Alive && u.Health <= 0)).Distinct().ToList())
@@ -876,14 +880,14 @@ namespace UntamedTactics
         /// <summary>
         /// One hit of the caster's ability on an enemy: dodge, then each damage kind of the
         /// ability with its roll, the caster's attack (physical), a critical roll, the target's
-        /// defense (physical) and its resistance to that kind.
+        /// defense (physical) and its resistance to that kind. False when the target dodged it.
         /// </summary>
-        private void Hit(BattleUnit caster, AbilityData ability, BattleUnit target, List<Result> results)
+        private bool Hit(BattleUnit caster, AbilityData ability, BattleUnit target, List<Result> results)
         {
             if (RNG.Range(0, 100) < target.Object.ValueOf<int>(UnitAttr.Dodge.ToString()))
             {
                 results.Add(Event(TriggerType.OnUnitDodged, target.Id));
-                return;
+                return false;
             }
 
             bool pure = ability.ValueOf<bool>(Attr.PureDamage.ToString());
@@ -926,13 +930,13 @@ namespace UntamedTactics
 
             if (!anyHit)
             {
-                return;
+                return true;
             }
 
             if (total == 0)
             {
                 results.Add(Event(immune ? TriggerType.OnUnitImmune : TriggerType.OnUnitTakeZeroDamage, target.Id));
-                return;
+                return true;
             }
 
             if (resisted)
@@ -959,6 +963,8 @@ namespace UntamedTactics
             {
                 FillParleyMeter(total, results);
             }
+
+            return true;
         }
 
         private void SetHealth(BattleUnit unit, int health, BattleUnit source, DamageType type, bool crit, List<Result> results, DamageSourceType sourceType = DamageSourceType.Ability)
