@@ -744,6 +744,8 @@ public class UnitVisualizer : NestObjectVisualizer
         {
             HealthPreviewPanel.SetActive(false);
         }
+
+        UpdateHealthBar(healthCurrent);
     }
 
     #endregion
