@@ -43,6 +43,7 @@ namespace Host
             Engine.Assign(ut.ControllerMouse, "UTVisualizer", ut);
             var moveSelection = Add<AbilityObjectMove>("MoveSelection", ut.ControllerMouse.transform, false);
             moveSelection.UTVisualizer = ut;
+            moveSelection.AbilityFrame = Add<Image>("MoveSelectionFrame", moveSelection.transform);
             Engine.Assign(moveSelection, "visual", Obj("MoveSelectionVisual", moveSelection.transform, false));
             Engine.Assign(ut.ControllerMouse, "MoveSelectionObject", moveSelection);
 

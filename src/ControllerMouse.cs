@@ -465,13 +465,11 @@ public class ControllerMouse : MonoBehaviour
         // The single & evaluates both operands.
         if (UTVisualizer.IsPlayerTurn & isActive)
         {
-            if (UTVisualizer.TileHandler.CurrentTile)
+            // The cursor starts on the selected tile, else on the hero's. (A tile's position put in
+            // the stick's value walked the cursor off to the map's edge with the stick at rest.)
+            if (!UTVisualizer.TileHandler.CurrentTile)
             {
-                TileSelectionValue = UTVisualizer.TileHandler.CurrentTile.Position; 
-            }
-            else
-            {
-                TileSelectionValue = UTVisualizer.AbilityHandler.CurrentCharacter.currentTile.Position;
+                UTVisualizer.TileHandler.ControllerSelectTile(UTVisualizer.AbilityHandler.CurrentCharacter.currentTile);
             }
 
             // Clearing the UI selection keeps the event system from also acting on gamepad input.

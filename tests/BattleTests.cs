@@ -83,6 +83,17 @@ public class BattleTests : Fresh
     }
 
     [Fact]
+    public void APadsStickStepsTheTileCursorFromTheHeroAndItsShoulderMovesFromMoveToTheCards()
+    {
+        StartBattle();
+        string plugged = Send("press <Gamepad>/rightShoulder", "wait 1", "show");
+        Assert.Contains("MoveSelectionFrame: [image AbilitySpriteOn]", plugged);
+        Assert.Contains("TileCell: \"1, 3\"", plugged); // Marlowe's
+        Assert.Contains("TileCell: \"0, 4\"", Send("press <Gamepad>/leftStick/left", "wait 1", "show"));
+        Assert.Contains("MoveSelectionFrame: [image AbilitySpriteOff]", Send("press <Gamepad>/rightShoulder", "wait 1", "show"));
+    }
+
+    [Fact]
     public void TheEnemiesMoveTowardTheHeroesAndUseTheirAbilities()
     {
         StartBattle();
