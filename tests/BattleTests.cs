@@ -118,7 +118,7 @@ public class BattleTests : Fresh
         Assert.Equal(2, Flow.Round);
         Assert.Empty(Object.FindObjectsOfType<HeroVisualizer>().SelectMany(h => h.AbilitiesUsedThisTurn));
         int health = Unit("Shellback").Health;
-        Send("click Card Charge", "click Tile 2,4", "wait 2");
+        Send("click Card Charge", $"click Tile {Cell(Unit("Shellback"))}", "wait 2"); // wherever it is now that the first Charge took Marlowe next to it
         Assert.True(Unit("Shellback").Health < health);
     }
 
