@@ -112,8 +112,12 @@ public class BattleRulesTests : Fresh
         StartFight("BattleGlade");
         var greycoat = Unit("Greycoat"); // the one in reach
         greycoat.Object.UpdateValue("Dodge", 0); // its 5% dodge would leave it unbitten
+        var used = new System.Collections.Generic.List<UntamedTactics.Domain.AbilityData>();
+        Events.Instance.Subscribe<NestVisualizer.OnGameEvent>(d => { if (d.TriggerType == "OnUnitUseAbility") used.Add((UntamedTactics.Domain.AbilityData)d.Parameters[1]); });
         Send("click End Turn", "wait 3", "click End Turn", "wait 3", "click End Turn", "wait 6");
         Assert.True(greycoat.Health < greycoat.MaxHealth);
+        // Told as a use of the reaction too, which the battle tutorial's Reactions step waits for by its tag.
+        Assert.Contains(used, a => a.AbilityId == "ReactionRiposte" && a.ValueOf<System.Collections.Generic.List<string>>("Tags").Contains("Reaction"));
         Assert.Equal("ReactionRiposte", greycoat.Object.ValueOf<string>("REACTION_ID"));
         Assert.Equal(0, greycoat.Object.ValueOf<int>("REACTIONS"));
         Assert.True(Unit("Fawnling").Health < 60);

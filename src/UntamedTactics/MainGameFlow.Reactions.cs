@@ -95,7 +95,8 @@ namespace UntamedTactics
 
         /// <summary>
         /// The unit spends a charge and its reaction hits the attacker (OnUnitReaction [unit,
-        /// attacker, reaction], then the hit and its status effects); the attacker may fall.
+        /// attacker, reaction], OnUnitUseAbility [unit, reaction, attacker's tile] as for any
+        /// ability used, then the hit and its status effects); the attacker may fall.
         /// </summary>
         public void React(BattleUnit unit, BattleUnit attacker)
         {
@@ -104,6 +105,7 @@ namespace UntamedTactics
             {
                 Change(unit.Object, UnitAttr.REACTIONS.ToString(), unit.Object.ValueOf<int>(UnitAttr.REACTIONS.ToString()) - 1),
                 Event(TriggerType.OnUnitReaction, unit.Id, attacker.Id, reaction.AbilityId),
+                Event(TriggerType.OnUnitUseAbility, unit.Id, reaction, attacker.TileId),
             };
             Hit(unit, reaction, attacker, results);
             Send(results);
