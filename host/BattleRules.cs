@@ -44,7 +44,11 @@ namespace Host
             resource.RewardUI = RewardPopup(characterUI.transform.parent, design);
             resource.RewardUI.InBattle = true;
             DebugLooting(pause, characterUI, resource.RewardUI);
-            nest.ActionHandlers.AddRange(new ActionVisualizer[] { interact, escape, item, gem, rune, tome, sell, resource });
+            // Built for an engine that offers it; this one never does (no first-commit line says when, see README).
+            var selectHero = ut.MainUI.SelectHero = Handler<SelectHero>(actions);
+            selectHero.SelectHeroObject = Obj("SelectHeroHint", ut.MainUI.transform, false);
+            selectHero.SelectHeroText = Text("SelectHeroText", selectHero.SelectHeroObject.transform);
+            nest.ActionHandlers.AddRange(new ActionVisualizer[] { interact, escape, item, gem, rune, tome, sell, resource, selectHero });
 
             ut.Camera.gameObject.AddComponent<ScreenShake>();
             var card = ut.AbilityHandler.AbilityObjectPrefab.GetComponent<AbilityObject>();
