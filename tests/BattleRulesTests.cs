@@ -84,7 +84,7 @@ public class BattleRulesTests : Fresh
         Assert.Null(Find("Hero Greycoat"));
         // Tamsin's hand follows, without Greycoat's cards.
         Assert.Contains("Card Mend", after);
-        Assert.DoesNotContain("Card Shield Wall", after);
+        Assert.DoesNotContain("Card Preparation", after);
     }
 
     [Fact]

@@ -48,7 +48,7 @@ public class BattleTests : Fresh
     {
         StartBattle();
         string shown = Send("show");
-        Assert.Contains("Card Strike: \"Strike\"", shown);
+        Assert.Contains("Card Eviscerate: \"Eviscerate\"", shown);
         Assert.Contains("Card Charge: \"Charge\"", shown);
         Assert.Contains("End Turn: \"End Turn\" [button]", shown);
 
@@ -69,7 +69,7 @@ public class BattleTests : Fresh
         Assert.Equal(health, Unit("Shellback").Health);
 
         shown = Send("click End Turn", "wait 3", "show");
-        Assert.Contains("Card Shield Wall: \"Shield Wall\"", shown);
+        Assert.Contains("Card Preparation: \"Preparation\"", shown);
         Assert.Same(Find("Hero Greycoat").GetComponent<HeroVisualizer>(), Find<AbilityHandler>().CurrentCharacter);
     }
 
