@@ -27,7 +27,7 @@ namespace Host
             Engine.RegisterScene("Battle", BuildBattle);
             Engine.RegisterScene("WorldMap", BuildWorldMap);
             Engine.RegisterScene("Camp", BuildCamp);
-            Engine.RegisterScene("LoadingScreen", () => { });
+            Engine.RegisterScene("LoadingScreen", BuildLoadingScreen);
             RegisterCinematics();
             RegisterDevScenes();
         }
@@ -62,6 +62,32 @@ namespace Host
             return button;
         }
 
+        /// <summary>The loading screen between two scenes: its TipsRepository shows one of its tips.</summary>
+        static void BuildLoadingScreen()
+        {
+            var tips = Add<TipsRepository>("LoadingTips");
+            tips.Tips = new[]
+            {
+                "Salvage the loot you have no slot for: it pays in gold.",
+                "Fill the parley meter, then talk an animal out of the fight.",
+                "A hero with a reaction ready answers the next blow.",
+            };
+            tips.TipText = Text("LoadingTip", tips.transform);
+            tips.TipText.gameObject.SetActive(false);
+        }
+
+        /// <summary>A call-to-action button (its CTA hides it in the full version), calling the CTA member that fits; hidden
+        /// until the scene's script shows it.</summary>
+        static GameObject CTAButton(string name, Transform parent, string label, Func<CTA, UnityAction> member)
+        {
+            Button button = Button(name, parent, label, null);
+            var cta = button.gameObject.AddComponent<CTA>();
+            cta.SessionController = Session;
+            button.onClick.AddListener(member(cta));
+            button.gameObject.SetActive(false);
+            return button.gameObject;
+        }
+
         /// <summary>The objects that the first scene holds and that live across scenes: each keeps only its first copy.</summary>
         static void BuildPersistent()
         {
@@ -89,6 +115,7 @@ namespace Host
             GameObject controllerEvents = Obj("ControllerEventSystem", inputObject.transform);
             input.ControllerSystem = controllerEvents.AddComponent<EventSystem>();
             input.ControllerEventSystemInput = controllerEvents.AddComponent<InputSystemUIInputModule>();
+            input.ControllerEventSystemInput.actionsAsset = input.ControllerInput.actions;
             Engine.Assign(input, "KeyboardEventSystems", keyboardEvents);
             Engine.Assign(input, "ControllerEventSystems", controllerEvents);
 

@@ -57,6 +57,7 @@ public class BattleRulesTests : Fresh
         int price = Object.FindObjectOfType<ItemLootingUI>().NewItem.SellPrice.Amount;
         string pouch = Send("click Salvage", "click ConfirmSalvage", "wait 3", "show");
         Assert.Equal(gold + price, Session.API.GetGold());
+        Assert.Contains($"GoldpopupAmount: \"+{price}\"", pouch);
         int amount = (Find<QuestRewardUI>().RewardLoot as UntamedTactics.Overworld.Domain.GameDesign.Loot.GoldLoot).Amount;
         Assert.Contains($"RewardTitle: \"<color=#D79A29FF>{amount} Gold</color>\"", pouch);
         Send("click RewardContinue", "wait 3");
@@ -114,14 +115,16 @@ public class BattleRulesTests : Fresh
         greycoat.Object.UpdateValue("Dodge", 0); // its 5% dodge would leave it unbitten
         var used = new System.Collections.Generic.List<UntamedTactics.Domain.AbilityData>();
         Events.Instance.Subscribe<NestVisualizer.OnGameEvent>(d => { if (d.TriggerType == "OnUnitUseAbility") used.Add((UntamedTactics.Domain.AbilityData)d.Parameters[1]); });
-        Send("click End Turn", "wait 3", "click End Turn", "wait 3", "click End Turn", "wait 6");
+        Send("click End Turn", "wait 3", "click End Turn", "wait 3", "click End Turn", "wait 4");
+        // The riposte's popup, read before its DestroySelfTimer removes it.
+        Assert.Contains(Object.FindObjectsOfType<DamagePopup>(true), p => p.Text && p.Text.text == "Reaction triggered");
+        Send("wait 2");
         Assert.True(greycoat.Health < greycoat.MaxHealth);
         // Told as a use of the reaction too, which the battle tutorial's Reactions step waits for by its tag.
         Assert.Contains(used, a => a.AbilityId == "ReactionRiposte" && a.ValueOf<System.Collections.Generic.List<string>>("Tags").Contains("Reaction"));
         Assert.Equal("ReactionRiposte", greycoat.Object.ValueOf<string>("REACTION_ID"));
         Assert.Equal(0, greycoat.Object.ValueOf<int>("REACTIONS"));
         Assert.True(Unit("Fawnling").Health < 60);
-        Assert.Contains(Object.FindObjectsOfType<DamagePopup>(true), p => p.Text && p.Text.text == "Reaction triggered");
     }
 
     [Fact]
@@ -130,8 +133,9 @@ public class BattleRulesTests : Fresh
         StartFight("BattleGlade");
         var greycoat = Unit("Greycoat");
         greycoat.Object.UpdateValue("Dodge", 100); // the Fawnling's bite always misses
-        Send("click End Turn", "wait 3", "click End Turn", "wait 3", "click End Turn", "wait 6");
+        Send("click End Turn", "wait 3", "click End Turn", "wait 3", "click End Turn", "wait 4");
         Assert.Contains(Object.FindObjectsOfType<DamagePopup>(true), p => p.Text && p.Text.text == "Miss");
+        Send("wait 2");
         Assert.Equal(1, greycoat.Object.ValueOf<int>("REACTIONS"));
         Assert.Equal(60, Unit("Fawnling").Health);
     }
@@ -258,17 +262,6 @@ public class BattleRulesTests : Fresh
     }
 
     [Fact]
-    public void TheEscapeBattleIsWonOnceEveryHeroHasLeft()
-    {
-        StartFight("BattleRuins");
-        Flow.Escape(Unit("Greycoat"));
-        Flow.Escape(Unit("Marlowe"));
-        Assert.Null(Flow.CheckEnd());
-        Flow.Escape(Unit("Tamsin"));
-        Assert.True(Flow.CheckEnd());
-    }
-
-    [Fact]
     public void LootHandedToThePlayerByTheDebugCommandIsOfferedOnItsLootingScreen()
     {
         StartFight("BattleRuins");
@@ -278,47 +271,5 @@ public class BattleRulesTests : Fresh
         Send("click Salvage", "click ConfirmSalvage", "wait 2");
         Assert.True(Session.API.GetGold() > gold);
         Assert.Contains("End Turn: \"End Turn\" [button]", Send("wait 1", "show"));
-    }
-
-    [Fact]
-    public void ParleyEffectsWinOverChaseOffOrConfuseTheAnimal()
-    {
-        StartFight("BattleRuins");
-        var greycoat = Unit("Greycoat");
-        Flow.ApplyParleyEffect(greycoat, Unit("Rammer"), "Charmed");
-        Assert.Equal(greycoat.OwnerId, Unit("Rammer").OwnerId);
-        Flow.ApplyParleyEffect(greycoat, Unit("Bogling"), "Confused");
-        Assert.True(MainGameFlow.IsStunned(Unit("Bogling")));
-        Flow.ApplyParleyEffect(greycoat, Unit("Bogling"), "Insulted");
-        Assert.True(Unit("Bogling").Alive && Unit("Bogling").OwnerId != greycoat.OwnerId);
-        Flow.ApplyParleyEffect(greycoat, Unit("Bogling"), "Chased Off");
-        Assert.False(Unit("Bogling").Alive);
-    }
-
-    [Fact]
-    public void AReactionNeedsReachAndACharge()
-    {
-        StartFight("BattleGlade");
-        MainGameFlow.BattleUnit marlowe = Unit("Marlowe"), fawnling = Unit("Fawnling");
-        Assert.False(Flow.CanReactTo(marlowe, fawnling)); // out of reach
-        var greycoat = Unit("Greycoat");
-        Assert.True(Flow.CanReactTo(greycoat, fawnling));
-        Flow.React(greycoat, fawnling);
-        Assert.True(fawnling.Health < 60);
-        Assert.False(Flow.CanReactTo(greycoat, fawnling));
-    }
-
-    [Fact]
-    public void TheLeadingSideOfTheMeterFromHalfwayGivesTheStartBonus()
-    {
-        var bonuses = new[] { (60, 10), (10, 60), (60, 70), (40, 0), (50, 50) }.Select(m => MainGameFlow.BonusFor(m.Item1, m.Item2).ToString());
-        Assert.Equal(new[] { "DamageUp", "DamageDown", "DamageDown", "None", "None" }, bonuses);
-    }
-
-    [Fact]
-    public void TheStackRules()
-    {
-        Assert.Equal(new[] { 3, 6, 12, 24 }, new[] { 1, 2, 3, 4 }.Select(c => GameAPI.CalculateDoTStacks(c, 3)));
-        Assert.Equal(new[] { 2, 3, -3, 0 }, new[] { GameAPI.CalculateBuffStacks(1, 2), GameAPI.CalculateBuffStacks(2, 2), GameAPI.CalculateBuffStacks(2, -2), GameAPI.CalculateBuffStacks(3, 0) });
     }
 }

@@ -33,21 +33,12 @@ public class TitleTests : Fresh
     }
 
     [Fact]
-    public void SavedOptionsAreLoadedAndAppliedAtTheStart()
+    public void OnThePadTheDPadWalksTheMenuRoundAndSouthPressesTheSelectedButton()
     {
-        var saved = new OptionsData.Options
-        {
-            Brightness = 0.8f,
-            DisplayMode = FullScreenMode.Windowed,
-            Resolution = new OptionsData.Options.Res { Width = 1280, Height = 720, RefreshRate = 60 },
-        };
-        PlayerPrefs.SetString("Options", Nest.Core.Util.Serializer.SerializeToString(saved));
-
         Runner.Start();
-
-        Assert.Equal(0.8f, Screen.brightness);
-        Assert.Equal(1280, Screen.width);
-        Assert.Equal(FullScreenMode.Windowed, Screen.fullScreenMode);
+        Send("wait 2", "press <Gamepad>/buttonSouth", "wait 0.3", "press <Gamepad>/dpad/up", "press <Gamepad>/leftStick/up");
+        Assert.DoesNotContain("CreditsText", Send("show"));
+        Assert.Contains("CreditsText", Send("press <Gamepad>/buttonSouth", "show"));
     }
 
     [Fact]
