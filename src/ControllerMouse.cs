@@ -465,8 +465,7 @@ public class ControllerMouse : MonoBehaviour
         // The single & evaluates both operands.
         if (UTVisualizer.IsPlayerTurn & isActive)
         {
-            // The cursor starts on the selected tile, else on the hero's. (A tile's position put in
-            // the stick's value walked the cursor off to the map's edge with the stick at rest.)
+            // The cursor starts on the selected tile, else on the hero's.
             if (!UTVisualizer.TileHandler.CurrentTile)
             {
                 UTVisualizer.TileHandler.ControllerSelectTile(UTVisualizer.AbilityHandler.CurrentCharacter.currentTile);
