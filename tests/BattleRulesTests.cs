@@ -85,7 +85,7 @@ public class BattleRulesTests : Fresh
         Assert.Null(Find("Hero Greycoat"));
         // Tamsin's hand follows, without Greycoat's cards.
         Assert.Contains("Card Mend", after);
-        Assert.DoesNotContain("Card Shield Wall", after);
+        Assert.DoesNotContain("Card Preparation", after);
     }
 
     [Fact]
@@ -113,14 +113,31 @@ public class BattleRulesTests : Fresh
         StartFight("BattleGlade");
         var greycoat = Unit("Greycoat"); // the one in reach
         greycoat.Object.UpdateValue("Dodge", 0); // its 5% dodge would leave it unbitten
+        var used = new System.Collections.Generic.List<UntamedTactics.Domain.AbilityData>();
+        Events.Instance.Subscribe<NestVisualizer.OnGameEvent>(d => { if (d.TriggerType == "OnUnitUseAbility") used.Add((UntamedTactics.Domain.AbilityData)d.Parameters[1]); });
         Send("click End Turn", "wait 3", "click End Turn", "wait 3", "click End Turn", "wait 4");
         // The riposte's popup, read before its DestroySelfTimer removes it.
         Assert.Contains(Object.FindObjectsOfType<DamagePopup>(true), p => p.Text && p.Text.text == "Reaction triggered");
         Send("wait 2");
         Assert.True(greycoat.Health < greycoat.MaxHealth);
+        // Told as a use of the reaction too, which the battle tutorial's Reactions step waits for by its tag.
+        Assert.Contains(used, a => a.AbilityId == "ReactionRiposte" && a.ValueOf<System.Collections.Generic.List<string>>("Tags").Contains("Reaction"));
         Assert.Equal("ReactionRiposte", greycoat.Object.ValueOf<string>("REACTION_ID"));
         Assert.Equal(0, greycoat.Object.ValueOf<int>("REACTIONS"));
         Assert.True(Unit("Fawnling").Health < 60);
+    }
+
+    [Fact]
+    public void ADodgedBiteDrawsNoRiposte()
+    {
+        StartFight("BattleGlade");
+        var greycoat = Unit("Greycoat");
+        greycoat.Object.UpdateValue("Dodge", 100); // the Fawnling's bite always misses
+        Send("click End Turn", "wait 3", "click End Turn", "wait 3", "click End Turn", "wait 4");
+        Assert.Contains(Object.FindObjectsOfType<DamagePopup>(true), p => p.Text && p.Text.text == "Miss");
+        Send("wait 2");
+        Assert.Equal(1, greycoat.Object.ValueOf<int>("REACTIONS"));
+        Assert.Equal(60, Unit("Fawnling").Health);
     }
 
     [Fact]

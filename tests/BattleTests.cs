@@ -48,7 +48,7 @@ public class BattleTests : Fresh
     {
         StartBattle();
         string shown = Send("show");
-        Assert.Contains("Card Strike: \"Strike\"", shown);
+        Assert.Contains("Card Eviscerate: \"Eviscerate\"", shown);
         Assert.Contains("Card Charge: \"Charge\"", shown);
         Assert.Contains("End Turn: \"End Turn\" [button]", shown);
 
@@ -69,8 +69,28 @@ public class BattleTests : Fresh
         Assert.Equal(health, Unit("Shellback").Health);
 
         shown = Send("click End Turn", "wait 3", "show");
-        Assert.Contains("Card Shield Wall: \"Shield Wall\"", shown);
+        Assert.Contains("Card Preparation: \"Preparation\"", shown);
         Assert.Same(Find("Hero Greycoat").GetComponent<HeroVisualizer>(), Find<AbilityHandler>().CurrentCharacter);
+    }
+
+    [Fact]
+    public void ChargeTakesItsCasterNextToTheFoeWithoutSpendingItsMove()
+    {
+        StartBattle();
+        Send("click Card Charge", "click Tile 4,4", "wait 3");
+        Assert.Equal("3,3", Cell(Unit("Marlowe")));
+        Assert.Equal(0, Unit("Marlowe").Object.ValueOf<int>("MovedPoints"));
+    }
+
+    [Fact]
+    public void APadsStickStepsTheTileCursorFromTheHeroAndItsShoulderMovesFromMoveToTheCards()
+    {
+        StartBattle();
+        string plugged = Send("press <Gamepad>/rightShoulder", "wait 1", "show");
+        Assert.Contains("MoveSelectionFrame: [image AbilitySpriteOn]", plugged);
+        Assert.Contains("TileCell: \"1, 3\"", plugged); // Marlowe's
+        Assert.Contains("TileCell: \"0, 4\"", Send("press <Gamepad>/leftStick/left", "wait 1", "show"));
+        Assert.Contains("MoveSelectionFrame: [image AbilitySpriteOff]", Send("press <Gamepad>/rightShoulder", "wait 1", "show"));
     }
 
     [Fact]
@@ -98,7 +118,7 @@ public class BattleTests : Fresh
         Assert.Equal(2, Flow.Round);
         Assert.Empty(Object.FindObjectsOfType<HeroVisualizer>().SelectMany(h => h.AbilitiesUsedThisTurn));
         int health = Unit("Shellback").Health;
-        Send("click Card Charge", "click Tile 2,4", "wait 2");
+        Send("click Card Charge", $"click Tile {Cell(Unit("Shellback"))}", "wait 2"); // wherever it is now that the first Charge took Marlowe next to it
         Assert.True(Unit("Shellback").Health < health);
     }
 

@@ -688,7 +688,7 @@ namespace UntamedTactics
             return path;
         }
 
-        private void MoveUnit(BattleUnit unit, int tileId)
+        private void MoveUnit(BattleUnit unit, int tileId, bool spendsMove = true)
         {
             var path = WalkPath(unit, tileId);
             var tile = TileById(tileId);
@@ -707,7 +707,11 @@ namespace UntamedTactics
             results.Add(Change(unit.Object, "TileId", tileId));
             results.Add(Change(unit.Object, "Coordinates", new Coordinates(tile.X, tile.Y)));
             results.Add(Event(TriggerType.OnEntityMove, unit.Id, path.Cast<object>().ToArray()));
-            results.Add(Change(unit.Object, "MovedPoints", unit.Object.ValueOf<int>("MovedPoints") + path.Count));
+            if (spendsMove)
+            {
+                results.Add(Change(unit.Object, "MovedPoints", unit.Object.ValueOf<int>("MovedPoints") + path.Count));
+            }
+
             results.Add(Event(TriggerType.OnUnitEndMove, unit.Id));
             Send(results);
             OnUnitEntersTile(unit, tileId);
@@ -831,14 +835,19 @@ namespace UntamedTactics
             var affected = AffectedUnits(caster, ability, targetTileId);
             results.Add(Event(TriggerType.OnUnitUseAbility, caster.Id, ability, targetTileId));
             Send(results);
+            MoveCaster(caster, ability, targetTileId);
 
             results = new List<Result>();
             var died = new List<BattleUnit>();
+            var hit = new List<BattleUnit>();
             foreach (var target in affected)
             {
                 if (IsEnemyOf(caster, target))
                 {
-                    Hit(caster, ability, target, results);
+                    if (Hit(caster, ability, target, results))
+                    {
+                        hit.Add(target);
+                    }
                 }
                 else
                 {
@@ -859,7 +868,7 @@ namespace UntamedTactics
             }
 
             ApplyAbilityEffects(caster, ability, targetTileId, affected);
-            TriggerReactions(caster, affected);
+            TriggerReactions(caster, hit);
             Send(Event(TriggerType.OnAbilityResolve, caster.Id));
 
             foreach (var unit in died.Concat(affected.Where(u => u.Alive && u.Health <= 0)).Distinct().ToList())
@@ -871,14 +880,14 @@ namespace UntamedTactics
         /// <summary>
         /// One hit of the caster's ability on an enemy: dodge, then each damage kind of the
         /// ability with its roll, the caster's attack (physical), a critical roll, the target's
-        /// defense (physical) and its resistance to that kind.
+        /// defense (physical) and its resistance to that kind. False when the target dodged it.
         /// </summary>
-        private void Hit(BattleUnit caster, AbilityData ability, BattleUnit target, List<Result> results)
+        private bool Hit(BattleUnit caster, AbilityData ability, BattleUnit target, List<Result> results)
         {
             if (RNG.Range(0, 100) < target.Object.ValueOf<int>(UnitAttr.Dodge.ToString()))
             {
                 results.Add(Event(TriggerType.OnUnitDodged, target.Id));
-                return;
+                return false;
             }
 
             bool pure = ability.ValueOf<bool>(Attr.PureDamage.ToString());
@@ -921,13 +930,13 @@ namespace UntamedTactics
 
             if (!anyHit)
             {
-                return;
+                return true;
             }
 
             if (total == 0)
             {
                 results.Add(Event(immune ? TriggerType.OnUnitImmune : TriggerType.OnUnitTakeZeroDamage, target.Id));
-                return;
+                return true;
             }
 
             if (resisted)
@@ -954,6 +963,8 @@ namespace UntamedTactics
             {
                 FillParleyMeter(total, results);
             }
+
+            return true;
         }
 
         private void SetHealth(BattleUnit unit, int health, BattleUnit source, DamageType type, bool crit, List<Result> results, DamageSourceType sourceType = DamageSourceType.Ability)
