@@ -193,13 +193,17 @@ namespace UnityEngine.InputSystem
                 }
             if (rebound) return;
             var (stick, direction) = Direction(path);
+            // A whole stick typed without a direction reads as the stick at rest.
+            object value = attached.Any(d => string.Equals(d.controlName, layout, StringComparison.OrdinalIgnoreCase)
+                && d.controls.OfType<Vector2Control>().Any(c => string.Equals(c.controlName, controlName, StringComparison.OrdinalIgnoreCase)))
+                ? new Vector2() : (object)1f;
             foreach (InputAction action in enabledActions.ToArray())
             {
                 if (!action.enabled || action.bindingList == null) continue;
                 InputActionAsset asset = action.actionMap?.asset;
                 if (!ReferenceEquals(asset, null) && !Object.Alive(asset)) continue;
                 if (action.bindingList.Any(b => string.Equals(ControlPaths.Normalize(b.effectivePath), path, StringComparison.OrdinalIgnoreCase)))
-                    action.Trigger(1f);
+                    action.Trigger(value);
                 else if (direction != null && action.bindingList.Any(b => string.Equals(ControlPaths.Normalize(b.effectivePath), stick, StringComparison.OrdinalIgnoreCase)))
                     action.Trigger(direction.Value, true);
             }
