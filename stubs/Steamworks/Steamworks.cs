@@ -79,23 +79,11 @@ namespace Steamworks
         }
 
         static Kept kept;
-        static string loadedFrom;
 
         static string FilePath => Path.Combine(UnityEngine.Application.persistentDataPath, "SteamUserStats.json");
 
-        static Kept Data
-        {
-            get
-            {
-                string path = FilePath;
-                if (kept == null || loadedFrom != path)
-                {
-                    loadedFrom = path;
-                    kept = File.Exists(path) ? JsonSerializer.Deserialize<Kept>(File.ReadAllText(path)) ?? new Kept() : new Kept();
-                }
-                return kept;
-            }
-        }
+        /// <summary>What is kept, read from the save folder at the first use after a (re)start.</summary>
+        static Kept Data => kept ??= File.Exists(FilePath) ? JsonSerializer.Deserialize<Kept>(File.ReadAllText(FilePath)) ?? new Kept() : new Kept();
 
         static bool Save()
         {
