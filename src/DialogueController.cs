@@ -60,9 +60,9 @@ public class DialogueController : MonoBehaviour
     public DialogueEvents DialogueEventController;
 
     /// <summary>
-    /// The choices taken, as (target node, choice text) pairs.
+    /// The choices taken, as (dialogue, target node, choice text): the dialogues share node ids.
     /// </summary>
-    private readonly HashSet<(string, string)> selectedChoices = new HashSet<(string, string)>();
+    private readonly HashSet<(DialogueContainer, string, string)> selectedChoices = new HashSet<(DialogueContainer, string, string)>();
 
     /// <summary>
     /// The open dialogue, whose speaker cards give the portraits.
@@ -272,12 +272,12 @@ public class DialogueController : MonoBehaviour
 
     public bool HasSelectedLinkPreviously(string targetNodeGUID, string choiceText)
     {
-        return selectedChoices.Contains((targetNodeGUID, choiceText));
+        return selectedChoices.Contains((currentDialogue, targetNodeGUID, choiceText));
     }
 
     public void AddSelectedChoice(string targetNodeGUID, string choiceText)
     {
-        selectedChoices.Add((targetNodeGUID, choiceText));
+        selectedChoices.Add((currentDialogue, targetNodeGUID, choiceText));
     }
 
     /// <summary>

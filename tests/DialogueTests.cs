@@ -97,6 +97,19 @@ public class DialogueTests : Fresh
         EventHandler.Instance.Unsubscribe(onFinish);
     }
 
+    /// <summary>The camp's dialogues share their node ids: a link taken in one is not shown as taken in the next.</summary>
+    [Fact]
+    public void ALinkCountsAsChosenOnlyInTheDialogueWhereItWasChosen()
+    {
+        Open("CookCouncilTalk");
+        Send("click 1", "wait 1");
+        controller.SetupDialogue(Content.Get<DialogueContainer>("DorianBladesTalk"));
+
+        string text = Line(Send("wait 1", "show"), "DialogueText");
+
+        Assert.Contains($"<color=#{ColorManager.Instance.GetHexColor("linkActive")}><link=\"end\">1. ", text);
+    }
+
     [Fact]
     public void PlaceholdersAreFilledFromTheWordListsAndThePhrases()
     {

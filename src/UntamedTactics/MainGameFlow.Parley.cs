@@ -34,19 +34,20 @@ namespace UntamedTactics
 
         /// <summary>
         /// Fills the meter by the damage a hero dealt to an enemy, up to the cap, and tells the
-        /// client (UpdateParleyMeter [reset 0, fill, added]).
+        /// client (UpdateParleyMeter [reset 0, fill, added]). The client gets the fill before the
+        /// cap: it reads one past the cap as ready, and one at the cap as no change.
         /// </summary>
         private void FillParleyMeter(int amount, List<Result> results)
         {
-            int fill = Math.Min(ParleyMeterMax, ParleyMeter + Math.Max(0, amount));
-            int added = fill - ParleyMeter;
-            if (added <= 0)
+            int sum = ParleyMeter + Math.Max(0, amount);
+            int fill = Math.Min(ParleyMeterMax, sum);
+            if (fill <= ParleyMeter)
             {
                 return;
             }
 
+            results.Add(Event(TriggerType.UpdateParleyMeter, 0, sum, sum - ParleyMeter));
             ParleyMeter = fill;
-            results.Add(Event(TriggerType.UpdateParleyMeter, 0, fill, added));
         }
 
         /// <summary>
