@@ -414,14 +414,14 @@ public class AbilityHandler : MonoBehaviour
 
     public void RemoveEscapeCard()
     {
-        if (!abilities.Exists(x => x.AbilityType == AbilityType.Escape || x.AbilityData.AbilityId == "Escape"))
+        if (!abilities.Exists(x => x.AbilityType == AbilityType.Escape || x.AbilityData?.AbilityId == "Escape"))
         {
             return;
         }
 
-        AbilityObject card = abilities.FirstOrDefault(x => x.AbilityType == AbilityType.Escape || x.AbilityData.AbilityId == "Escape");
+        AbilityObject card = abilities.FirstOrDefault(x => x.AbilityType == AbilityType.Escape || x.AbilityData?.AbilityId == "Escape");
 
-        abilities.RemoveAll(x => x.AbilityType == AbilityType.Escape || x.AbilityData.AbilityId == "Escape");
+        abilities.RemoveAll(x => x.AbilityType == AbilityType.Escape || x.AbilityData?.AbilityId == "Escape");
 
         if(card != null)
         {
@@ -430,27 +430,27 @@ public class AbilityHandler : MonoBehaviour
 
         // The remaining card data is captured before SpawnCards destroys these objects. The whole
         // hand is then rebuilt without the escape card.
-        List<AbilityData> cardData = abilities.Select(c => c.AbilityData).ToList();
+        List<AbilityData> cardData = abilities.Select(c => c.AbilityData).Where(d => d != null).ToList();
         SpawnCards(cardData);
     }
 
     public void RemoveParleyCard()
     {
-        if (!abilities.Exists(x => x.AbilityType == AbilityType.Parley || x.AbilityData.AbilityId == "Parley"))
+        if (!abilities.Exists(x => x.AbilityType == AbilityType.Parley || x.AbilityData?.AbilityId == "Parley"))
         {
             return;
         }
 
-        AbilityObject card = abilities.FirstOrDefault(x => x.AbilityType == AbilityType.Parley || x.AbilityData.AbilityId == "Parley");
+        AbilityObject card = abilities.FirstOrDefault(x => x.AbilityType == AbilityType.Parley || x.AbilityData?.AbilityId == "Parley");
 
-        abilities.RemoveAll(x => x.AbilityType == AbilityType.Parley || x.AbilityData.AbilityId == "Parley");
+        abilities.RemoveAll(x => x.AbilityType == AbilityType.Parley || x.AbilityData?.AbilityId == "Parley");
 
         if (card != null)
         {
             Destroy(card.gameObject);
         }
 
-        List<AbilityData> cardData = abilities.Select(c => c.AbilityData).ToList();
+        List<AbilityData> cardData = abilities.Select(c => c.AbilityData).Where(d => d != null).ToList();
         SpawnCards(cardData);
     }
 
@@ -476,7 +476,7 @@ public class AbilityHandler : MonoBehaviour
 
         // The item cards are not in this data, so the rebuilt hand holds every other card but no
         // item card.
-        List<AbilityData> cardData = abilities.Select(c => c.AbilityData).ToList();
+        List<AbilityData> cardData = abilities.Select(c => c.AbilityData).Where(d => d != null).ToList();
         SpawnCards(cardData);
     }
 
@@ -484,7 +484,7 @@ public class AbilityHandler : MonoBehaviour
         Action<int> callback, List<int> availableTargets)
     {
         AbilityObject existingCard =
-            abilities.FirstOrDefault(x => x.AbilityType == AbilityType.Escape || x.AbilityData.AbilityId == "Escape");
+            abilities.FirstOrDefault(x => x.AbilityType == AbilityType.Escape || x.AbilityData?.AbilityId == "Escape");
 
         // An existing escape card is reused, and its callback and targets are replaced. Without
         // RequiresTarget, the callback does nothing.
