@@ -418,7 +418,10 @@ public class AbilityObject : MonoBehaviour
             Debug.Log("Datacard is null");
         }
 
-        TextName.text = dataCard.LocalizedDisplayName;
+        if (dataCard != null)
+        {
+            TextName.text = dataCard.LocalizedDisplayName;
+        }
 
         if (dataCard != null)
         {
