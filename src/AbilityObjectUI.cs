@@ -129,7 +129,7 @@ public class AbilityObjectUI : MonoBehaviour, IPointerEnterHandler, IPointerExit
             if( IconGem != null ) {
                 IconGem.gameObject.SetActive( false );
             } else {
-                Icon.gameObject.SetActive( false );
+                Icon.sprite = dataCard.Sprite;
             }
         }
 
