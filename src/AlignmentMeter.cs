@@ -34,6 +34,7 @@ public class AlignmentMeter : MonoBehaviour, IPointerClickHandler
     public AudioClip GainStealthSound;
 
     private Coroutine CloseRoutine;
+    private bool Started;
 
 
     [Header("Popup")]
@@ -41,10 +42,11 @@ public class AlignmentMeter : MonoBehaviour, IPointerClickHandler
     public GameObject PopupObject;
 
     private void Start() {
-        // These lambdas are never unsubscribed individually; OnDisable clears both events
-        // completely, which also drops any other listeners.
-        SessionController.API.OnChangeStealthLevel += (x,y) => { OnChangeStealth( x,y ); };
-        SessionController.API.OnChangeThreatLevel += (x,y) => { OnChangeThreat( x,y ); };
+        // These handlers are removed in OnDisable and added again in OnEnable, leaving other
+        // listeners in place.
+        SessionController.API.OnChangeStealthLevel += OnChangeStealth;
+        SessionController.API.OnChangeThreatLevel += OnChangeThreat;
+        Started = true;
 
         // Every marker is reset before the initial update, so Unlock and Lock start from a known
         // state.
@@ -61,9 +63,16 @@ public class AlignmentMeter : MonoBehaviour, IPointerClickHandler
         HoverObject.SetActive(false);
     }
 
+    private void OnEnable() {
+        if (Started) {
+            SessionController.API.OnChangeStealthLevel += OnChangeStealth;
+            SessionController.API.OnChangeThreatLevel += OnChangeThreat;
+        }
+    }
+
     private void OnDisable() {
-        SessionController.API.OnChangeStealthLevel = null;
-        SessionController.API.OnChangeThreatLevel = null;
+        SessionController.API.OnChangeStealthLevel -= OnChangeStealth;
+        SessionController.API.OnChangeThreatLevel -= OnChangeThreat;
     }
     
     public IEnumerator HighlightSide( BattleStartBonus bsb ) {
