@@ -121,10 +121,9 @@ public class AltarOfMysteries : MonoBehaviour
 		RuneMenuOpen = true;
 		OpenCraftingMenu();
 		RuneMenu.SetActive(true);
-        if (SessionController.UsesController && PersistentInputManager.IsControllerActive)
+        if (SessionController.UsesController && PersistentInputManager.IsControllerActive && spawnedRuneButtonObjects.Count > 0)
 		{
-            // Indexes the first button unguarded, so this throws when no rune recipe is unlocked
-            // and a controller is in use.
+            // Skipped when no rune recipe is unlocked, as there is then no first button to select.
             spawnedRuneButtonObjects[0].Button.Select();
             RuneMenu.GetComponentInChildren<FirstSelectedUIComponent>().SetCurrenltySellected(spawnedRuneButtonObjects[0].gameObject, false);
         }
@@ -132,7 +131,7 @@ public class AltarOfMysteries : MonoBehaviour
 		{
             // Navigation is a struct: copy, edit and assign it back, or the change is lost.
             var backNavigation = BackButtonObject.navigation;
-            backNavigation.selectOnRight = spawnedRuneButtonObjects[0].Button;
+            backNavigation.selectOnRight = spawnedRuneButtonObjects.Count > 0 ? spawnedRuneButtonObjects[0].Button : null;
             BackButtonObject.navigation = backNavigation;
         }
     }
@@ -142,7 +141,7 @@ public class AltarOfMysteries : MonoBehaviour
 		GemMenuOpen = true;
 		OpenCraftingMenu();
 		GemMenu.SetActive(true);
-        if (SessionController.UsesController && PersistentInputManager.IsControllerActive)
+        if (SessionController.UsesController && PersistentInputManager.IsControllerActive && spawnedGemButtonObjects.Count > 0)
 		{
             spawnedGemButtonObjects[0].Button.Select();
             GemMenu.GetComponentInChildren<FirstSelectedUIComponent>().SetCurrenltySellected(spawnedGemButtonObjects[0].gameObject, false);
@@ -150,7 +149,7 @@ public class AltarOfMysteries : MonoBehaviour
         if (SessionController.UsesController)
 		{
             var backNavigation = BackButtonObject.navigation;
-            backNavigation.selectOnRight = spawnedGemButtonObjects[0].Button;
+            backNavigation.selectOnRight = spawnedGemButtonObjects.Count > 0 ? spawnedGemButtonObjects[0].Button : null;
             BackButtonObject.navigation = backNavigation;
         }
     }
@@ -254,12 +253,18 @@ public class AltarOfMysteries : MonoBehaviour
 			}
 			if (GemMenuOpen)
 			{
-				spawnedGemButtonObjects[0].Button.Select();
+				if (spawnedGemButtonObjects.Count > 0)
+				{
+					spawnedGemButtonObjects[0].Button.Select();
+				}
 				return;
 			}
 			else if (RuneMenuOpen)
 			{
-				spawnedRuneButtonObjects[0].Button.Select();
+				if (spawnedRuneButtonObjects.Count > 0)
+				{
+					spawnedRuneButtonObjects[0].Button.Select();
+				}
 				return;
 			}
 			else if (!GemMenuOpen && !RuneMenuOpen)
