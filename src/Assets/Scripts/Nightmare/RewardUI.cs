@@ -180,7 +180,7 @@ namespace Assets.Scripts.Nightmare
 
                     timer += Time.deltaTime;
 
-                    float fill = Mathf.Clamp(timer / newFillDuration, oldFill, newFillAmount);
+                    float fill = Mathf.Clamp(timer / newFillDuration, oldFill, 1f);
 
                     // Truncating to an int moves the bar in whole-percent steps: 100 × 0.457 gives
                     // 45, then 0.45.
