@@ -93,6 +93,7 @@ public class CameraMover : MonoBehaviour
     public Vector3 targetOffset;
 
     Coroutine MoveTargetRoutine;
+    float moveTargetOldSpeed;
 
     public void MoveToTarget(Transform target)
     {
@@ -101,6 +102,8 @@ public class CameraMover : MonoBehaviour
         if (MoveTargetRoutine != null)
         {
             StopCoroutine(MoveTargetRoutine);
+            followingSpeed = moveTargetOldSpeed;
+            MoveTargetRoutine = null;
         }
 
         MoveTargetRoutine = StartCoroutine(MoveToTargetSequence(target));
@@ -151,8 +154,11 @@ public class CameraMover : MonoBehaviour
         limitZ = screenSizeConvertion * width;
     }
 
+    private bool cameraMovementEnabled = true;
+
     public void SetCameraMovement(bool status)
     {
+        cameraMovementEnabled = status;
         useKeyboardInput = status;
         useKeyboardZooming = status;
         useScreenEdgeInput = status;
@@ -349,7 +355,7 @@ public class CameraMover : MonoBehaviour
     {
         moveVal = value.ReadValue<Vector2>();
 
-        if (moveVal != Vector2.zero)
+        if (moveVal != Vector2.zero && cameraMovementEnabled)
         {
             useKeyboardInput = true;
         }
@@ -481,10 +487,10 @@ public class CameraMover : MonoBehaviour
 
     //KeyboardInput
     private Vector2 KeyboardInput { get { return useKeyboardInput ? moveVal : Vector2.zero; } }
-    private Vector2 MouseInput { get { return Mouse.current.position.ReadValue(); } }
+    private Vector2 MouseInput { get { return Mouse.current != null ? Mouse.current.position.ReadValue() : new Vector2(Screen.width / 2f, Screen.height / 2f); } }
 
     private float ScrollWheel { get { return this.scrollVal.y; } }
-    private Vector2 MouseAxis { get { return Mouse.current.position.ReadValue(); } }
+    private Vector2 MouseAxis { get { return Mouse.current != null ? Mouse.current.position.ReadValue() : Vector2.zero; } }
     /// <summary>
     /// zoom out gives +1, which raises zoomPos and so the orthographic size (wider view). Both held
     /// cancel to 0.
@@ -698,23 +704,24 @@ public class CameraMover : MonoBehaviour
     }
 
     /// <summary>
-    /// parks CameraMoverObject at target plus offset and follows it at a high speed for one second
+    /// parks CameraMoverObject at target and follows it plus offset at a high speed for one second
     /// so the camera all but jumps there, then drops the follow and restores the stored speed
     /// </summary>
     IEnumerator MoveToTargetSequence(Transform target)
     {
-        CameraMoverObject.transform.position = new Vector3(target.position.x, target.position.y, target.position.z) + targetOffset;
+        CameraMoverObject.transform.position = new Vector3(target.position.x, target.position.y, target.position.z);
 
         targetFollow = CameraMoverObject.transform;
 
-        float oldSpeed = followingSpeed;
+        moveTargetOldSpeed = followingSpeed;
         followingSpeed = 300f;
 
         yield return new WaitForSeconds(1f);
 
         targetFollow = null;
 
-        followingSpeed = oldSpeed;
+        followingSpeed = moveTargetOldSpeed;
+        MoveTargetRoutine = null;
     }
 
     void LimitPosition()
@@ -733,6 +740,8 @@ public class CameraMover : MonoBehaviour
         if (MoveTargetRoutine != null)
         {
             StopCoroutine(MoveTargetRoutine);
+            followingSpeed = moveTargetOldSpeed;
+            MoveTargetRoutine = null;
         }
 
         targetFollow = target;
@@ -745,6 +754,8 @@ public class CameraMover : MonoBehaviour
         if (MoveTargetRoutine != null)
         {
             StopCoroutine(MoveTargetRoutine);
+            followingSpeed = moveTargetOldSpeed;
+            MoveTargetRoutine = null;
         }
     }
 
