@@ -43,6 +43,7 @@ public class CameraMoverWorldMap : MonoBehaviour
     public Vector3 targetOffset; // target following camera offset
 
     Coroutine MoveTargetRoutine;
+    float moveTargetOldSpeed;
 
     [Header("Movement Settings")]
     public float keyboardMovementSpeed = 5f; //speed with keyboard movement
@@ -113,6 +114,7 @@ public class CameraMoverWorldMap : MonoBehaviour
     public Vector2 moveVal;
     public Vector2 scrollVal;
     private bool zoomInKeyPressed, zoomOutKeyPressed;
+    private bool cameraMovementEnabled = true;
 
     /// <summary>
     /// Bounds grow with map width: width 10 with the default conversion gives limitX = limitZ =
@@ -133,6 +135,7 @@ public class CameraMoverWorldMap : MonoBehaviour
         useKeyboardZooming = status;
         useScreenEdgeInput = status;
         useScrollwheelZooming = status;
+        cameraMovementEnabled = status;
         // Clearing the stored stick value stops an old reading from moving the camera once input
         // is switched back on.
         moveVal = Vector2.zero;
@@ -338,6 +341,7 @@ public class CameraMoverWorldMap : MonoBehaviour
         if (MoveTargetRoutine != null)
         {
             StopCoroutine(MoveTargetRoutine);
+            followingSpeed = moveTargetOldSpeed;
         }
         MoveTargetRoutine = StartCoroutine(MoveToTargetSequence(target));
     }
@@ -393,12 +397,13 @@ public class CameraMoverWorldMap : MonoBehaviour
         // moves during the transition.
         GameObject obj = new GameObject();
         obj.SetActive(false);
-        obj.transform.position = new Vector3(target.transform.position.x, target.transform.position.y, target.transform.position.z) + targetOffset;
+        obj.transform.position = new Vector3(target.transform.position.x, target.transform.position.y, target.transform.position.z);
         targetFollow = obj.transform;
 
         // move the camera to the target / player position reasonably fast.
         // We don't want the user to need to sit through a bunch of transition time when entering a new level.
         float oldSpeed = followingSpeed;
+        moveTargetOldSpeed = oldSpeed;
         // Follows at 300 units per second for one second, then restores the old speed and releases
         // the target.
         followingSpeed = 300;
@@ -406,15 +411,16 @@ public class CameraMoverWorldMap : MonoBehaviour
 
         targetFollow = null;
         followingSpeed = oldSpeed;
+        MoveTargetRoutine = null;
         Destroy(obj);
     }
 
     public void MoveTo(InputAction.CallbackContext value)
     {
-        // Any non-zero look input hands movement to the stick or keys. Zero input hands it back so
-        // screen-edge panning can run.
+        // While camera movement is enabled, any non-zero look input hands movement to the stick or
+        // keys. Zero input hands it back so screen-edge panning can run.
         moveVal = value.ReadValue<Vector2>();
-        if (moveVal != Vector2.zero)
+        if (moveVal != Vector2.zero && cameraMovementEnabled)
         {
             useKeyboardInput = true;
         }
@@ -505,7 +511,7 @@ public class CameraMoverWorldMap : MonoBehaviour
     }
     private Vector2 MouseInput
     {
-        get { return Mouse.current.position.ReadValue(); }
+        get { return Mouse.current != null ? Mouse.current.position.ReadValue() : new Vector2(Screen.width / 2f, Screen.height / 2f); }
     }
 
     private float ScrollWheel
@@ -739,6 +745,7 @@ public class CameraMoverWorldMap : MonoBehaviour
         if (MoveTargetRoutine != null)
         {
             StopCoroutine(MoveTargetRoutine);
+            followingSpeed = moveTargetOldSpeed;
         }
         targetFollow = target;
     }
@@ -750,6 +757,7 @@ public class CameraMoverWorldMap : MonoBehaviour
         if (MoveTargetRoutine != null)
         {
             StopCoroutine(MoveTargetRoutine);
+            followingSpeed = moveTargetOldSpeed;
         }
     }   
 
