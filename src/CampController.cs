@@ -61,6 +61,7 @@ public class CampController : MonoBehaviour
     public GameObject LightingNight;
     public GameObject[] Atmospheres;
     private bool hasChangedLighting = false;
+    private int selectedAtmosphere = 0;
     public AudioClip[] MusicCampHumblewood;
     private void OnEnable()
     {
@@ -314,9 +315,10 @@ public class CampController : MonoBehaviour
                 LightingDay.SetActive(false);
             }
 
-            int randAtmosphere = UnityEngine.Random.Range(0, Atmospheres.Length);
-            Atmospheres[randAtmosphere].SetActive(true);
+            selectedAtmosphere = UnityEngine.Random.Range(0, Atmospheres.Length);
         }
+
+        Atmospheres[selectedAtmosphere].SetActive(true);
     }
 
     /// <summary>
