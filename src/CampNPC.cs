@@ -328,7 +328,7 @@ public class CampNPC : MonoBehaviour, IPointerClickHandler, IPointerEnterHandler
     private void UpdateLocalisation()
     {
         // The null-conditional covers a language change arriving before CampController is set.
-        InteractableName.text = CampController?.SessionController.GetDataCard(BuildingName).LocalizedDisplayName;
+        InteractableName.text = CampController?.SessionController.GetDataCard(Building.Name).LocalizedDisplayName;
     }
 
     public void CompleteEncounter()
