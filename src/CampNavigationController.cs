@@ -146,11 +146,11 @@ public class CampNavigationController : MonoBehaviour
             return;
         }
 
-        // Clamped so the forward scan starts inside the array; with the index at the last entry it
-        // restarts from that last entry.
+        // Clamped so the deselect stays inside the array; with the index at the last entry the
+        // forward scan is skipped and the wrap below runs.
         if (currentSelectedIndex >= allSelectableObjects.Length - 1)
         {
-            currentSelectedIndex = allSelectableObjects.Length - 2;
+            currentSelectedIndex = allSelectableObjects.Length - 1;
         }
         for (int i = currentSelectedIndex+1; i < allSelectableObjects.Length; i++)
         {
@@ -184,17 +184,20 @@ public class CampNavigationController : MonoBehaviour
         {
             return;
         }
-        // Clamped so the backward scan starts at index 0 at worst.
+        // Clamped so the index is never negative; at index 0 the backward scan is skipped and the wrap below runs.
         if (currentSelectedIndex < 1)
         {
-            currentSelectedIndex = 1;
+            currentSelectedIndex = 0;
         }
         for (int i = currentSelectedIndex-1; i >= 0; i--)
         {
             if (allSelectableObjects.Length > i && allSelectableObjects[i].Interactable)
             {
                 currentSellectedText.text = LocalizationHandler.Localize(allSelectableObjects[i].BuildingId);
-                allSelectableObjects[currentSelectedIndex].OnDeselect();
+                if (currentSelectedIndex < allSelectableObjects.Length)
+                {
+                    allSelectableObjects[currentSelectedIndex].OnDeselect();
+                }
                 allSelectableObjects[i].OnSelect();
                 currentSelectedIndex = i;
                 return;

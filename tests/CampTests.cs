@@ -69,6 +69,31 @@ public class CampTests : Fresh
     }
 
     [Fact]
+    public void TheCampKeepsItsAtmosphereAfterAQuestGiverIsDone()
+    {
+        ToTheCamp();
+        var atmosphere = Object.FindObjectOfType<CampController>().Atmospheres[0];
+        Assert.True(atmosphere.activeSelf);
+        // The throne room's quest hides it; once that quest is done the camp grounds show it again.
+        Send("click Camp Cook", "wait 2", "click 1", "wait 2", "click Merchant Dorian", "wait 1", "click 1", "wait 2");
+        Assert.Contains("Leave Camp marker text: \"The party can leave\"", Send("show"));
+        Assert.True(atmosphere.activeSelf);
+    }
+
+    [Fact]
+    public void APadsRightFromTheLastBuildingWrapsToTheFirst()
+    {
+        ToTheCamp();
+        // The first press takes the pad and selects the leftmost building; four more reach the rightmost.
+        string last = Send("press <Gamepad>/dpad/right", "press <Gamepad>/dpad/right", "press <Gamepad>/dpad/right",
+            "press <Gamepad>/dpad/right", "press <Gamepad>/dpad/right", "wait 0.3", "show");
+        Assert.Contains("Camp Cook name: ", last);
+        string wrapped = Send("press <Gamepad>/dpad/right", "wait 0.3", "show");
+        Assert.Contains("Tribute Chest name: ", wrapped);
+        Assert.DoesNotContain("Camp Cook name: ", wrapped);
+    }
+
+    [Fact]
     public void TheTributeChestIsLootedOnceARun()
     {
         ToTheMap();
@@ -199,6 +224,22 @@ public class CampTests : Fresh
 
         Send("click Gift1", "click GiftTrackExit", "click Gifts", "wait 1", "click Gift1");
         Assert.Equal(2, Session.API.GetUpgrades());
+    }
+
+    [Fact]
+    public void TheGiftTrackBarFillsOnlyAsFarAsTheRunsExperience()
+    {
+        Runner.Start();
+        Send("wait 2", "click Play", "wait 3", "click Campaign", "click StartCampaign", "wait 1",
+            "click PortraitGreycoat", "click PortraitTamsin", "click PortraitMarlowe", "click Ready", "wait 3");
+        Session.API.CompleteAllRegions();
+        Session.SelectEncounter(Session.API.GenerateBossEncounter());
+        Session.CompleteCurrentEncounter();
+        SceneLoader.Instance.LoadLevel(Level.Run);
+        Send("wait 3", "click RunCompleteContinue", "wait 8");
+        // 40 experience on an empty track: the bar stops at 40%.
+        Assert.Equal(40, Session.Account.Progression.GiftTrackXpProgress);
+        Assert.Equal(0.4f, Object.FindObjectOfType<Assets.Scripts.Nightmare.RewardUI>().MementoFill.fillAmount, 3);
     }
 
     [Fact]
