@@ -132,6 +132,8 @@ public class CharacterSelection : MonoBehaviour
         PersistentInputManager.onControllerChange -= SellectFirstCharacter;
 
         PersistentInputManager.RemoveFromActionMap(null, RemoveSellectionCompletedControllerKeys());
+        PersistentInputManager.RemoveFromActionMap(null, RemoveControllerKeys());
+        PersistentInputManager.RemoveFromActionMap(null, RemoveParleyControllerKeys());
     }
 
     public void ResetButtonClick()
