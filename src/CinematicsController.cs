@@ -80,7 +80,7 @@ public class CinematicsController : MonoBehaviour
     private bool CheckInteraction()
     {
 		// Any keyboard key, a left click, or any gamepad button counts as interaction.
-		if (Keyboard.current.anyKey.wasPressedThisFrame || Mouse.current.leftButton.wasPressedThisFrame)
+		if ((Keyboard.current != null && Keyboard.current.anyKey.wasPressedThisFrame) || (Mouse.current != null && Mouse.current.leftButton.wasPressedThisFrame))
 		{
 			return true;
 		}

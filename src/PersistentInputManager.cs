@@ -221,13 +221,16 @@ public class PersistentInputManager : MonoBehaviour
             // value and no controls-changed event fires.
             if (Gamepad.current == null) return;
 
-            if (Keyboard.current.anyKey.wasPressedThisFrame || Mouse.current.leftButton.wasPressedThisFrame
-                || (lastMousePos != Mouse.current.position.value))
+            if ((Keyboard.current != null && Keyboard.current.anyKey.wasPressedThisFrame)
+                || (Mouse.current != null && (Mouse.current.leftButton.wasPressedThisFrame || lastMousePos != Mouse.current.position.value)))
             {
                 IsControllerActive = false;
             }
 
-            lastMousePos = Mouse.current.position.value;
+            if (Mouse.current != null)
+            {
+                lastMousePos = Mouse.current.position.value;
+            }
 
             // This runs after the keyboard/mouse check, so if a gamepad button and a key are both
             // pressed in the same frame, the gamepad wins.
