@@ -210,7 +210,10 @@ public class ContentPoolDataCard : ScriptableObject, IContentController
             case EventEncounterDataCard encounter:
                 {
                     LockedEncounters.Remove(id);
-                    EventEncounterPool.Add(data.DataObject as EventEncounter);
+                    if (encounter.Encounter.Type == Encounter.EncounterType.SPECIAL)
+                        CharacterEventEncounterPool.Add(data.DataObject as CharacterEventEncounter);
+                    else
+                        EventEncounterPool.Add(data.DataObject as EventEncounter);
                     break;
                 }
             case TravellerEncounterDataCard encounter:
