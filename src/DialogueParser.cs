@@ -96,7 +96,7 @@ public class DialogueParser : MonoBehaviour
         if(dialogueRoutine != null)
             StopCoroutine(dialogueRoutine);
 
-        dialogueSetCurrent = dialogueSet;
+        dialogueSetCurrent = set != null && dialogueSetDictionary.TryGetValue(set, out DialogueContainer namedSet) ? namedSet : dialogueSet;
         // The first NodeLink's target is the entry node. First() throws if the container has no
         // links.
         NodeLinkData firstLink = dialogueSetCurrent.NodeLinks.First();
