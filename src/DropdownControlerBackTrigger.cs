@@ -69,6 +69,7 @@ public class DropdownControlerBackTrigger : MonoBehaviour
     public IEnumerator BindControllerKeys()
     {
         
+        PersistentInputManager.s_playerInput.actions["Back"].performed -= OneSettingClickBackwards;
         PersistentInputManager.s_playerInput.actions["Back"].performed += OneSettingClickBackwards;
 
         yield return null;
