@@ -176,7 +176,7 @@ public sealed class Events
             {
                 try
                 {
-                    ev.DynamicInvoke(parameters);
+                    ev(parameters);
                 }
                 catch (Exception ex)
                 {
