@@ -46,8 +46,8 @@ public class ExitCampInteractable : MonoBehaviour, IPointerClickHandler, IPointe
             {
                 if (PersistentInputManager.controlerSupportActivated)
                 {
-                    // Each true call adds another performed handler, so repeated calls can open
-                    // the window more than once per press.
+                    // BindControllerKeys keeps a single performed handler, so repeated calls
+                    // (after each camp encounter) do not stack it.
                     PersistentInputManager.AddToActionMap(null, BindControllerKeys());
                 }
             }
@@ -56,8 +56,17 @@ public class ExitCampInteractable : MonoBehaviour, IPointerClickHandler, IPointe
 
     public IEnumerator BindControllerKeys()
     {
+            PersistentInputManager.s_playerInput.actions["Exit Camp"].performed -= OnClickCallback;
             PersistentInputManager.s_playerInput.actions["Exit Camp"].performed += OnClickCallback;           
             yield return null;
+    }
+
+    private void OnDestroy()
+    {
+        if (PersistentInputManager.s_playerInput != null)
+        {
+            PersistentInputManager.s_playerInput.actions["Exit Camp"].performed -= OnClickCallback;
+        }
     }
     
     private void HoverBuilding()
