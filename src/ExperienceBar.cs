@@ -37,14 +37,13 @@ public class ExperienceBar : MonoBehaviour, IPointerClickHandler
     [Header("Battle")]
     public bool ExperienceGainComplete;
 
+    private bool Started;
+
     private void Start()
     {
-        // The lambda cannot be unsubscribed later, which is why OnDisable clears the whole event
-        // instead.
-        SessionController.API.OnChangeExperience += (x, y, z) =>
-        {
-            OnChangeXP(x, y, z);
-        };
+        // The handler is a method, so OnDisable can remove just this bar's subscription.
+        SessionController.API.OnChangeExperience += OnChangeXP;
+        Started = true;
         
         // Without a session, the bar starts at 0 XP and level 1.
         Experience = SessionController.CurrentSession?.Party.Experience ?? 0;
@@ -53,12 +52,20 @@ public class ExperienceBar : MonoBehaviour, IPointerClickHandler
         HoverObject.SetActive(false);
     }
 
+    private void OnEnable()
+    {
+        if (Started)
+        {
+            SessionController.API.OnChangeExperience += OnChangeXP;
+        }
+    }
+
     /// <summary>
-    /// Setting the event to null drops every subscriber, not just this bar.
+    /// Removes only this bar's subscription; OnEnable adds it back.
     /// </summary>
     private void OnDisable()
     {
-        SessionController.API.OnChangeExperience = null;
+        SessionController.API.OnChangeExperience -= OnChangeXP;
     }
 
     public void OnPointerClick(PointerEventData eventData) 
