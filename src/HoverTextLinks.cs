@@ -61,10 +61,12 @@ public class HoverTextLinks : MonoBehaviour, IPointerEnterHandler, IPointerExitH
                 {
                     hasLink = false;
                     ResetTooltip();
+                    m_selectedLink = -1;
                 }
             } 
             else if (linkIndex != -1 && m_selectedLink == -1 && !hasLink)
             {
+                m_selectedLink = linkIndex;
                 currentHighlightedLinkText = text.textInfo.linkInfo[linkIndex].GetLinkText();
                 HoverLink(currentHighlightedLinkText);
             }
