@@ -499,6 +499,7 @@ public class ItemLootingUI : MonoBehaviour
         {
             SessionController.SaveSession();
         }
+        inBattle = false;
 
         if (anim && anim.GetBool("IsOpened"))
         {
