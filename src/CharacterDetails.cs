@@ -191,9 +191,9 @@ public class CharacterDetails : MonoBehaviour
         CharacterName.text = $"<link=Character>{currentHeroDataCard.LocalizedDisplayName}</link>";
         Class.text = currentHeroDataCard.LocalisedClass ?? "";
 
-        // First() throws when no kit matches, so the null checks below never see a missing kit;
-        // the kit's class name and portrait win over the hero's own.
-        var hkdata = currentHeroDataCard.HeroKits.Where(x => x.Name == character.HeroKit).First();
+        // FirstOrDefault() gives null when no kit matches, so the null checks below keep the
+        // hero's own class name and portrait; a matching kit's class name and portrait win.
+        var hkdata = currentHeroDataCard.HeroKits.Where(x => x.Name == character.HeroKit).FirstOrDefault();
 
         if (hkdata != null)
         {

@@ -122,9 +122,9 @@ public class CharacterScreen : MonoBehaviour
 			if ((SessionController.CurrentSession != null))
 			{
 				// The hero kit's circle portrait wins over the data card's; First() throws if the
-				// hero or the kit is not found.
+				// hero is not found, and a kit that is not found falls back to the data card's.
 				var dat = SessionController.CurrentSession.Party.Heroes.Where(x => x.Name == datacard.Name).First();
-				var portrait = datacard.HeroKits.Where(x => x.Name == dat.HeroKit).First();
+				var portrait = datacard.HeroKits.Where(x => x.Name == dat.HeroKit).FirstOrDefault();
 				if (portrait != null && portrait.PortraitCircle != null)
 				{
 					Portraits[i].sprite = portrait.PortraitCircle;

@@ -189,11 +189,14 @@ public class LevelingUI : MonoBehaviour
 
         for (var i = 0; i < characters.Count; i++)
         {
-            // The skip binding is added again for every hero. OnExit removes it only once, so the
-            // subscription count can outgrow the removals.
-            PersistentInputManager.AddToActionMap(null, BindControllerKeys());
-            connectedToOnExit = true;
-            SceneLoader.onSceneLoading += OnExit;
+            // The skip binding is added only once for the whole sequence, matching the single
+            // removal in OnExit.
+            if (!connectedToOnExit)
+            {
+                PersistentInputManager.AddToActionMap(null, BindControllerKeys());
+                connectedToOnExit = true;
+                SceneLoader.onSceneLoading += OnExit;
+            }
 
 
             if (PCTempVisualObject != null)
@@ -218,9 +221,9 @@ public class LevelingUI : MonoBehaviour
             if (datacard.UIVisualPrefab)
             {
 
-                // First() throws when no kit has this name, so the null check that follows never
-                // sees an empty result.
-                var kit = datacard.HeroKits.Where(k => k.Name == dat.HeroKit).First();
+                // FirstOrDefault() returns null when no kit has this name, and the null check that
+                // follows then falls back to the data card prefab.
+                var kit = datacard.HeroKits.Where(k => k.Name == dat.HeroKit).FirstOrDefault();
                 if (kit != null && kit.UIVisualPrefab != null)
                 {
                     PCTempVisualObject = Instantiate(kit.UIVisualPrefab, Portrait.GetComponent<RectTransform>());

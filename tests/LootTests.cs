@@ -111,6 +111,20 @@ public class LootTests : Fresh
         Assert.Equal(2, Hero(1).Abilities.Count);
     }
 
+    /// <summary>The pad's Skip (pressed here in the Lookout's dialogue) after a three-hero level-up ends no hero's
+    /// turn of the next level-up.</summary>
+    [Fact]
+    public void APadSkipAfterALevelUpDoesNotSkipTheNextLevelUpsFirstHero()
+    {
+        StartRun();
+        Session.API.GainExperience(100);
+        Send("wait 3", "click RuneChoice1", "wait 1", "click RuneChoice1", "wait 1", "click RuneChoice1", "wait 1");
+        Send("click Stranglevine Ridge", "wait 3", "click Lookout", "wait 6", "key Skip Button");
+        Send("key Dialogue Option Down", "key Select_Dialogue", "wait 3");
+        Session.API.GainExperience(100);
+        Assert.Contains("LevelTitle: \"Greycoat has grown stronger!\"", Send("wait 3", "show"));
+    }
+
     [Fact]
     public void ThePartyScreenShowsEachHerosStatsAbilitiesRunesItemsAndReaction()
     {
