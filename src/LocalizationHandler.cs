@@ -145,8 +145,8 @@ public class LocalizationHandler : MonoBehaviour
         {
             return "";
         }
-        string sourceName = container.name.Replace(instance.Delimiter, ' ').Replace('\n', ' ').Replace('`', '\'').Replace(" ", "");
-        string dialogueString = instance.LocalizeTerm("Dialogue_" + sourceName + "_" + card.NodeGUID, card.DialogueText);
+        string sourceName = container.name.Replace(Instance.Delimiter, ' ').Replace('\n', ' ').Replace('`', '\'').Replace(" ", "");
+        string dialogueString = Instance.LocalizeTerm("Dialogue_" + sourceName + "_" + card.NodeGUID, card.DialogueText);
         // "||" in stored text stands for a line break and '@' for a double quote; both are
         // restored after lookup.
         dialogueString = dialogueString.Replace("||", "\n").Replace('@', '"').Replace('‘', '\'');
@@ -181,8 +181,8 @@ public class LocalizationHandler : MonoBehaviour
             return LocalizationHandler.Localize(card.PortName.Trim());
         }
 
-        string sourceName = container.name.Replace(instance.Delimiter, ' ').Replace('\n', ' ').Replace('`', '\'').Replace(" ", "");
-        string responseString = instance.LocalizeTerm("Response_" + sourceName + "_" + card.BaseNodeGUID + "_" + (listNumber+1), card.PortName);
+        string sourceName = container.name.Replace(Instance.Delimiter, ' ').Replace('\n', ' ').Replace('`', '\'').Replace(" ", "");
+        string responseString = Instance.LocalizeTerm("Response_" + sourceName + "_" + card.BaseNodeGUID + "_" + (listNumber+1), card.PortName);
         responseString = responseString.Replace("||", "\n").Replace('@', '"').Replace('‘', '\'');
 
         return responseString;
@@ -203,8 +203,8 @@ public class LocalizationHandler : MonoBehaviour
         {
             return card.LocalizedQuestion;
         }
-        string sourceName = card.name.Replace(instance.Delimiter, ' ').Replace('\n', ' ').Replace('`', '\'').Replace(" ", "").Trim();
-        string question = instance.LocalizeTerm("Parley_" + card.LocalizationId + "_" + sourceName + "_Question", card.Question);
+        string sourceName = card.name.Replace(Instance.Delimiter, ' ').Replace('\n', ' ').Replace('`', '\'').Replace(" ", "").Trim();
+        string question = Instance.LocalizeTerm("Parley_" + card.LocalizationId + "_" + sourceName + "_Question", card.Question);
         question = question.Replace("||", "\n").Replace('@', '"');
         return question;
     }
@@ -224,8 +224,8 @@ public class LocalizationHandler : MonoBehaviour
         {
             return card.Answers[listNumber];
         }
-        string sourceName = card.name.Replace(instance.Delimiter, ' ').Replace('\n', ' ').Replace('`', '\'').Replace(" ", "").Trim();
-        string answer = instance.LocalizeTerm("Parley_" + card.LocalizationId + "_" + sourceName + "_Answer_" + listNumber, card.Answers[listNumber]);
+        string sourceName = card.name.Replace(Instance.Delimiter, ' ').Replace('\n', ' ').Replace('`', '\'').Replace(" ", "").Trim();
+        string answer = Instance.LocalizeTerm("Parley_" + card.LocalizationId + "_" + sourceName + "_Answer_" + listNumber, card.Answers[listNumber]);
         answer = answer.Replace("||", "\n").Replace('@', '"');
 
         return answer;
@@ -339,8 +339,8 @@ public class LocalizationHandler : MonoBehaviour
             return card.DialoguePrefixes[listNumber];
         }
 
-        string sourceName = card.name.Replace(instance.Delimiter, ' ').Replace('\n', ' ').Replace('`', '\'').Replace(" ", "").Trim(); ;
-        string dialoguePrefix = instance.LocalizeTerm("Parley_" + card.LocalizationId + "_" + sourceName + "_DPrefix" + listNumber, card.DialoguePrefixes[listNumber]);
+        string sourceName = card.name.Replace(Instance.Delimiter, ' ').Replace('\n', ' ').Replace('`', '\'').Replace(" ", "").Trim(); ;
+        string dialoguePrefix = Instance.LocalizeTerm("Parley_" + card.LocalizationId + "_" + sourceName + "_DPrefix" + listNumber, card.DialoguePrefixes[listNumber]);
         dialoguePrefix = dialoguePrefix.Replace("||", "\n").Replace('@', '"');
         return dialoguePrefix;
     }
@@ -357,8 +357,8 @@ public class LocalizationHandler : MonoBehaviour
             return card.DialogueSuffixes[listNumber];
         }
 
-        string sourceName = card.name.Replace(instance.Delimiter, ' ').Replace('\n', ' ').Replace('`', '\'').Replace(" ", "").Trim(); ;
-        string dialogueSufix = instance.LocalizeTerm("Parley_" + card.LocalizationId + "_" + sourceName + "_DSufix" + listNumber, card.DialogueSuffixes[listNumber]);
+        string sourceName = card.name.Replace(Instance.Delimiter, ' ').Replace('\n', ' ').Replace('`', '\'').Replace(" ", "").Trim(); ;
+        string dialogueSufix = Instance.LocalizeTerm("Parley_" + card.LocalizationId + "_" + sourceName + "_DSufix" + listNumber, card.DialogueSuffixes[listNumber]);
         dialogueSufix = dialogueSufix.Replace("||", "\n").Replace('@', '"');
 
         return dialogueSufix;
@@ -408,11 +408,11 @@ public class LocalizationHandler : MonoBehaviour
         string clean = input.Replace("[", "").Replace("]", "");
         if (clean != input)
         {
-            return "[" + instance.LocalizeTerm(clean, clean) + "]";
+            return "[" + Instance.LocalizeTerm(clean, clean) + "]";
         }
         else
         {
-            return instance.LocalizeTerm(input, input);
+            return Instance.LocalizeTerm(input, input);
         }
     }
 
