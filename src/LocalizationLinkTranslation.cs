@@ -10,16 +10,21 @@ public class LocalizationLinkTranslation : MonoBehaviour
     [SerializeField] TextMeshProUGUI textObject;
     [SerializeField] LocalisationDataCard linkLocalisationCard;
 
-    // Start is called before the first frame update
-    void Start()
+    private void OnEnable()
     {
         I2.Loc.LocalizationManager.OnUpdateLocalization += Localize;
 
         Localize();
     }
 
+    // Start is called before the first frame update
+    void Start()
+    {
+        Localize();
+    }
+
     /// <summary>
-    /// Unsubscribing here while subscribing in Start means a re-enabled object is not resubscribed.
+    /// Unsubscribing here pairs with subscribing in OnEnable, so a re-enabled object is resubscribed.
     /// </summary>
     private void OnDisable()
     {
