@@ -28,7 +28,7 @@ public abstract class LootItemDataCard : DataCard
             // An amount of zero or less counts as not yet rolled, so a price is rolled the first
             // time one is needed.
             if (RolledBuyPrice.Amount <= 0)
-                RollBuyPrice();
+                RolledBuyPrice = lootItem.EvaluateItemPrice();
 
             // Sell price is a quarter of the buy price and is truncated toward zero, and it is
             // always paid in Depth whatever CostCurrency says. For example, a buy price of 30
