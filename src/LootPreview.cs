@@ -14,9 +14,9 @@ public class LootPreview : MonoBehaviour
 
     public void DisplayLoot(List<LootItem> loot, UTVisualizer uv)
     {
-        // First() throws on an empty list, so loot must contain at least one item before this
+        // FirstOrDefault() tolerates an empty list, so loot may contain no items when this
         // runs.
-        var itemstuff = loot.OrderByDescending(l => l.Rarity).First();
+        var itemstuff = loot.OrderByDescending(l => l.Rarity).FirstOrDefault();
 
         // Destroy is deferred to frame end, so old rows still exist alongside the new ones during
         // this frame.
