@@ -453,12 +453,13 @@ public class MenuSettings:MonoBehaviour
                 OptionsPanel.SetActive(false);
             if(MenuPanel!=null)
                 MenuPanel.SetActive(true);
-            // Options are saved only when stepping back from the options page to the menu panel.
-            // The branch that closes everything does not save.
+            // Options are saved when stepping back from the options page to the menu panel.
+            // The branch that closes everything saves as well.
             Options.Save();
         }
         else
         {
+            if (Options) Options.Save();
             if(MenuPanel!=null)
                 MenuPanel.SetActive(false);
             if(SettingsPanel != null)

@@ -67,6 +67,16 @@ public class SettingsTests : Fresh
     }
 
     [Fact]
+    public void AVolumeSetOnTheTitleIsKeptWhenBackClosesTheSettings()
+    {
+        StartAndOpen("AudioTab");
+        Send("set MusicVolume 40", "click SettingsBack", "quit");
+        Restart();
+        Send("wait 2");
+        Assert.Equal(40f, Options.MusicVolume);
+    }
+
+    [Fact]
     public void DisplayModeResolutionAndBrightnessAreAppliedAndRestored()
     {
         StartAndOpen("VideoTab");
