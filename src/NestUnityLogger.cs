@@ -28,7 +28,9 @@ public class NestUnityLogger : MonoBehaviour
 
     private void OnLog(string arg1, int arg2)
     {
-        if (!Active)
+        // Drops the Unity logs that NestVisualizer forwards into the engine log, which would
+        // otherwise be printed back to the console in an endless loop.
+        if (!Active || arg1.Contains("[Unity]"))
             return;
 
         Debug.Log("[Nest](" + arg2 + ") " + arg1);
