@@ -142,7 +142,10 @@ public class NestVisualizer : MonoBehaviour, IResultVisualizer, IActionVisualize
 
         if (persistent)
         {
-            persistentActionQueue.Add(tuple);
+            lock (persistentActionQueue)
+            {
+                persistentActionQueue.Add(tuple);
+            }
             return;
         }
 
@@ -211,19 +214,21 @@ public class NestVisualizer : MonoBehaviour, IResultVisualizer, IActionVisualize
             if (resultQueue.Count > 0) 
                 continue;
             
-            // Copy current action queue
-            var currentQueue = actionQueue.ToList();
-            // Remove all temporary actions
-            Interlocked.Exchange(ref actionQueue, new ConcurrentBag<Tuple<PlayerActionData, Action<object[]>>>());
+            // Take the current action queue and remove all temporary actions in one step
+            var currentQueue = Interlocked.Exchange(ref actionQueue, new ConcurrentBag<Tuple<PlayerActionData, Action<object[]>>>()).ToList();
             foreach (var tuple in currentQueue)
             {
                 EnableAction(tuple.Item1, tuple.Item2);
             }
 
-            var persistentQueue = persistentActionQueue.ToList();
-            // Persistent actions are re-enabled on every idle pass of this loop but are not kept
-            // in the list.
-            persistentActionQueue.Clear();
+            List<Tuple<PlayerActionData, Action<object[]>>> persistentQueue;
+            lock (persistentActionQueue)
+            {
+                persistentQueue = persistentActionQueue.ToList();
+                // Persistent actions are re-enabled on every idle pass of this loop but are not kept
+                // in the list.
+                persistentActionQueue.Clear();
+            }
             foreach (var tuple in persistentQueue)
             {
                 EnableAction(tuple.Item1, tuple.Item2, true);
