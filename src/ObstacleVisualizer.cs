@@ -119,8 +119,9 @@ public class ObstacleVisualizer : NestObjectVisualizer
         Events.Instance.Subscribe<OnGameEvent>(OnUnitSummoned);
         UTVisualizer.TurnHandler.AddObstacle(this);
 
-        // OnObstacleIdUpdate reads currentTile for wall height, but the tile is only set when
-        // TileId is applied below. For a wall id, currentTile must already be set at this point.
+        // OnObstacleIdUpdate reads currentTile for wall height, so the tile is looked up here,
+        // before TileId is applied below. For a wall id, currentTile must already be set at this point.
+        currentTile = Registry.GetNestObjectVisualizer(GetValue<int>("TileId")) as TileVisualizer;
         var obstacleId = GetValue<string>("ObstacleId");
         OnObstacleIdUpdate(obstacleId);
 
