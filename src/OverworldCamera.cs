@@ -32,10 +32,7 @@ public class OverworldCamera : MonoBehaviour
     private void Awake()
     {
         instance = this;
-    }
 
-    private void Start()
-    {
         // The starting pose is recorded here, and ResetWorldCamera returns to it.
         // QuickZoomCamera() also reuses this rotation.
         camera                  = GetComponent<Camera>();
@@ -174,9 +171,9 @@ public class OverworldCamera : MonoBehaviour
 
         if (smooth)
         {
-            // Runs until the position equals the target exactly, which happens once the snap below
-            // fires.
-            while (cameraToMove.position != targetPos)
+            // Runs until the position equals the target exactly and the rotation is close, which
+            // happens once the snap below fires.
+            while (cameraToMove.position != targetPos || Quaternion.Angle(cameraToMove.rotation, Quaternion.Euler(targetRot)) >= 0.05f)
             {
                 t += Time.deltaTime / timeToMove;
 
@@ -185,9 +182,8 @@ public class OverworldCamera : MonoBehaviour
 
                 yield return null;
 
-                // Snaps only when position and euler angles are both within 0.05. eulerAngles read
-                // back in 0..360, so targetRot must be in that range to match.
-                if (Vector3.Distance(cameraToMove.position, targetPos) < 0.05f && Vector3.Distance(cameraToMove.eulerAngles, targetRot) < 0.05f)
+                // Snaps only when position is within 0.05 and rotation is within 0.05 degrees.
+                if (Vector3.Distance(cameraToMove.position, targetPos) < 0.05f && Quaternion.Angle(cameraToMove.rotation, Quaternion.Euler(targetRot)) < 0.05f)
                 {
                     cameraToMove.position = targetPos;
                     cameraToMove.rotation = Quaternion.Euler(targetRot);
