@@ -25,9 +25,9 @@ public class PGHeroPhrasesDataCard : ScriptableObject
 
         if (success)
         {
-            // Throws when no phrase of the parsed type exists, because FirstOrDefault returns null
-            // before .Value is read.
-            result = HeroPhrases.Randomize().FirstOrDefault(x => x.PhraseType == phraseType).Value;
+            // Yields an empty string when no phrase of the parsed type exists, because FirstOrDefault
+            // returns null before .Value is read.
+            result = HeroPhrases.Randomize().FirstOrDefault(x => x.PhraseType == phraseType)?.Value ?? "";
         }
 
         return result;
