@@ -242,10 +242,10 @@ public class PGSessionDataCard : SessionDataCard, IWorldBuilder
         // chain skips any path with two positions.
         var dataCards = pNames.Select(GetPath).Where(p => p.QuestPositions >= questCount).ToList().Randomize().ToList();
 
-        if (!pNames.Any())
+        if (!dataCards.Any())
         {
             Debug.LogWarning($"There is no path with at least {questCount} quest positions.");
-            return dataCards.First();
+            return pNames.Select(GetPath).ToList().Randomize().ToList().First();
         }
 
         // In campaign mode a region-specific path is preferred and usedAssets is neither checked
@@ -429,9 +429,8 @@ public class PGSessionDataCard : SessionDataCard, IWorldBuilder
 
                 SessionController.API.CompleteAllRegions();
                 // Chapters are force-completed only when the broken quest is not one of the last
-                // two; this needs at least two quests in the chapter, and bossQuest is
-                // null-dereferenced if no active quest exists.
-                if (bossQuest.Name != ch.Quests.Last().Name && bossQuest.Name != ch.Quests[ch.Quests.Count - 2].Name)
+                // two; a missing active quest counts as not being one of them.
+                if (bossQuest?.Name != ch.Quests.Last().Name && (ch.Quests.Count < 2 || bossQuest?.Name != ch.Quests[ch.Quests.Count - 2].Name))
                 {
                     ch.CompleteChapterUntilLastBoss();
                 }
