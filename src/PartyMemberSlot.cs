@@ -410,6 +410,8 @@ public class PartyMemberSlot : MonoBehaviour, IPointerEnterHandler, ISelectHandl
     /// subscribing twice would fire each handler twice per press.
     /// </summary>
     public IEnumerator BindControllerKeys() {
+        PersistentInputManager.s_playerInput.actions["Character Class Button Right"].performed -= CharacterClassRight;
+        PersistentInputManager.s_playerInput.actions["Character Class Button Left"].performed -= CharacterClassLeft;
         PersistentInputManager.s_playerInput.actions["Character Class Button Right"].performed += CharacterClassRight;
         PersistentInputManager.s_playerInput.actions["Character Class Button Left"].performed += CharacterClassLeft;
         yield return null;
