@@ -643,7 +643,7 @@ public class PersistentInputManager : MonoBehaviour
     {
         // While the tutorial map is the stored map, battle requests are ignored.
         if (lastActionMap == tutorialActionMap) return;
-        if (m_instance == null && m_instance.inputControllerManager == null && m_instance.inputControllerManager.dialogueController != null && !m_instance.inputControllerManager.dialogueController.dialogueEnded) return;
+        if (m_instance == null || (m_instance.inputControllerManager != null && m_instance.inputControllerManager.dialogueController != null && !m_instance.inputControllerManager.dialogueController.dialogueEnded)) return;
         // The map is recorded even when UI is open below, so closing the UI returns to battle.
         lastActionMap = battleActionMap;
 
@@ -799,7 +799,7 @@ public class PersistentInputManager : MonoBehaviour
         {
             // Recovers the UI map if a UI opened without switching to it, but only once dialogue
             // has ended.
-            if (InputControllerManager.AnyUIopen() && m_instance.ControllerInput.currentActionMap.name.ToString() != uiActionMap && m_instance.inputControllerManager.dialogueController.dialogueEnded)
+            if (InputControllerManager.AnyUIopen() && m_instance.ControllerInput.currentActionMap.name.ToString() != uiActionMap && (m_instance.inputControllerManager.dialogueController == null || m_instance.inputControllerManager.dialogueController.dialogueEnded))
             {
                 ChangeActionMapToUI();
             }
@@ -850,9 +850,9 @@ public class PersistentInputManager : MonoBehaviour
         {
             // Picks the first manufacturer in list order that any connected device matches, then
             // stops.
-            if (InputSystem.devices.FirstOrDefault(x => x.description.manufacturer.Contains(item.manufacturer)) != null)
+            if (InputSystem.devices.FirstOrDefault(x => x.description.manufacturer != null && x.description.manufacturer.Contains(item.manufacturer)) != null)
             {
-                currentController = InputSystem.devices.FirstOrDefault(x => x.description.manufacturer.Contains(item.manufacturer)).description.manufacturer;
+                currentController = InputSystem.devices.FirstOrDefault(x => x.description.manufacturer != null && x.description.manufacturer.Contains(item.manufacturer)).description.manufacturer;
                 return;
             }
         }
@@ -928,9 +928,9 @@ public class PersistentInputManager : MonoBehaviour
         {
             SetFirstSelected(null);
             // The && binds tighter than ||, so this reads as (world map and world map tutorial
-            // done) or (camp and camp tutorial done); in that case the controller map is left
+            // not done) or (camp and camp tutorial not done); in that case the controller map is left
             // unchanged and only lastActionMap is set to the tutorial map.
-            if (inputControllerManager.defaultActionMap.ToString() == worldmapActionMap && sessionController.Account.Progression.CompletedTutorialMap || inputControllerManager.defaultActionMap.ToString() == campActionMap && sessionController.Account.Progression.CompletedTutorialCamp)
+            if (inputControllerManager.defaultActionMap.ToString() == worldmapActionMap && !sessionController.Account.Progression.CompletedTutorialMap || inputControllerManager.defaultActionMap.ToString() == campActionMap && !sessionController.Account.Progression.CompletedTutorialCamp)
             {
                 lastActionMap = tutorialActionMap;
 
