@@ -44,9 +44,10 @@ public abstract class PlayerVisualizer : Visualizer
         var v = PlayerData.AttributeOf(valueName).Value;
         v.OnValueChange += o =>
         {
-            // The IEnumerator the callback returns is thrown away, so it never runs as a
-            // coroutine.
-            callback?.Invoke((T) o);
+            // The IEnumerator the callback returns is run as a coroutine.
+            var routine = callback?.Invoke((T) o);
+            if (routine != null)
+                StartCoroutine(routine);
         };
     }
 
