@@ -267,6 +267,7 @@ public class RunSelection : MonoBehaviour
         if (SessionController.UsesController)
         {
             PersistentInputManager.RemoveFromActionMap(null, RemoveControllerKeys());
+            PersistentInputManager.RemoveFromActionMap(null, RemoveDifficultyControllerKeys());
         }
 
         LocalizationManager.OnUpdateLocalization -= UpdateLocalisation;
@@ -837,6 +838,10 @@ public class RunSelection : MonoBehaviour
         if (SessionController.UsesController)
         {
             PersistentInputManager.RemoveFromActionMap(null, RemoveControllerKeys());
+            if (DifficultyObject.activeSelf)
+            {
+                PersistentInputManager.RemoveFromActionMap(null, RemoveDifficultyControllerKeys());
+            }
         }
 
         if (GreycoatCanvas.activeInHierarchy == false)
