@@ -46,6 +46,7 @@ public class RuneLootUIObject : MonoBehaviour, IPointerEnterHandler, IPointerExi
         }
         
         LockedObject.SetActive(false);
+        button.enabled = true;
         Image.gameObject.SetActive(false);
         
         CharacterId = id;
@@ -81,6 +82,8 @@ public class RuneLootUIObject : MonoBehaviour, IPointerEnterHandler, IPointerExi
         CharacterId = id;
         Rune = rune;
         runeEffect = RuneLootingUI.GetRuneEffect(rune);
+        LockedObject.SetActive(false);
+        button.enabled = true;
         Name.text = global::RuneLootingUI.GetRarityColor(rune.Rarity) + RuneLootingUI.GetRuneName(rune);
         Effect.text = "<color=green>" + runeEffect + "</color>";
         Image.sprite = RuneLootingUI.SessionController.GetSprite(rune.Name);
