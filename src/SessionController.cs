@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using Nest.Core.SaveLoad;
@@ -689,14 +690,14 @@ public class SessionController : ScriptableObject, ISessionController, IGameData
             // MinimumVersion of "0.3", so the saved run is cleared and the account kept. If either
             // string fails to parse, nothing is cleared.
             float currVersion = 0;
-            var checkCurrVersion = float.TryParse(version, out currVersion);
+            var checkCurrVersion = float.TryParse(version, NumberStyles.Float, CultureInfo.InvariantCulture, out currVersion);
             float minVersion = 0;
-            var checkMinVersion = float.TryParse(this.MinimumVersion, out minVersion);
+            var checkMinVersion = float.TryParse(this.MinimumVersion, NumberStyles.Float, CultureInfo.InvariantCulture, out minVersion);
 
             if (checkCurrVersion && checkMinVersion)
             {
                 Debug.Log($"[SessionController] Comparing current Version: {version} VS. {this.MinimumVersion}..");
-                if (float.Parse(version) < float.Parse(this.MinimumVersion))
+                if (currVersion < minVersion)
                 {
                     Debug.Log("[SessionController] Old version. Creating new player save.");
                     DataController.ClearSession();
@@ -800,7 +801,7 @@ public class SteamAchievementsController : BaseAchievementsController
 
     public override Task<int> GetAchievementProgressAsync(string name)
     {
-        return new Task<int>(() => { return this.GetProgressAsync(name); });
+        return Task.Run(() => { return this.GetProgressAsync(name); });
     }
 
     /// <summary>
