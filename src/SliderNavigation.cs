@@ -27,6 +27,7 @@ public class SliderNavigation : MonoBehaviour
 
     private void OnEnable()
     {
+        lastValue = slider.value;
         slider.onValueChanged.AddListener(OnSliderValueChanged);
     }
     
@@ -57,6 +58,10 @@ public class SliderNavigation : MonoBehaviour
             slider.value = roundedValue;
             lastValue = roundedValue;
             isUpdatingValue = false;
+        }
+        else
+        {
+            lastValue = newValue;
         }
     }
 }

@@ -240,7 +240,8 @@ public class SettingsTests : Fresh
         Assert.False(Active("Dropdown List"));
         Assert.True(Active("VideoPanel"));
 
+        // The master volume starts at 100, so 81 is a move down: a step of ten further down, rounded to 70.
         Send("click AudioTab", "press <Gamepad>/buttonSouth", "wait 0.3", "set MasterVolume 81");
-        Assert.Contains("MasterVolume: [slider 90]", Send("show"));
+        Assert.Contains("MasterVolume: [slider 70]", Send("show"));
     }
 }
