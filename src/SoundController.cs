@@ -32,6 +32,8 @@ public class SoundController : MonoBehaviour
 
     private int currentSong;
 
+    private readonly Dictionary<AudioSource, Coroutine> stopRoutines = new Dictionary<AudioSource, Coroutine>();
+
     #region Dialogue
 
     public VoiceOverControllerDataCard VoiceOverController;
@@ -140,10 +142,12 @@ public class SoundController : MonoBehaviour
 
     private IEnumerator StartMusicTrack(AudioClip audioClip, float fadeDuration)
     {
-        // A request for the clip that is already playing does nothing, so the track neither
-        // restarts nor dips.
+        CancelStop(AudioSourceMusic);
+        // A request for the clip that is already playing only restores full volume, so the track
+        // neither restarts nor dips.
         if (AudioSourceMusic.isPlaying && audioClip == AudioSourceMusic.clip)
         {
+            yield return StartFade(AudioSourceMusic, fadeDuration / 2f, 1f);
             yield break;
         }
 
@@ -163,7 +167,7 @@ public class SoundController : MonoBehaviour
 
     public void StopMusic(bool fade = true)
     {
-        StartCoroutine(StopTrack(AudioSourceMusic, fade));
+        stopRoutines[AudioSourceMusic] = StartCoroutine(StopTrack(AudioSourceMusic, fade));
     }
 
     public void PauseMusic(bool fade = true)
@@ -185,8 +189,10 @@ public class SoundController : MonoBehaviour
 
     private IEnumerator StartAmbientTrack(AudioClip audioClip, float fadeDuration)
     {
+        CancelStop(AudioSourceAmbient);
         if (AudioSourceAmbient.isPlaying && audioClip == AudioSourceAmbient.clip)
         {
+            yield return StartFade(AudioSourceAmbient, fadeDuration / 2f, 1f);
             yield break;
         }
         
@@ -203,7 +209,7 @@ public class SoundController : MonoBehaviour
 
     public void StopAmbient(bool fade = true)
     {
-        StartCoroutine(StopTrack(AudioSourceAmbient, fade));
+        stopRoutines[AudioSourceAmbient] = StartCoroutine(StopTrack(AudioSourceAmbient, fade));
     }
 
     public void PauseAmbient(bool fade = true)
@@ -323,6 +329,16 @@ public class SoundController : MonoBehaviour
     #endregion
 
     #region Fade
+
+    private void CancelStop(AudioSource audioSource)
+    {
+        Coroutine routine;
+        if (stopRoutines.TryGetValue(audioSource, out routine) && routine != null)
+        {
+            StopCoroutine(routine);
+        }
+        stopRoutines.Remove(audioSource);
+    }
 
     private IEnumerator StopTrack(AudioSource audioSource, bool fade, float fadeDuration = 1f)
     {

@@ -162,6 +162,10 @@ public class BattleTests : Fresh
         Assert.Contains("Restart: \"Restart\" [button]", shown);
         Assert.False(Flow.Victory);
         Assert.False(GameThread().IsAlive);
+        // The fight's music is stopped and the defeat's started at once: the stop's fade does not cut the new track.
+        Send("wait 2");
+        Assert.Equal(Find<BattleEndHandler>().DefeatMusic, SoundController.Instance.AudioSourceMusic.clip);
+        Assert.True(SoundController.Instance.AudioSourceMusic.isPlaying);
 
         Send("click Restart", "wait 3");
         Assert.Equal("Battle", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
