@@ -135,7 +135,10 @@ public class SpecialEffectBrowser : MonoBehaviour
         EffectPreview.Type = EffectPreview.Type == SpecialEffectVisualSequence.EffectType.Projectile ? SpecialEffectVisualSequence.EffectType.StaticEffect : SpecialEffectVisualSequence.EffectType.Projectile;
         if(EffectPreview.Type != SpecialEffectVisualSequence.EffectType.Projectile)
         {
-            mainSelected = true;
+            if (!mainSelected)
+            {
+                SelectMain();
+            }
         }
         RefreshUI();
     }
