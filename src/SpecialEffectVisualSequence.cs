@@ -143,7 +143,7 @@ public class SpecialEffectVisualSequence : VisualSequence
             }
 
             // Set layer to PlayerUI to render on top of everything
-            gameObject.layer = 13;
+            warmEffect.layer = 13;
 
             // Set layer to PlayerUI for all children including 2nd layer
             foreach (Transform child in warmEffect.transform)
