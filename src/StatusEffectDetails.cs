@@ -68,7 +68,7 @@ public class StatusEffectDetails : MonoBehaviour
 	private IEnumerator StatusEffectDetailsClose()
 	{
 		yield return new WaitForSeconds(0.75f);
-		StatusEffectDetailsVisuals.SetActive(true);
+		StatusEffectDetailsVisuals.SetActive(false);
 	}
 	public string GetFormattedDescription(string description, AbilityData data)
 	{
@@ -215,9 +215,8 @@ public class StatusEffectDetails : MonoBehaviour
             selfEffects = data.GetValue<List<UntamedTactics.Overworld.Domain.GameDesign.StatusEffectInflict>>("StatusEffectsSelf");
         }
 
-        // Both lists must be non-null before Count is read; this check is false if only one of
-        // them is null.
-        if ((appliedEffects == null && selfEffects == null) || (appliedEffects.Count == 0 && selfEffects.Count == 0))
+        // A null list counts as empty; nothing is returned when both lists are empty.
+        if ((appliedEffects == null || appliedEffects.Count == 0) && (selfEffects == null || selfEffects.Count == 0))
 		{
 			return "";
 		}
