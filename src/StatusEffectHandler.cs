@@ -62,14 +62,14 @@ public class StatusEffectHandler : MonoBehaviour
             ClearStatusEffects();
         }
 
+        // Stored by reference, not copied, so GetStatusEffectCount sees later changes the caller
+        // makes to this list.
+        CurrentStatusEffects = data ?? new List<DataBucketData>();
+
         if (data == null || !data.Any())
         {
             return;
         }
-
-        // Stored by reference, not copied, so GetStatusEffectCount sees later changes the caller
-        // makes to this list.
-        CurrentStatusEffects = data;
 
         // Grouping by the buff test lists every buff ahead of every debuff or every debuff ahead
         // of every buff, whichever comes first in the data, and sorts by shortest duration only
@@ -91,12 +91,12 @@ public class StatusEffectHandler : MonoBehaviour
             ClearStatusEffects();
         }
 
+        CurrentStatusEffects = data ?? new List<DataBucketData>();
+
         if (data == null || !data.Any())
         {
             return;
         }
-
-        CurrentStatusEffects = data;
 
         var countBuffs = 0;
         var countDebuffs = 0;

@@ -201,6 +201,21 @@ public class BattleRulesTests : Fresh
     }
 
     [Fact]
+    public void ADefenseBuffThatRunsOutNoLongerColoursTheDetails()
+    {
+        StartFight("BattleDen");
+        var greycoat = Unit("Greycoat");
+        string cell = Cell(greycoat);
+        for (int i = 0; i < 6 && !Send("show").Contains("Card Preparation:"); i++) Send("click End Turn", "wait 3");
+        string buffed = Send("click Card Preparation", $"click Tile {cell}", "wait 3", $"hover Tile {cell}", "press <Keyboard>/tab", "wait 1", "show");
+        Assert.Contains("DetailsDefense: \"<color=green>", buffed);
+        Send("press <Keyboard>/tab", "wait 1");
+        for (int i = 0; i < 12 && MainGameFlow.StatusEffectsOf(greycoat).Any(); i++) Send("click End Turn", "wait 3");
+        Assert.Empty(MainGameFlow.StatusEffectsOf(greycoat));
+        Assert.Contains("DetailsDefense: \"<color=white>", Send("wait 3", $"hover Tile {Cell(greycoat)}", "press <Keyboard>/tab", "wait 1", "show"));
+    }
+
+    [Fact]
     public void ABogTilePoisonsWhoStopsOnItTheDetailsShowItAndMendWashesItOff()
     {
         StartFight("BattleDen"); // a bog at (1,3)
