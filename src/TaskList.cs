@@ -235,8 +235,10 @@ public class TaskList : MonoBehaviour {
     /// </summary>
     public void Play() {
         IsPaused = false;
-        // Stops any earlier handler so that two loops never dequeue at once. An async task that is
-        // mid-run is dropped.
+        // A handler that is already running is kept, so an async task that is mid-run goes on.
+        // Otherwise any earlier handler is stopped so that two loops never dequeue at once.
+        if (IsPlaying)
+            return;
         StopAllCoroutines();
         StartCoroutine(TaskHandler());
     }
