@@ -124,8 +124,8 @@ public class TileHandler : MonoBehaviour
 
     public List<TileVisualizer> GetTiles(List<int> tileIds)
     {
-        var anyMissingTile = tiles.Exists(t => tileIds.Contains(t.Id));
-        if (!anyMissingTile)
+        var anyMissingTile = !tileIds.All(id => tiles.Exists(t => t.Id == id));
+        if (anyMissingTile)
         {
             return null;
         }
