@@ -46,7 +46,7 @@ public class TileInformationVisualizer : MonoBehaviour
 
         if (tile.CurrentTileType)
         {
-            TileTypeImage.enabled = false;
+            TileTypeImage.enabled = true;
             TileTypeImage.sprite = tile.CurrentTileType.Icon;
         }
         else
