@@ -5,7 +5,7 @@ using UnityEngine.Serialization;
 /// Switches a shrine-style tile between its active look (particle on) and its used look (activation
 /// object on).
 /// </summary>
-public class TileVisual : ScriptableObject
+public class TileVisual : MonoBehaviour
 {
     public SpriteRenderer SpriteRenderer;
     public Sprite ActiveSprite;
