@@ -213,6 +213,16 @@ public class TileVisualizer : NestObjectVisualizer, IPointerClickHandler, IPoint
         }
         
         WaterEffectObject.SetActive(false);
+        DisableIfSet(LavaEffect);
+        DisableIfSet(ArcaneEffect);
+        DisableIfSet(ShockEffect);
+        DisableIfSet(OozeBubbleEffect);
+        DisableIfSet(WrathEffect);
+        DisableIfSet(PortalEffect);
+        DisableIfSet(CurrentTrigger);
+        CurrentTrigger = null;
+        hasDecoration = false;
+        anim.SetBool("HasDecoration", hasDecoration);
         
         // Types are matched by exact Name; with duplicates the first one in TileTypes wins.
         CurrentTileType = TileTypes.FirstOrDefault(x => x.Name == id); 
@@ -227,7 +237,10 @@ public class TileVisualizer : NestObjectVisualizer, IPointerClickHandler, IPoint
         
         // A new Material is made from the picked one, so later edits to this tile's material do
         // not spread to other tiles sharing the asset.
-        MeshRenderer.material = new Material(CurrentTileType.GetRandomMaterial());
+        if (MeshRenderer)
+        {
+            MeshRenderer.material = new Material(CurrentTileType.GetRandomMaterial());
+        }
         SetHeight(CurrentTileType.Height, CurrentTileType.Variance);
         
         // Water takes priority over a bush and over the named hazard types, since these are
@@ -300,6 +313,14 @@ public class TileVisualizer : NestObjectVisualizer, IPointerClickHandler, IPoint
         {
             PortalEffect.SetActive(true);
             WalkIndicator.GetComponent<SpriteRenderer>().color = General.Colors.Colors.Green;
+        }
+    }
+
+    private void DisableIfSet(GameObject go)
+    {
+        if (go)
+        {
+            go.SetActive(false);
         }
     }
 
