@@ -231,9 +231,9 @@ public class TitleScreen : MonoBehaviour
     public void ResetDataOnVersionChange()
     {
         Debug.Log("[Debug] Checking version difference " + this.SessionController.Account.GameSettings.Version + " VS " + this.SessionController.MinimumVersion + "..");
-        // Account data is wiped only when the stored version compares greater than MinimumVersion;
+        // Account data is wiped only when the stored version compares less than MinimumVersion;
         // the session is then rebuilt and Continue hidden, since no save remains.
-        if (UntamedTactics.Overworld.Domain.Util.VersionCompare(this.SessionController.Account.GameSettings.Version, this.SessionController.MinimumVersion) > 0)
+        if (UntamedTactics.Overworld.Domain.Util.VersionCompare(this.SessionController.Account.GameSettings.Version, this.SessionController.MinimumVersion) < 0)
         {
             Debug.LogWarning("[Debug] Version different, deleting account data.");
             LocalDataController.ResetAccount();
