@@ -52,7 +52,7 @@ public class TurnOrderHandler : MonoBehaviour {
     /// An unknown id only logs a warning, so removing a unit twice is harmless.
     /// </summary>
     public void RemoveUnit(int unitId) {
-        PortraitVisualizer portrait = portraits.FirstOrDefault(p => p.Character.Id == unitId);
+        PortraitVisualizer portrait = portraits.FirstOrDefault(p => p.Character != null && p.Character.Id == unitId);
         if (portrait == null) {
             Debug.LogWarning($"[TurnOrderHandler] Unit #{unitId} is not registered.");
             return;
@@ -70,7 +70,13 @@ public class TurnOrderHandler : MonoBehaviour {
         portraits
             .Where(p => p.Character == null || !p.Character.isAlive)
             .ToList()
-            .ForEach(p => RemoveUnit(p.Character.Id));
+            .ForEach(p => {
+                if (p.Character != null) {
+                    RemoveUnit(p.Character.Id);
+                } else if (portraits.Remove(p)) {
+                    Object.Destroy(p.gameObject);
+                }
+            });
 
         // Sibling indices are handed out 0, 1, 2 in descending initiative order; with initiatives
         // 12, 9, 5 those portraits get indices 0, 1, 2, and the highest shows first in the layout.
