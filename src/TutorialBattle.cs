@@ -116,9 +116,8 @@ public class TutorialBattle : MonoBehaviour
             // Parameters[1] is taken to be the AbilityData of the used ability; the cast throws if
             // the event carries anything else there.
             AbilityData ability = (AbilityData)data.Parameters[1];
-            // Step 1 plays only after step 1 has already been marked done, so its flag never
-            // changes the outcome of this check.
-            if (TileTutorialDone)
+            // Step 1 plays only while its flag is still unset.
+            if (!TileTutorialDone)
                 if (ability.AbilityId == "Move")
                 {
                     ChooseStep(1);
