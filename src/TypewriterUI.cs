@@ -42,6 +42,10 @@ public class TypewriterUI : MonoBehaviour
             switch (optionData.DialogueSpeed)
             {
                 case 1:
+                    if (scrollingRoutine != null)
+                    {
+                        StopCoroutine(scrollingRoutine);
+                    }
                     scrollingRoutine = StartCoroutine(TypeWriterTMP());
                     break;
 
