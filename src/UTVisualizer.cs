@@ -183,9 +183,9 @@ public class UTVisualizer : GameVisualizer
         Nest.TaskList.EnqueueDelay(0.2f);
 
 
-        // EncounterDataCard is dereferenced here without the null check used above, so an
-        // encounter without a data card throws at this point.
-        if (EncounterDataCard.VoiceOver != null)
+        // Without a data card or its voice over, narration falls back to the encounter's own
+        // narration.
+        if (EncounterDataCard != null && EncounterDataCard.VoiceOver != null)
             Nest.TaskList.EnqueueTask(() =>
             {
                 StartCoroutine(SoundController.Instance.PlayNarration(EncounterDataCard.VoiceOver));
