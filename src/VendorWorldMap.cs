@@ -139,6 +139,11 @@ public class VendorWorldMap : MonoBehaviour
 
     public IEnumerator BindControllerKeys()
     {
+        // Any earlier binding is dropped first, so rebuilding an open screen binds each key once.
+        PersistentInputManager.s_playerInput.actions["Move Tab Right_UI"].performed -= ConnectCharacterScreen;
+        PersistentInputManager.s_playerInput.actions["Move Tab Left_UI"].performed -= ConnectCharacterScreen;
+        PersistentInputManager.s_playerInput.actions["Skip Button"].performed -= CloseVendorScreenCallback;
+
         //ConnectCharacterScreen
         PersistentInputManager.s_playerInput.actions["Move Tab Right_UI"].performed += ConnectCharacterScreen;
         PersistentInputManager.s_playerInput.actions["Move Tab Left_UI"].performed += ConnectCharacterScreen;
@@ -186,10 +191,18 @@ public class VendorWorldMap : MonoBehaviour
         PurchaseConfirmationWindow.SetActive(false);
 
         // The first entry starts non-interactable and is re-enabled after 0.1 s. This keeps the
-        // press that opened the screen from also activating it. An empty stock list throws here.
-        shopItems[0].button.interactable = false;
+        // press that opened the screen from also activating it. An empty stock list selects the
+        // close button instead.
+        if (shopItems.Count > 0)
+        {
+            shopItems[0].button.interactable = false;
 
-        firstSelected.SetCurrenltySellected(shopItems[0].gameObject, false);
+            firstSelected.SetCurrenltySellected(shopItems[0].gameObject, false);
+        }
+        else
+        {
+            firstSelected.SetCurrenltySellected(CloseButtonObject, false);
+        }
         VendorScreen.SetActive(true);
 
         PersistentInputManager.ChangeActionMapToUI();
@@ -201,7 +214,10 @@ public class VendorWorldMap : MonoBehaviour
 
         yield return new WaitForSeconds(0.1f);
 
-        shopItems[0].button.interactable = true;
+        if (shopItems.Count > 0)
+        {
+            shopItems[0].button.interactable = true;
+        }
         firstSelected.SellectCurrenltySellected();
     }
 

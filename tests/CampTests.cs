@@ -149,6 +149,18 @@ public class CampTests : Fresh
     }
 
     [Fact]
+    public void TheMerchantOpensAgainOnceHisWaresAreSoldOut()
+    {
+        ToTheCamp();
+        Send("click Merchant Dorian", "wait 1", "click Ware ItemHealingDraught", "wait 1", "click Hero1Item2", "wait 1", "click ConfirmEquip", "wait 1",
+            "click Ware GemOfMight", "wait 1", "click Hero1 Strike", "wait 1", "click ConfirmEquip", "wait 1", "click CloseVendor", "wait 1");
+        Assert.Empty(Session.API.AllBuildings.Single(b => b.HasVendor).Vendor.Items);
+        string shop = Send("click Merchant Dorian", "wait 1", "show");
+        Assert.Contains("VendorName: \"Merchant Dorian\"", shop);
+        Assert.DoesNotContain("Ware ", shop);
+    }
+
+    [Fact]
     public void TheForgeSpendsArtefactsOnARecipeAndOpensItsLootingScreen()
     {
         ToTheCamp();
