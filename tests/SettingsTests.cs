@@ -67,6 +67,16 @@ public class SettingsTests : Fresh
     }
 
     [Fact]
+    public void AVolumeSetOnTheTitleIsKeptWhenBackClosesTheSettings()
+    {
+        StartAndOpen("AudioTab");
+        Send("set MusicVolume 40", "click SettingsBack", "quit");
+        Restart();
+        Send("wait 2");
+        Assert.Equal(40f, Options.MusicVolume);
+    }
+
+    [Fact]
     public void DisplayModeResolutionAndBrightnessAreAppliedAndRestored()
     {
         StartAndOpen("VideoTab");
@@ -230,7 +240,8 @@ public class SettingsTests : Fresh
         Assert.False(Active("Dropdown List"));
         Assert.True(Active("VideoPanel"));
 
+        // The master volume starts at 100, so 81 is a move down: a step of ten further down, rounded to 70.
         Send("click AudioTab", "press <Gamepad>/buttonSouth", "wait 0.3", "set MasterVolume 81");
-        Assert.Contains("MasterVolume: [slider 90]", Send("show"));
+        Assert.Contains("MasterVolume: [slider 70]", Send("show"));
     }
 }
