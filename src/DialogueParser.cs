@@ -398,7 +398,7 @@ public class DialogueParser : MonoBehaviour
     /// </summary>
     private static List<string> ConstructReplacements(string desc)
     {
-        List<string> stuff = new List<string>();
+        List<string> replacements = new List<string>();
         for (int j = 0; j < desc.Length; ++j)
         {
             if (desc[j] == '{')
@@ -410,7 +410,7 @@ public class DialogueParser : MonoBehaviour
                     if (desc[j] == '}')
                     {
                         s = "{" + s + "}";
-                        stuff.Add(s);
+                        replacements.Add(s);
                         break;
                     }
                     if (desc[j] == '{')
@@ -420,7 +420,7 @@ public class DialogueParser : MonoBehaviour
             }
         }
 
-        return stuff;
+        return replacements;
     }
 
     public void ChooseDialogueChoice(string targetNodeGUID, int choiceNumber)

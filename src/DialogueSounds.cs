@@ -41,49 +41,49 @@ public class DialogueSounds : MonoBehaviour
     /// </summary>
     public bool PlayMusic(string id)
     {
-        bool flag = SoundDict.ContainsKey(id);
+        bool hasSound = SoundDict.ContainsKey(id);
 
-        if (flag)
+        if (hasSound)
         {
             SoundController.Instance.PlayMusic(SoundDict[id], 1.5f);
         }
 
-        return flag;
+        return hasSound;
     }
 
     public bool PlayVoice(string id)
     {
-        bool flag = SoundDict.ContainsKey(id);
+        bool hasSound = SoundDict.ContainsKey(id);
 
-        if (flag)
+        if (hasSound)
         {
             SoundController.Instance.PlayVoiceTrack(SoundDict[id], 1f);
         }
 
-        return flag;
+        return hasSound;
     }
 
     public bool PlaySound(string id)
     {
-        bool flag = SoundDict.ContainsKey(id);
+        bool hasSound = SoundDict.ContainsKey(id);
 
-        if (flag)
+        if (hasSound)
         {
             SoundController.Instance.PlayEffect(SoundDict[id], 1f);
         }
 
-        return flag;
+        return hasSound;
     }
 
 	public bool PlayAmbient(string id)
 	{
-		bool flag = SoundDict.ContainsKey(id);
+		bool hasSound = SoundDict.ContainsKey(id);
 
-		if (flag)
+		if (hasSound)
 		{
 			SoundController.Instance.PlayAmbience(SoundDict[id], 2f);
 		}
 
-		return flag;
+		return hasSound;
 	}
 }

@@ -192,37 +192,37 @@ public class EncounterMapVisual : MonoBehaviour, IPointerClickHandler, ISelectHa
                 
             // Item-type rewards look up a data card by RewardId and cast it. If the lookup returns
             // a card of another type, the cast gives null and the next line fails.
-            GemDataCard instance = (GameDesign.GetDataCard(RegionEncounter.Reward.RewardId) as GemDataCard);
+            GemDataCard gemCard = (GameDesign.GetDataCard(RegionEncounter.Reward.RewardId) as GemDataCard);
             
-            rewardHoverTitle = LocalizationHandler.Localize("Reward") + ":\n<color=" + CharacterUI.GetRarityColor(instance.Rarity) + ">" + instance.LocalizedDisplayName + "</color> (" + LocalizationHandler.Localize("Gem") + ")";
-            RewardIcon.sprite = instance.Sprite;
+            rewardHoverTitle = LocalizationHandler.Localize("Reward") + ":\n<color=" + CharacterUI.GetRarityColor(gemCard.Rarity) + ">" + gemCard.LocalizedDisplayName + "</color> (" + LocalizationHandler.Localize("Gem") + ")";
+            RewardIcon.sprite = gemCard.Sprite;
             // A missing description becomes an empty string, so the tooltip never shows null text.
-            rewardHoverText = instance.LocalizedDescription ?? "";
+            rewardHoverText = gemCard.LocalizedDescription ?? "";
             break;
 
             case EncounterReward.EncounterRewardType.RUNE:
 
-            RuneDataCard instance2 = (GameDesign.GetDataCard(RegionEncounter.Reward.RewardId) as RuneDataCard);
+            RuneDataCard runeCard = (GameDesign.GetDataCard(RegionEncounter.Reward.RewardId) as RuneDataCard);
             
-            rewardHoverTitle = LocalizationHandler.Localize("Reward") + ":\n<color=" + CharacterUI.GetRarityColor(instance2.Rarity) + ">" + instance2.LocalizedDisplayName + "</color> (" + LocalizationHandler.Localize("Rune") + ")";
-            RewardIcon.sprite = instance2.Sprite;
-            rewardHoverText = instance2.LocalizedDescription ?? "";
+            rewardHoverTitle = LocalizationHandler.Localize("Reward") + ":\n<color=" + CharacterUI.GetRarityColor(runeCard.Rarity) + ">" + runeCard.LocalizedDisplayName + "</color> (" + LocalizationHandler.Localize("Rune") + ")";
+            RewardIcon.sprite = runeCard.Sprite;
+            rewardHoverText = runeCard.LocalizedDescription ?? "";
             break;
 
             case EncounterReward.EncounterRewardType.REAGENT:
 
-            ItemDataCard instance3 = (GameDesign.GetDataCard(RegionEncounter.Reward.RewardId) as ItemDataCard);
+            ItemDataCard itemCard = (GameDesign.GetDataCard(RegionEncounter.Reward.RewardId) as ItemDataCard);
             
-            rewardHoverTitle = LocalizationHandler.Localize("Reward") + ":\n<color=" + CharacterUI.GetRarityColor(instance3.Rarity) + ">" + instance3.LocalizedDisplayName + "</color> (" + LocalizationHandler.Localize("Potion") + ")";
-            RewardIcon.sprite = instance3.Sprite;
-            rewardHoverText = instance3.LocalizedDescription ?? "";
+            rewardHoverTitle = LocalizationHandler.Localize("Reward") + ":\n<color=" + CharacterUI.GetRarityColor(itemCard.Rarity) + ">" + itemCard.LocalizedDisplayName + "</color> (" + LocalizationHandler.Localize("Potion") + ")";
+            RewardIcon.sprite = itemCard.Sprite;
+            rewardHoverText = itemCard.LocalizedDescription ?? "";
             break;
 
             case EncounterReward.EncounterRewardType.TOME:
-            TomeDataCard instance4 = GameDesign.GetDataCard(RegionEncounter.Reward.RewardId) as TomeDataCard;
-            rewardHoverTitle = LocalizationHandler.Localize("Reward") + ":\n<color=" + CharacterUI.GetRarityColor(instance4.Rarity) + ">" + instance4.LocalizedDisplayName + "</color> (" + LocalizationHandler.Localize("Tome") + ")";
-            RewardIcon.sprite = instance4.Sprite;
-            rewardHoverText = instance4.LocalizedDescription ?? "";
+            TomeDataCard tomeCard = GameDesign.GetDataCard(RegionEncounter.Reward.RewardId) as TomeDataCard;
+            rewardHoverTitle = LocalizationHandler.Localize("Reward") + ":\n<color=" + CharacterUI.GetRarityColor(tomeCard.Rarity) + ">" + tomeCard.LocalizedDisplayName + "</color> (" + LocalizationHandler.Localize("Tome") + ")";
+            RewardIcon.sprite = tomeCard.Sprite;
+            rewardHoverText = tomeCard.LocalizedDescription ?? "";
             break;
 
             case EncounterReward.EncounterRewardType.XP:

@@ -56,11 +56,11 @@ public class FocusOnSelectedScrollrect : MonoBehaviour
                 {
                     // Assumes rows of equal height; e.g. a 1000-high content with 10 children
                     // gives 100 per row.
-                    float temp2 = contentRect.rect.height / contentRect.childCount;
+                    float rowHeight = contentRect.rect.height / contentRect.childCount;
 
                     // Index 5 in that example gives (5+0.5+0.5)*100/1000 = 0.6, so the target is
                     // 0.4 from the bottom.
-                    float index = 1 - (Mathf.Clamp01((siblingIndex + 0.5f + siblingIndex * 0.1f) * temp2 /
+                    float index = 1 - (Mathf.Clamp01((siblingIndex + 0.5f + siblingIndex * 0.1f) * rowHeight /
                                                      contentRect.rect.height));
 
                     // Eases toward the target at about a tenth of the gap per frame at 60 fps,

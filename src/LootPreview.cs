@@ -16,7 +16,7 @@ public class LootPreview : MonoBehaviour
     {
         // FirstOrDefault() tolerates an empty list, so loot may contain no items when this
         // runs.
-        var itemstuff = loot.OrderByDescending(l => l.Rarity).FirstOrDefault();
+        var rarestItem = loot.OrderByDescending(l => l.Rarity).FirstOrDefault();
 
         // Destroy is deferred to frame end, so old rows still exist alongside the new ones during
         // this frame.

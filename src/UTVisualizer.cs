@@ -214,10 +214,10 @@ public class UTVisualizer : GameVisualizer
     {
         // The centre tile is at width/2 on both axes, rounded: a width of 16 gives tile (8, 8).
         // For a non-square map this is not the true centre.
-        var calc = Mathf.RoundToInt((((SessionController.CurrentEncounter as BattleEncounter)?.Map?.Width) ?? 16) / 2f);
+        var center = Mathf.RoundToInt((((SessionController.CurrentEncounter as BattleEncounter)?.Map?.Width) ?? 16) / 2f);
 
         // First() throws when no such tile exists, so the null check below never sees null.
-        TileVisualizer centerTile = TileHandler.tiles.Where(x => x.TileCoordinates.X == calc && x.TileCoordinates.Y == calc).First();
+        TileVisualizer centerTile = TileHandler.tiles.Where(x => x.TileCoordinates.X == center && x.TileCoordinates.Y == center).First();
         if (centerTile != null)
         {
             TurnHandler.enemies.ForEach((u) => { if (u != null && u.gameObject != null) u.TurnCharacterToTile(centerTile); });
