@@ -60,13 +60,13 @@ public class FocusOnSelectedScrollrect : MonoBehaviour
 
                     // Index 5 in that example gives (5+0.5+0.5)*100/1000 = 0.6, so the target is
                     // 0.4 from the bottom.
-                    float index = 1 - (Mathf.Clamp01((siblingIndex + 0.5f + siblingIndex * 0.1f) * rowHeight /
+                    float targetPosition = 1 - (Mathf.Clamp01((siblingIndex + 0.5f + siblingIndex * 0.1f) * rowHeight /
                                                      contentRect.rect.height));
 
                     // Eases toward the target at about a tenth of the gap per frame at 60 fps,
                     // frame-rate dependent.
                     scrollRect.normalizedPosition = Vector2.Lerp(scrollRect.normalizedPosition,
-                        new Vector2(scrollRect.normalizedPosition.x, (index)), Time.deltaTime * 10f);
+                        new Vector2(scrollRect.normalizedPosition.x, (targetPosition)), Time.deltaTime * 10f);
 
                 }
                 else

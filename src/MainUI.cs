@@ -192,10 +192,10 @@ public class MainUI : MonoBehaviour
 
     private IEnumerator CharacterBustFade()
     {
-        Animator wait = CharacterBustObject.GetComponent<Animator>();
-        if (wait)
+        Animator animator = CharacterBustObject.GetComponent<Animator>();
+        if (animator)
         {
-            wait.SetTrigger("Disappear");
+            animator.SetTrigger("Disappear");
         }
         // Matches the 0.6 s used for the fade canvas close.
         yield return new WaitForSeconds(.6f);
