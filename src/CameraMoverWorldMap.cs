@@ -125,8 +125,8 @@ public class CameraMoverWorldMap : MonoBehaviour
         limitZNegative = -15;
         limitXNegative = -15;
 
-        limitX = (float)screenSizeConvertion * width;
-        limitZ = (float)screenSizeConvertion * width;
+        limitX = screenSizeConvertion * width;
+        limitZ = screenSizeConvertion * width;
     }
 
     public void SetCameraMovement(bool status)

@@ -80,10 +80,10 @@ public class CraftLootButton : MonoBehaviour
             switch (Loot)
             {
                 case UntamedTactics.Overworld.Domain.GameDesign.Loot.Rune rune:
-                    AltarOfMysteries.CraftRune(Loot as UntamedTactics.Overworld.Domain.GameDesign.Loot.Rune);
+                    AltarOfMysteries.CraftRune(rune);
                     break;
                 case UntamedTactics.Overworld.Domain.GameDesign.Loot.Gem gem:
-                    AltarOfMysteries.CraftGem(Loot as UntamedTactics.Overworld.Domain.GameDesign.Loot.Gem);
+                    AltarOfMysteries.CraftGem(gem);
                     break;
             }
         }

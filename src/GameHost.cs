@@ -121,7 +121,7 @@ public class GameHost : MonoBehaviour
         MainGameThread = ActiveGame.Start();
 
         Debug.Log("Loaded encounter "
-            + (be as DataObject).DisplayName
+            + be.DisplayName
             + " with map layout " + (be.Map).SelectedLayout.Name);
     }
 

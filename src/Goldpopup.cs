@@ -42,8 +42,8 @@ public class Goldpopup : MonoBehaviour {
 
         // Parameters is expected to be an object array with the received amount at index 1 and the
         // new total at index 2; any other shape throws when cast.
-        int newGold = (int)((object[])data.Parameters)[1];
-        int newTotal = (int)((object[])data.Parameters)[2];
+        int newGold = (int)data.Parameters[1];
+        int newTotal = (int)data.Parameters[2];
 
         NewGold.color = General.Colors.Colors.Upgrades;
         GoldStash.color = General.Colors.Colors.Upgrades;
@@ -63,8 +63,8 @@ public class Goldpopup : MonoBehaviour {
             return;
         }
 
-        int newGold = (int)((object[])data.Parameters)[1];
-        int newTotal = (int)((object[])data.Parameters)[2];
+        int newGold = (int)data.Parameters[1];
+        int newTotal = (int)data.Parameters[2];
 
         NewGold.color = General.Colors.Colors.Gold;
         GoldStash.color = General.Colors.Colors.Gold;
@@ -82,8 +82,8 @@ public class Goldpopup : MonoBehaviour {
             return;
         }
 
-        int newGold = (int)((object[])data.Parameters)[1];
-        int newTotal = (int)((object[])data.Parameters)[2];
+        int newGold = (int)data.Parameters[1];
+        int newTotal = (int)data.Parameters[2];
 
         NewGold.color = General.Colors.Colors.Artefacts;
         GoldStash.color = General.Colors.Colors.Artefacts;

@@ -167,7 +167,7 @@ public class HeroVisualizer : UnitVisualizer
 
         // Turn-start events for other units are ignored; the first parameter is compared with this
         // hero's Id as text.
-        if (data.TriggerType != "OnUnitTurn" || ((object[])data.Parameters)[0].ToString() != Id.ToString())
+        if (data.TriggerType != "OnUnitTurn" || data.Parameters[0].ToString() != Id.ToString())
         {
             return;
         }

@@ -621,7 +621,7 @@ public class InformationVisualizer : MonoBehaviour
             // First() throws if no party hero's Name matches the unit card name, or if the hero's
             // HeroKit is not among the card's kits. This path assumes every hero visualizer
             // belongs to the current party.
-            Hero hero = UTVisualizer.SessionController.CurrentSession.Party.Heroes.Where((Hero x) => ((DataBucket)x).Name == unit.UnitDataCard.Name).First();
+            Hero hero = UTVisualizer.SessionController.CurrentSession.Party.Heroes.Where((Hero x) => x.Name == unit.UnitDataCard.Name).First();
             HeroKitDataCard heroKitDataCard = (unit.UnitDataCard as HeroDataCard).HeroKits.Where((HeroKitDataCard k) => k.Name == hero.HeroKit).First();
             text = heroKitDataCard.LocalizedDisplayName ?? "";
         }
@@ -724,7 +724,7 @@ public class InformationVisualizer : MonoBehaviour
             // The party hero is matched here by the HeroId value, while
             // SetupDetails(UnitVisualizer) matches by the unit card Name. Both must resolve, or
             // First() throws.
-            Hero currentHero = UTVisualizer.SessionController.CurrentSession.Party.Heroes.Where((Hero x) => ((DataBucket)x).Name == id).First();
+            Hero currentHero = UTVisualizer.SessionController.CurrentSession.Party.Heroes.Where((Hero x) => x.Name == id).First();
             SetupRunes(currentHero.Runes);
             // SetPowerExpanded has an empty body, so this call changes nothing on screen.
             SetPowerExpanded((unit as HeroVisualizer).PowerMax, (unit as HeroVisualizer).Power);
@@ -1417,9 +1417,9 @@ public class InformationVisualizer : MonoBehaviour
     /// </summary>
     private void DoUpdateParleyMeter(TriggerData data)
     {
-        int reset = (int)((object[])data.Parameters)[0];
-        int fill = (int)((object[])data.Parameters)[1];
-        int addedFill = (int)((object[])data.Parameters)[2];
+        int reset = (int)data.Parameters[0];
+        int fill = (int)data.Parameters[1];
+        int addedFill = (int)data.Parameters[2];
         // On a reset the fill animation is stopped before the image is zeroed; otherwise a running
         // coroutine would keep raising the bar afterwards. The charge text is not touched on this
         // path.

@@ -278,8 +278,8 @@ public class InteractableVisualizer : NestObjectVisualizer
 
         // An ability on the interactable itself takes precedence. The user ability is used only
         // when the self ability is absent or generates nothing.
-        if (SO.AbilityOnSelf != null) ability = ObjectFactory.Instance.GenerateDefaultAbility(SO.AbilityOnSelf.Name) as AbilityData;
-        if (ability == null && SO.AbilityOnUser != null) ability = ObjectFactory.Instance.GenerateDefaultAbility(SO.AbilityOnUser.Name) as AbilityData;
+        if (SO.AbilityOnSelf != null) ability = ObjectFactory.Instance.GenerateDefaultAbility(SO.AbilityOnSelf.Name);
+        if (ability == null && SO.AbilityOnUser != null) ability = ObjectFactory.Instance.GenerateDefaultAbility(SO.AbilityOnUser.Name);
         
         if (ability != null)
         {

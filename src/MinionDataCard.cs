@@ -60,7 +60,7 @@ public class MinionDataCard : UnitDataCard
 
             var statusEffects = StatusEffects.Where(a => a != null).ToList();
             if (statusEffects.Any())
-                minion.StatusEffects = statusEffects.Select(a => (DataObject)a.DataObject).ToList();
+                minion.StatusEffects = statusEffects.Select(a => a.DataObject).ToList();
 
             minion.UpdateValue(UnitAttr.Dodge.ToString(), Dodge.Value);
             minion.UpdateValue(UnitAttr.CriticalDamageBonus.ToString(), CriticalBaseDamage.Value);

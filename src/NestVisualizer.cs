@@ -352,7 +352,7 @@ public class NestVisualizer : MonoBehaviour, IResultVisualizer, IActionVisualize
         if (DebugWarnings)
         {
             string paramsString = "";
-            ((object[]) eventData.Parameters).ToList().ForEach(p =>
+            eventData.Parameters.ToList().ForEach(p =>
             {
                 if (p is object[] list)
                 {
