@@ -19,13 +19,11 @@ public class ActivateAbility : ActionVisualizer
 
         var abilityData = data.ValueOf<AbilityData>("abilitydata");
 
-        System.Action<object[]> clbck = callback;
-
         // Wraps the callback so the result is delivered through the task list, which keeps it in
         // order with queued visuals.
         System.Action<object[]> clbckSync = (data) =>
         {
-            TaskList.EnqueueTask(() => { clbck(data); });
+            TaskList.EnqueueTask(() => { callback(data); });
         };
 
         List<int> targets = data.AvailableTargetsIds.ToList();

@@ -17,8 +17,6 @@ public class EscapeAction : ActionVisualizer
 
         var targets = data.AvailableTargetsIds.ToList();
 
-        Action<object[]> clbck = callback;
-
         TaskList.EnqueueTask(() =>
         {
 
@@ -27,7 +25,7 @@ public class EscapeAction : ActionVisualizer
             UTVisualizer.AbilityHandler.SpawnEscapeCard(data, (int id) =>
             {
                 UTVisualizer.AbilityHandler.RemoveEscapeCard();
-                clbck(new object[0]);
+                callback(new object[0]);
             }, targets);
         });
     }

@@ -18,8 +18,6 @@ public class InteractAction : ActionVisualizer
 
         List<int> targets = data.AvailableTargetsIds.ToList();
 
-        System.Action<object[]> clbck = callback;
-        
         Debug.Log($"[Interactable] Action queued for {targets.Count} targets.");
         
         TaskList.EnqueueTask(() =>
@@ -38,7 +36,7 @@ public class InteractAction : ActionVisualizer
                 {
                     activeVisualizers.Add(iv);
                     // Each interactable sends back its own target id as the single result.
-                    iv.Enable(() => { clbck(new object[] {t}); });
+                    iv.Enable(() => { callback(new object[] {t}); });
                 }
                 else
                 {

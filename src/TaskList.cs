@@ -265,7 +265,7 @@ public class TaskList : MonoBehaviour {
     /// </summary>
     public void ClearAll() {
         while (!taskQueue.IsEmpty) {
-            taskQueue.TryDequeue(out var tmp);
+            taskQueue.TryDequeue(out _);
         }
     }
 }

@@ -40,17 +40,14 @@ public class UIShake : MonoBehaviour
 
     IEnumerator ScreenShaker(float strength, float duration)
     {
-        float shakeDuration = duration;
-        float shakeStrength = strength;
-
-        while (shakeTime < shakeDuration)
+        while (shakeTime < duration)
         {
-            float time = shakeTime / shakeDuration;
+            float time = shakeTime / duration;
             // Interpolation stays 1 for the first three quarters, then fades to 0. At time 0.875
             // it is 0.5.
             float interpolation = 1.0f - Mathf.Clamp(4.0f * time - 3.0f, 0.0f, 3.0f);
-            float shakeValueX = (Random.value * 2.0f - 1.0f) * interpolation * shakeStrength;
-            float shakeValueY = ((Random.value * 2.0f - 1.0f) * interpolation * shakeStrength);
+            float shakeValueX = (Random.value * 2.0f - 1.0f) * interpolation * strength;
+            float shakeValueY = ((Random.value * 2.0f - 1.0f) * interpolation * strength);
 
             // Offsets reach strength * 5 units, so ShakeScreen's 0.4 moves the element up to 2
             // units.
