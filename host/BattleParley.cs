@@ -6,7 +6,7 @@ namespace Host
 {
     public static partial class Scenes
     {
-        /// <summary>Parley in battle (issue 11): the ParleyAction handler ("Card Parley" in the hand, then a target tile),
+        /// <summary>Parley in battle: the ParleyAction handler ("Card Parley" in the hand, then a target tile),
         /// its hint "ParleyHint", the parley meter's "ParleyCharge" text and its popups, the card game "ParleyScreen"
         /// (its "ParleyQuestion" and the dealt cards "ParleyCard NAME", buttons), and the battle's dialogue box (built by
         /// BuildDialogueUI, which the parley dialogue and the start/end dialogues open).</summary>

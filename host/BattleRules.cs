@@ -8,7 +8,7 @@ namespace Host
 {
     public static partial class Scenes
     {
-        /// <summary>The battle's rules beyond the plain fight (issue 11): status icons on the units and in the details
+        /// <summary>The battle's rules beyond the plain fight: status icons on the units and in the details
         /// panel, the obstacle, interactable and pickup prefabs, the Interact and Escape actions, and the looting screens
         /// with their Loot*/SellLoot actions, and the reward popup that offers gold, artefacts and wisdom
         /// (LootResourceAction; "RewardContinue" takes it). Names: "Obstacle NAME", "Chest NAME", "Pickup NAME",

@@ -5,7 +5,7 @@ namespace Host
 {
     public static partial class Scenes
     {
-        /// <summary>The crash screen (issue 11), which GameHost shows when the battle's thread ends before the fight did:
+        /// <summary>The crash screen, which GameHost shows when the battle's thread ends before the fight did:
         /// "CrashUI" with "Retry" (the battle again) and "Abandon run" (the session closed, back to the run screen).</summary>
         static void AddCrashScreen(GameHost host, Transform ui, SessionController session)
         {
@@ -19,7 +19,7 @@ namespace Host
             host.CrashHandler = crash;
         }
 
-        /// <summary>Sleeping minions (issue 11): the "Zz" indicator over a sleeping minion ("SleepingIndicator") and each
+        /// <summary>Sleeping minions: the "Zz" indicator over a sleeping minion ("SleepingIndicator") and each
         /// tile's "SleepHighlight" marker, lit around a hovered sleeper for its noise radius.</summary>
         static void AddBattleSleep(NestVisualizer nest)
         {

@@ -5,7 +5,7 @@ using UntamedTactics.Domain.StatusEffect;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The battle's rules (issue 11) in the ruins (BattleRuins, an escape battle): Greycoat (1,2), Marlowe (1,3)
+/// <summary>The battle's rules in the ruins (BattleRuins, an escape battle): Greycoat (1,2), Marlowe (1,3)
 /// and Tamsin (1,4), Marlowe first; the Rammer (2,1) butts, pushes and stuns, the Bogling (5,3) spits poison; a powder
 /// barrel at (2,3), a chest at (0,3) with a potion and a pouch of gold, a fire flask to pick up at (0,4), the escape tile
 /// at (0,0). Parley, reactions, the start bonus and the crash screen in the glade (BattleGlade), sleepers in the den

@@ -8,7 +8,7 @@ using UntamedTactics.Domain.Unit;
 using UntamedTactics.Overworld.Domain.GameDesign.WorldSetup;
 using Xunit;
 
-/// <summary>The battle (issue 10): a started run with a battle encounter selected (as the world map selects it),
+/// <summary>The battle: a started run with a battle encounter selected (as the world map selects it),
 /// the Battle scene loaded, and the fight driven by typed commands. The party is the run's: Marlowe (speed 6),
 /// Greycoat and Tamsin (5) at (1,3), (1,2), (1,4); the meadow's Thornling (4,2) and Shellback (4,4).</summary>
 public class BattleTests : Fresh

@@ -4,7 +4,7 @@ using Host;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Issue 7, branching dialogue: the dialogue box the scenes build (Scenes.BuildDialogueUI), opened as the
+/// <summary>Branching dialogue: the dialogue box the scenes build (Scenes.BuildDialogueUI), opened as the
 /// map, camp and battle open it, and driven with typed commands.</summary>
 public class DialogueTests : Fresh
 {

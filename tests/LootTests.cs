@@ -5,7 +5,7 @@ using UnityEngine;
 using UntamedTactics.Overworld.Domain.GameDesign.Loot;
 using Xunit;
 
-/// <summary>The looting screens, the level-up and the party screen (issue 9), on a run started from the title.</summary>
+/// <summary>The looting screens, the level-up and the party screen, on a run started from the title.</summary>
 public class LootTests : Fresh
 {
     static SessionController Session => Content.Get<SessionController>("SessionController");

@@ -4,7 +4,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using Xunit;
 
-/// <summary>Settings and input (issue 5): the title's settings panel and the pause menu, through typed commands.</summary>
+/// <summary>Settings and input: the title's settings panel and the pause menu, through typed commands.</summary>
 public class SettingsTests : Fresh
 {
     static OptionsData Options => Content.Get<OptionsData>("Options");
