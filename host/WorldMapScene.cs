@@ -135,7 +135,7 @@ namespace Host
 
             region.Points = Obj(card.DisplayName + " points", region.transform);
             var points = region.Points.AddComponent<RegionPoints>();
-            points.PointsParent = (RectTransform)region.Points.AddComponent<RectTransform>();
+            points.PointsParent = region.Points.AddComponent<RectTransform>();
             points.RegionEnter = PointTransform("Enter " + card.DisplayName, region.transform);
             points.RegionExit = PointTransform("Exit " + card.DisplayName, region.transform);
             foreach (string location in Locations(card))
@@ -161,7 +161,7 @@ namespace Host
         static RectTransform PointTransform(string name, Transform parent)
         {
             GameObject go = Obj(name, parent);
-            return (RectTransform)go.AddComponent<RectTransform>();
+            return go.AddComponent<RectTransform>();
         }
 
         /// <summary>An encounter marker: its button, glow, reward badge and hover frame; named after its location once drawn.</summary>
