@@ -18,8 +18,7 @@ namespace Host
             GameDesignDataCard design = session.GameDesignCard;
             InputControllerManager battleInput = InputControllerManager(DefaultActionMap.BattleScene, false);
 
-            var hostObject = Obj("GameHost");
-            var host = hostObject.AddComponent<GameHost>();
+            var host = Obj("GameHost").AddComponent<GameHost>();
             var nest = Add<NestVisualizer>("NestVisualizer");
             nest.CreateDebugLogFile = false;
             nest.TaskList = Add<TaskList>("TaskList", nest.transform);
@@ -112,8 +111,7 @@ namespace Host
             nest.OwnPlayerVisualizer = Add<UnityPlayerVisualizer>("OwnPlayer");
             nest.PlayerHandlers = new List<PlayerVisualizer> { Add<EnemyPlayerVisualizer>("EnemyPlayer") };
 
-            var prefabs = new List<NestObjectVisualizer> { TilePrefab(), HeroPrefab(design), MinionPrefab(design) };
-            nest.ComponentPrefabs = prefabs;
+            nest.ComponentPrefabs = new List<NestObjectVisualizer> { TilePrefab(), HeroPrefab(design), MinionPrefab(design) };
 
             // The end of the battle.
             ut.BattleEndHandler = Add<BattleEndHandler>("BattleEndHandler", ui);

@@ -160,8 +160,7 @@ namespace Host
 
         static RectTransform PointTransform(string name, Transform parent)
         {
-            GameObject go = Obj(name, parent);
-            return go.AddComponent<RectTransform>();
+            return Obj(name, parent).AddComponent<RectTransform>();
         }
 
         /// <summary>An encounter marker: its button, glow, reward badge and hover frame; named after its location once drawn.</summary>
@@ -212,8 +211,7 @@ namespace Host
             reward.RewardCount = Text("RewardCount", panel);
             reward.RerollButtonObject = Button("RewardReroll", panel, "Reroll", reward.RerollReward).gameObject;
             Button("RewardContinue", panel, "Continue", reward.Continue);
-            var icons = EncounterMarkerPrefab(design).GetComponent<EncounterMapVisual>();
-            reward.EncounterMapVisual = icons;
+            reward.EncounterMapVisual = EncounterMarkerPrefab(design).GetComponent<EncounterMapVisual>();
             return reward;
         }
 

@@ -38,8 +38,7 @@ namespace UnityEngine
         /// <summary>A prefab: an object outside every scene, never awoken, kept across loads, cloned by Instantiate.</summary>
         public static GameObject NewPrefab(string prefabName)
         {
-            var go = new GameObject(prefabName, false) { asset = true, persistent = true };
-            return go;
+            return new GameObject(prefabName, false) { asset = true, persistent = true };
         }
 
         /// <summary>Runs a scene builder with the lifecycle held back, then awakes what it made, as a scene load does.</summary>
