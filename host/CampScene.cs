@@ -387,6 +387,6 @@ namespace Host
     {
         public GiftTrackUI Track;
 
-        void LateUpdate() => GetComponent<TextMeshProUGUI>().text = $"{Track.SessionController.Account.Progression.GiftTrackXpProgress} / 100";
+        void LateUpdate() => GetComponent<TextMeshProUGUI>().text = $"{Track.SessionController.Account.Progression.GiftTrackXpProgress} / {UntamedTactics.Overworld.Domain.OverworldAPI.GiftTrackExperiencePerLevel}";
     }
 }

@@ -324,9 +324,9 @@ namespace Host
             ui.SkipButtonObject = Button("Skip", panel, "Skip", ui.CloseReplacementScreen);
 
             ui.AbilitiesPanel = Obj("AbilityChoices", panel);
-            ui.AbilityUIObjects = Enumerable.Range(1, 3).Select(i => LevelAbility($"AbilityChoice{i}", ui.AbilitiesPanel.transform, ui, a => a.SelectAbility)).ToArray();
+            ui.AbilityUIObjects = Enumerable.Range(1, UntamedTactics.Overworld.Domain.OverworldAPI.LevelUpChoiceCount).Select(i => LevelAbility($"AbilityChoice{i}", ui.AbilitiesPanel.transform, ui, a => a.SelectAbility)).ToArray();
             ui.RunesPanel = Obj("RuneChoices", panel);
-            ui.RuneUIObjects = Enumerable.Range(1, 3).Select(i => LevelRune($"RuneChoice{i}", ui.RunesPanel.transform, ui, true)).ToArray();
+            ui.RuneUIObjects = Enumerable.Range(1, UntamedTactics.Overworld.Domain.OverworldAPI.LevelUpChoiceCount).Select(i => LevelRune($"RuneChoice{i}", ui.RunesPanel.transform, ui, true)).ToArray();
 
             ui.AbilitiesDisplayObject = Obj("CurrentAbilities", panel);
             ui.Abilities = Enumerable.Range(0, AbilitySlots).Select(i =>

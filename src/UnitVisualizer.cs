@@ -722,7 +722,7 @@ public class UnitVisualizer : NestObjectVisualizer
         // formula, with the source's attack damage and this unit's push damage reduction.
         int attackDamage = source != null ? source.Value<int>(UntamedTactics.Domain.Unit.UnitAttr.AttackDamage.ToString()) : 0;
         int reduction = Value<int>(UntamedTactics.Domain.Unit.UnitAttr.PushDamageReduction.ToString());
-        int damage = UntamedTactics.GameAPI.CalculateDamage(attackDamage, 7, reduction);
+        int damage = UntamedTactics.GameAPI.CalculateDamage(attackDamage, UntamedTactics.MainGameFlow.CollisionDamage, reduction);
 
         if (AbilityBoxtext)
         {
