@@ -239,22 +239,6 @@ public class CampTests : Fresh
     }
 
     [Fact]
-    public void TheGiftTrackBarFillsOnlyAsFarAsTheRunsExperience()
-    {
-        Runner.Start();
-        Send("wait 2", "click Play", "wait 3", "click Campaign", "click StartCampaign", "wait 1",
-            "click PortraitGreycoat", "click PortraitTamsin", "click PortraitMarlowe", "click Ready", "wait 3");
-        Session.API.CompleteAllRegions();
-        Session.SelectEncounter(Session.API.GenerateBossEncounter());
-        Session.CompleteCurrentEncounter();
-        SceneLoader.Instance.LoadLevel(Level.Run);
-        Send("wait 3", "click RunCompleteContinue", "wait 8");
-        // 40 experience on an empty track: the bar stops at 40%.
-        Assert.Equal(40, Session.Account.Progression.GiftTrackXpProgress);
-        Assert.Equal(0.4f, Object.FindObjectOfType<Assets.Scripts.Nightmare.RewardUI>().MementoFill.fillAmount, 3);
-    }
-
-    [Fact]
     public void AFinishedRunCountsItsScoreFillsTheGiftTrackAndContinueSavesTheAccount()
     {
         Runner.Start();
@@ -273,6 +257,8 @@ public class CampTests : Fresh
         Assert.Contains("ScoreTitle: \"Victory\"", scores);
         Assert.Contains("ScoreValue: \"25\"", scores);
         Assert.Contains("AcceptReward: \"Continue\" [button]", scores);
+        // 40 experience on an empty track: the bar stops at 40%.
+        Assert.Equal(0.4f, Object.FindObjectOfType<Assets.Scripts.Nightmare.RewardUI>().MementoFill.fillAmount, 3);
         int total = Session.Account.Progression.GiftTrackXpProgress + 100 * Session.Account.Progression.GiftTrackLevels;
         Assert.Equal(10 + 5 + 25, total); // the region, the party's level 1, the win
         Assert.Contains($"TotalValue: \"{total * 2}\"", scores);
