@@ -402,15 +402,14 @@ public class CameraMoverWorldMap : MonoBehaviour
 
         // move the camera to the target / player position reasonably fast.
         // We don't want the user to need to sit through a bunch of transition time when entering a new level.
-        float oldSpeed = followingSpeed;
-        moveTargetOldSpeed = oldSpeed;
+        moveTargetOldSpeed = followingSpeed;
         // Follows at 300 units per second for one second, then restores the old speed and releases
         // the target.
         followingSpeed = 300;
         yield return new WaitForSeconds(1f);
 
         targetFollow = null;
-        followingSpeed = oldSpeed;
+        followingSpeed = moveTargetOldSpeed;
         MoveTargetRoutine = null;
         Destroy(obj);
     }
