@@ -156,10 +156,13 @@ public class ControllerMouse : MonoBehaviour
     // Update stick selection value
     public void UpdateTileSelectionValue(InputAction.CallbackContext value)
     {
-        // Input that arrives outside the player's turn or while the keyboard is active is dropped.
-        // The last stored value is kept.
+        // Input that arrives outside the player's turn or while the keyboard is active is dropped,
+        // and the stored value is cleared, so a stick released meanwhile leaves no stale direction.
         if (!PersistentInputManager.IsControllerActive || !UTVisualizer.IsPlayerTurn)
+        {
+            TileSelectionValue = Vector2.zero;
             return;
+        }
         TileSelectionValue = value.ReadValue<Vector2>();
     }
 
@@ -550,6 +553,7 @@ public class ControllerMouse : MonoBehaviour
         if (SelectedAbilityObject != null)
         {
             SelectedAbilityObject.Deselect();
+            SelectedAbilityObject = null;
             UTVisualizer.AbilityHandler.CancelCardTargeting();
 
         }

@@ -91,6 +91,9 @@ public class BattleTests : Fresh
         Assert.Contains("TileCell: \"1, 3\"", plugged); // Marlowe's
         Assert.Contains("TileCell: \"0, 4\"", Send("press <Gamepad>/leftStick/left", "wait 1", "show"));
         Assert.Contains("MoveSelectionFrame: [image AbilitySpriteOff]", Send("press <Gamepad>/rightShoulder", "wait 1", "show"));
+        // A card given up for the move action leaves nothing selected: back on the pad, the move action shows again.
+        Send("press <Gamepad>/buttonEast", "wait 1", "press <Keyboard>/k", "wait 1");
+        Assert.Contains("InstructionText: \"Move\"", Send("press <Gamepad>/buttonSouth", "wait 1", "show"));
     }
 
     [Fact]
