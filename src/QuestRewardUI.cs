@@ -265,9 +265,12 @@ public class QuestRewardUI : MonoBehaviour
         { 
             uiActiveCheck.enabled = true;
         }
-        // Unlike VisualizeReward, this binds without checking controllerSupportConnected or
-        // UsesController, so calling LootItem twice before Continue attaches Submit twice.
-        PersistentInputManager.AddToActionMap(null, BindControllerKeys());
+        // As in VisualizeReward, the flag stops a second Submit handler when LootItem runs again
+        // before Continue.
+        if (SessionController.UsesController && !controllerSupportConnected)
+        {
+            PersistentInputManager.AddToActionMap(null, BindControllerKeys());
+        }
         PersistentInputManager.ChangeActionMapToUI();
     }
 

@@ -63,6 +63,20 @@ public class WorldMapTests : Fresh
     }
 
     [Fact]
+    public void GoldShownTwiceBeforeItIsTakenIsPaidOnceByAPadPress()
+    {
+        System.Environment.SetEnvironmentVariable("GAME_DEBUG_BUILD", "1"); // for the debug menu's loot
+        try
+        {
+            StartRun();
+            Send("key Menu Toggle", "click Gold - A pouch of gold", "click Gold - A pouch of gold");
+            int amount = ((GoldLoot)Find<QuestRewardUI>().RewardLoot).Amount;
+            Assert.Contains($"Gold: \"{120 + amount}\"", Send("press <Gamepad>/buttonSouth", "wait 1", "show"));
+        }
+        finally { System.Environment.SetEnvironmentVariable("GAME_DEBUG_BUILD", null); }
+    }
+
+    [Fact]
     public void TheEndNodePaysTheRegionRewardAndTheBossStartsItsBattle()
     {
         StartRun();
