@@ -1434,9 +1434,9 @@ public class InformationVisualizer : MonoBehaviour
             ParleyMeterImage.fillAmount = 0f;
             return;
         }
-        // A fill exactly at the cap snaps the bar to full and returns early. The charge text, the
-        // gain popup, the ready sound and parleyBarReady are then all left as they were.
-        if (fill == parleyMeterAssimiliationTime)
+        // A fill at the cap while the bar is already ready snaps the bar to full and returns early.
+        // The first fill to reach the cap goes on, so the ready state is announced below.
+        if (fill == parleyMeterAssimiliationTime && parleyBarReady)
         {
             ParleyMeterImage.fillAmount = 1f;
             return;

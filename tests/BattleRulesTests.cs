@@ -94,8 +94,8 @@ public class BattleRulesTests : Fresh
         StartFight("BattleGlade"); // Greycoat (1,2) next to the Fawnling (2,3), a fearful animal; Marlowe (0,3), Tamsin (0,4)
         Send("click Card Charge", "click Tile 2,3", "wait 3", "click End Turn", "wait 3");
         string ready = Send("click Card Strike", "click Tile 2,3", "wait 4", "show");
-        // The full meter reaches the client past the cap, as it reads a full one: the new fill and the ready popup.
-        Assert.Matches("ParleyCharge: \"(1[6-9]|[2-9][0-9])/15\"", ready);
+        // The meter reaching its cap is announced: the full charge and the ready popup.
+        Assert.Contains("ParleyCharge: \"15/15\"", ready);
         Assert.Contains("ParleyReadyPopupText: \"Parley Ready!\"", ready);
         Assert.Contains("Card Parley", ready);
         string cards = Send("click Card Parley", "click Tile 2,3", "wait 2", "show");

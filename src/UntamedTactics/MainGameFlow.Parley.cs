@@ -34,19 +34,17 @@ namespace UntamedTactics
 
         /// <summary>
         /// Fills the meter by the damage a hero dealt to an enemy, up to the cap, and tells the
-        /// client (UpdateParleyMeter [reset 0, fill, added]). The client gets the fill before the
-        /// cap: it reads one past the cap as ready, and one at the cap as no change.
+        /// client (UpdateParleyMeter [reset 0, fill, added]).
         /// </summary>
         private void FillParleyMeter(int amount, List<Result> results)
         {
-            int sum = ParleyMeter + Math.Max(0, amount);
-            int fill = Math.Min(ParleyMeterMax, sum);
+            int fill = Math.Min(ParleyMeterMax, ParleyMeter + Math.Max(0, amount));
             if (fill <= ParleyMeter)
             {
                 return;
             }
 
-            results.Add(Event(TriggerType.UpdateParleyMeter, 0, sum, sum - ParleyMeter));
+            results.Add(Event(TriggerType.UpdateParleyMeter, 0, fill, fill - ParleyMeter));
             ParleyMeter = fill;
         }
 
