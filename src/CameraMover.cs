@@ -180,7 +180,7 @@ public class CameraMover : MonoBehaviour
     {
         float scrollValue = value.ReadValue<Vector2>().y;
 
-        if (!scrollCooldown)
+        if (!scrollCooldown && cameraMovementEnabled)
         {
             scrollCooldown = true;
 
@@ -399,7 +399,7 @@ public class CameraMover : MonoBehaviour
 
     public void ZoomControllerStop(InputAction.CallbackContext value)
     {
-        useKeyboardZooming = true;
+        useKeyboardZooming = cameraMovementEnabled;
         zoomInKeyPressed = false;
     }
 
@@ -411,7 +411,7 @@ public class CameraMover : MonoBehaviour
 
     public void ZoomOutControllerStop(InputAction.CallbackContext value)
     {
-        useKeyboardZooming = true;
+        useKeyboardZooming = cameraMovementEnabled;
         zoomOutKeyPressed = false;
     }
     #endregion
@@ -632,13 +632,13 @@ public class CameraMover : MonoBehaviour
         if (useScrollwheelZooming)
             zoomPos += ScrollWheel * Time.deltaTime * scrollWheelZoomingSensitivity;
 
-        // both branches read optionData.CameraZoomSpeed. The flag only picks which property
-        // supplies the rate while a controller zoom button is held.
+        // both branches read optionData.CameraZoomSpeed. The flag picks which property supplies
+        // the rate while a controller zoom button is held; with camera movement off neither runs.
         if (useKeyboardZooming)
         {
             zoomPos += ZoomDirection * Time.deltaTime * keyboardZoomingSensitivity;
         }
-        else
+        else if (cameraMovementEnabled)
         {
             zoomPos += ZoomDirection * Time.deltaTime * ControllerZoomingSensitivity;
         }
