@@ -228,8 +228,8 @@ public class ControllerSettingsUI : MonoBehaviour
             bool isControllerShowing = false;
             bool isKeyboardShowing = false;
 
-            // Controller rows never appear, whatever the support mode, because isControllerShowing
-            // is never set true.
+            // Controller rows appear only in the controller only mode; the mixed mode shows the
+            // keyboard rows.
             switch (SettingsMenu.SessionController.ControllerSupport)
             {
                 case ControllerSupport.KeyboardMouseOnly:
@@ -240,6 +240,7 @@ public class ControllerSettingsUI : MonoBehaviour
                     isKeyboardShowing = true;
                     break;
                 case ControllerSupport.ControllerOnly:
+                    isControllerShowing = true;
                     break;
             }
 
