@@ -109,6 +109,13 @@ public class BattleRulesTests : Fresh
         Assert.True(flow.Ended && flow.Victory); // the only enemy was won over
     }
 
+    /// <summary>Waits a quarter second at a time, up to 20 seconds, until a popup reads the text: the client shows
+    /// the enemies' turns after the engine, whose AI takes real time, has played them.</summary>
+    void WaitForPopup(string text)
+    {
+        for (int i = 0; i < 80 && !Object.FindObjectsOfType<DamagePopup>(true).Any(p => p.Text && p.Text.text == text); i++) Send("wait 0.25");
+    }
+
     [Fact]
     public void TheFawnlingsBiteIsAnsweredByTheBittenHerosRiposte()
     {
@@ -117,8 +124,9 @@ public class BattleRulesTests : Fresh
         greycoat.Object.UpdateValue("Dodge", 0); // its 5% dodge would leave it unbitten
         var used = new System.Collections.Generic.List<UntamedTactics.Domain.AbilityData>();
         Events.Instance.Subscribe<NestVisualizer.OnGameEvent>(d => { if (d.TriggerType == "OnUnitUseAbility") used.Add((UntamedTactics.Domain.AbilityData)d.Parameters[1]); });
-        Send("click End Turn", "wait 3", "click End Turn", "wait 3", "click End Turn", "wait 4");
+        Send("click End Turn", "wait 3", "click End Turn", "wait 3", "click End Turn");
         // The riposte's popup, read before its DestroySelfTimer removes it.
+        WaitForPopup("Reaction triggered");
         Assert.Contains(Object.FindObjectsOfType<DamagePopup>(true), p => p.Text && p.Text.text == "Reaction triggered");
         Send("wait 2");
         Assert.True(greycoat.Health < greycoat.MaxHealth);
@@ -135,7 +143,8 @@ public class BattleRulesTests : Fresh
         StartFight("BattleGlade");
         var greycoat = Unit("Greycoat");
         greycoat.Object.UpdateValue("Dodge", 100); // the Fawnling's bite always misses
-        Send("click End Turn", "wait 3", "click End Turn", "wait 3", "click End Turn", "wait 4");
+        Send("click End Turn", "wait 3", "click End Turn", "wait 3", "click End Turn");
+        WaitForPopup("Miss");
         Assert.Contains(Object.FindObjectsOfType<DamagePopup>(true), p => p.Text && p.Text.text == "Miss");
         Send("wait 2");
         Assert.Equal(1, greycoat.Object.ValueOf<int>("REACTIONS"));

@@ -154,7 +154,8 @@ public class CinematicTests : Fresh
             Assert.Contains("DebugCompleteUntilChapter2", menu);
             Send("click DebugCompleteUntilChapter2", "click DebugConnectOnline", "wait 1");
             Assert.Equal(1, Session.Account.Progression.CampaignChaptersUnlocked);
-            Assert.True(Content.Get<MultiplayerHandler>("Multiplayer").RoomHandler.IsConnectedToMaster);
+            // The connection is a task on another thread, which a fast run of frames can outpace.
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => Content.Get<MultiplayerHandler>("Multiplayer").RoomHandler.IsConnectedToMaster, 2000));
             Send("click DebugSetDemo");
             Assert.Equal(GameVersion.Demo, Session.GameVersion);
         }
